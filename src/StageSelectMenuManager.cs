@@ -410,6 +410,8 @@ public class StageSelectMenuManager : MonoBehaviour
 		
 		if(bSuccess == true)
 		{
+			SaveManager.instance.SetDebugLogging(true);
+			SaveManager.instance.SaveData();
 			EtceteraAndroid.showAlert(TextManager.GetText("UG_SUCCESS"), TextManager.GetText("UG_SUCCESS_DESC"), TextManager.GetText("UG_OK"));
 		}
 		else
