@@ -717,7 +717,7 @@ public class DynamicComponent
 
         // The spring is re-tuned and zeroed so tilting and steering start level after a reset.
         m_CurSteerableT.SetConstants(2, 0.5f, 30);
-        m_CurSteerableT.SetCurrent(0);
+        m_CurSteerableT.SetCurrent(0, true);
         m_CurSteerableT.SetTarget(0);
         m_CurSteerableMovementT = 0;
 

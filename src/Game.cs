@@ -701,7 +701,7 @@ public class Game
 		float CameraRotation = 0.0f;
 		CameraGUI.instance.SetGUIVisible ( true );
 
-		if ( ( bFromCheckpoint == true ) && ( m_Map.IsCheckpointAvailable(ref Position, ref bFacingRight, ref bGravityPositive, ref DefaultBackground, ref CameraRotation ) == true ) ){
+		if ( ( bFromCheckpoint == true ) && ( m_Map.IsCheckpointAvailable(ref Position, ref bFacingRight, ref bGravityPositive, ref DefaultBackground, ref CameraRotation, 0 ) == true ) ){
 			/// teleport back to checkpoint
 			bool bSkullHeldWhenActivated = m_Map.GetCheckpointAvailable().GetSkullHeldWhenActivated();
 			m_Map.GetCurrentPlayer().Reset( false );

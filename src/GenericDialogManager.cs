@@ -2,6 +2,7 @@ using UnityEngine;
 
 public class GenericDialogManager : MonoBehaviour 
 {
+  public enum eDialogDisplayType { OneButton = 1, TwoButton = 2 };
   static public GenericDialogManager instance;
   public GameObject m_MainPanelObject;
   public UIPanelManager m_PanelManager;

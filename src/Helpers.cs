@@ -5,6 +5,8 @@ using System.Collections.Generic;
 
 public class Helpers
 {
+	public const float ONEDEGREEINRAD = Mathf.PI / 180.0f;
+
 	private static List<string> m_ErrorLog = new List<string>();
 
 	private static List<Vector3> m_DebugPoints = new List<Vector3>();

@@ -8,6 +8,11 @@ using UnityEngine;
 //================================================================================
 public class Map
 {
+	// GetPoint flags: bit 0 empty, bit 1 floor
+	public const uint COLLISION_ON = 1u;
+	public const uint COLLISION_SLIPPERY = 2u;
+	public enum COLLISION_BITS { COLLIDING = 1, BLOCKED = 2 };
+
 	// Map Creation State Vars
 	private LevelComponent m_BaseLevelComponent;
 	private GameObject m_BaseLevelGameObject;

@@ -147,7 +147,7 @@ public class MapCheckpoint : Trigger
 	
 	public bool GetCheckpointFacingRight()
 	{
-		return m_bIsFacingRight;
+		return bd;
 	}
 
 	public bool GetSkullHeldWhenActivated()

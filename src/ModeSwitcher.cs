@@ -107,7 +107,7 @@ public class ModeSwitcher : MonoBehaviour {
 					m_Mode = eSwitchMode.Idle;
 					SaveManager.instance.UpdateAchievements();
 					
-					MusicManager.instance.PlayMusic(MusicManager.eMusicTrack.Frontend);
+					MusicManager.instance.PlayMusic((int)MusicManager.eMusicTrack.Frontend);
 					MusicManager.instance.FadeMusicIn();
 				}
 			break;
@@ -155,7 +155,7 @@ public class ModeSwitcher : MonoBehaviour {
 					bool bPrestigeMode = PlayerPrefs.GetInt("PrestigeMode", 0) == 0 ? false : true;
 					if (bPrestigeMode)
 					{
-						MusicManager.instance.PlayMusic(MusicManager.eMusicTrack.Prestige);
+						MusicManager.instance.PlayMusic((int)MusicManager.eMusicTrack.Prestige);
 					}
 					else
 					{
@@ -163,7 +163,7 @@ public class ModeSwitcher : MonoBehaviour {
 						// plays (eMusicTrack)3.
 						int MusicArea = PlayerPrefs.GetInt("CurrentArea", 0);
 						MusicArea = Mathf.Clamp(MusicArea, 0, 4);
-						MusicManager.instance.PlayMusic((MusicManager.eMusicTrack)(MusicArea + 1));
+						MusicManager.instance.PlayMusic((int)(MusicManager.eMusicTrack)(MusicArea + 1));
 					}
 
 					MusicManager.instance.FadeMusicIn();

@@ -6,6 +6,7 @@ using UnityEngine;
 /// </summary>
 public class MusicManager : MonoBehaviour
 {
+    public enum eMusicTrack { Frontend, Area1, Area2, Area3, Area4, Area5, Prestige };
     public AudioClip[] m_Tracks;
     public AudioSource m_AudioPlayback;
 	public AudioLowPassFilter m_LowPassFilter;

@@ -330,7 +330,7 @@ public class OptionsManager : MonoBehaviour
 		SoundFXManager.instance.PlaySound( "GuiButton", 1.0f, true );
 		
 		GenericDialogManager.instance.SetupDialog( 
-			GenericDialogManager.eDialogDisplayType.TwoButton, 
+			(int)GenericDialogManager.eDialogDisplayType.TwoButton, 
 			TextManager.GetText( "FE_OPTIONS_RESETDATA" ), 
 			TextManager.GetText( "FE_RESETDATA_CONFIRM" ), 
 			TextManager.GetText( "FE_YES" ), 
@@ -539,7 +539,7 @@ public class OptionsManager : MonoBehaviour
 		str += TextManager.GetText( "FE_CREDITS_LINE3" ) + "\n" + blue + "@studio_audio" + Color.white;
 		
 		GenericDialogManager.instance.SetupDialog( 
-			GenericDialogManager.eDialogDisplayType.OneButton, 
+			(int)GenericDialogManager.eDialogDisplayType.OneButton, 
 			TextManager.GetText( "FE_OPTIONS_CREDITS" ), 
 			str,
 			TextManager.GetText( "FE_CREDITS_AWESOME" ), 

@@ -1561,6 +1561,8 @@ public class SaveManager
 	// Options for merging - if the current save picks
 	// new stuff from the input, then it returns number
 	// of changes made, otherwise it returns 0
+	public enum eDifficulty { Easy, Hard };
+
 	public enum eMergeFlags
 		{
 		FullRemote,	// Full Remote, keep none of our local settings
@@ -2343,7 +2345,7 @@ public class SaveManager
 		return(-1);
 		}
 
-	public Boolean SetFlag(String ID, int Value, Boolean bSaveData)
+	public Boolean SetFlag(String ID, int Value, Boolean bSaveData=true)
 		{ 
 		// See if it exists first!
 		foreach (SaveFlagData FlagData in m_SaveFlagDataList) {
