@@ -22,7 +22,7 @@ public class ServerManager: MonoBehaviour
 	public static event Action<List<FastestTimePackEntry>> DownloadFastestTimeDataSuccessEvent;
 	public static event Action<string> DownloadFastestTimeDataFailEvent;
 
-	static string m_ServerURL = "aHR0cDovL3d3dy5waHlzbW90cm9uLmNvLnVrL21vczIv";
+	string m_ServerURL = "aHR0cDovL3d3dy5waHlzbW90cm9uLmNvLnVrL21vczIv";
 
 	eMode m_Mode;
 	float m_ActiveTimer;

@@ -38,7 +38,8 @@ namespace UnityEngine
 					}
 				}
 			}
-			EngineHost.Print("request: " + request.Method + " " + url);
+			// Only the path is printed: the game keeps its server's address out of sight.
+			EngineHost.Print("request: " + request.Method + " " + request.RequestUri.PathAndQuery);
 			m_task = Send(request);
 		}
 

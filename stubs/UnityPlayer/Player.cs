@@ -1,0 +1,212 @@
+// Stand-in for the Unity player's loop: opens the first scene, runs frames, loads the scenes the game asks for, takes typed commands as input.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+
+namespace UnityPlayer
+{
+	public class Player
+	{
+		// Commands one a line until the end of input, "quit" or Application.Quit.
+		public void Run(TextReader input)
+		{
+			Start();
+			string line;
+			while (!EngineHost.QuitRequested && (line = input.ReadLine()) != null && Execute(line))
+			{
+			}
+			// Closing the player tells the scripts, as Application.Quit does (RunFrame sends that one).
+			if (!EngineHost.QuitRequested)
+			{
+				EngineHost.SendToAll("OnApplicationQuit");
+			}
+		}
+
+		// The player opens the build's first scene.
+		public void Start()
+		{
+			LoadScene("Intro");
+		}
+
+		public void LoadScene(string scene)
+		{
+			EngineHost.Print("scene: " + scene);
+			if (!new Scenes().Build(scene))
+			{
+				EngineHost.Print("no scene: " + scene);
+			}
+		}
+
+		// After each frame a level asked for by Application.LoadLevel replaces the current scene.
+		public void RunFrames(int count)
+		{
+			for (int i = 0; i < count && !EngineHost.QuitRequested; i++)
+			{
+				EngineHost.RunFrame();
+				string level = EngineHost.PendingLevel;
+				if (level != null)
+				{
+					EngineHost.PendingLevel = null;
+					EngineHost.UnloadScene();
+					LoadScene(level);
+				}
+			}
+		}
+
+		// Runs one typed command; false once the run should end.
+		public bool Execute(string command)
+		{
+			string[] words = command.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0)
+			{
+				return true;
+			}
+			try
+			{
+				switch (words[0])
+				{
+					case "quit":
+						return false;
+					case "frames":
+						RunFrames(int.Parse(words[1]));
+						break;
+					case "key":
+						EngineHost.SetKey(Enum.Parse<KeyCode>(words[1], true), true);
+						RunFrames(1);
+						EngineHost.SetKey(Enum.Parse<KeyCode>(words[1], true), false);
+						RunFrames(1);
+						break;
+					case "hold":
+					case "release":
+						EngineHost.SetKey(Enum.Parse<KeyCode>(words[1], true), words[0] == "hold");
+						break;
+					case "pad":
+						InControl.InputManager.Press(Enum.Parse<InControl.InputControlType>(words[1], true));
+						RunFrames(1);
+						break;
+					case "click":
+						EngineHost.SetMousePosition(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture));
+						EngineHost.SetMouseButton(0, true);
+						RunFrames(1);
+						EngineHost.SetMouseButton(0, false);
+						RunFrames(1);
+						break;
+					case "call":
+						Call(words);
+						break;
+					case "alert":
+						EtceteraAndroidManager.AnswerAlert(command.Trim().Substring(words[0].Length).Trim());
+						break;
+					case "dump":
+						Dump();
+						break;
+					default:
+						EngineHost.Print("unknown command: " + command);
+						break;
+				}
+			}
+			catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException || e is MissingMethodException)
+			{
+				EngineHost.Print("bad command: " + command + " (" + e.Message + ")");
+			}
+			return !EngineHost.QuitRequested;
+		}
+
+		// "call Class.Method args": what a scene button wired to that handler does, on the live instance.
+		private void Call(string[] words)
+		{
+			int dot = words[1].LastIndexOf('.');
+			Type type = SceneKit.FindType(words[1].Substring(0, dot)) ?? throw new ArgumentException("no class");
+			string name = words[1].Substring(dot + 1);
+			MethodInfo method = null;
+			for (Type t = type; method == null && t != null; t = t.BaseType)
+			{
+				foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (m.Name == name && m.GetParameters().Length == words.Length - 2)
+					{
+						method = m;
+					}
+				}
+			}
+			if (method == null)
+			{
+				throw new MissingMethodException("no method");
+			}
+			object target = method.IsStatic ? null : Live(type);
+			if (!method.IsStatic && target == null)
+			{
+				EngineHost.Print("no live " + type.Name);
+				return;
+			}
+			ParameterInfo[] parameters = method.GetParameters();
+			object[] args = new object[parameters.Length];
+			for (int i = 0; i < args.Length; i++)
+			{
+				Type pt = parameters[i].ParameterType;
+				args[i] = pt.IsEnum ? Enum.Parse(pt, words[i + 2], true) : Convert.ChangeType(words[i + 2], pt, CultureInfo.InvariantCulture);
+			}
+			try
+			{
+				object result = method.Invoke(target, args);
+				if (method.ReturnType != typeof(void))
+				{
+					EngineHost.Print("call: " + words[1] + " = " + result);
+				}
+			}
+			catch (TargetInvocationException e)
+			{
+				EngineHost.Print("Exception: " + e.InnerException);
+			}
+		}
+
+		// The component of that class on a live object (an active one first), or a plain class's static instance.
+		private static object Live(Type type)
+		{
+			if (!typeof(Component).IsAssignableFrom(type))
+			{
+				PropertyInfo p = type.GetProperty("instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+				FieldInfo f = type.GetField("instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+				return p != null ? p.GetValue(null) : f?.GetValue(null);
+			}
+			Component found = null;
+			foreach (GameObject go in EngineHost.AllGameObjects)
+			{
+				Component c = go.GetComponent(type);
+				if (c != null && (found == null || (go.activeInHierarchy && !found.gameObject.activeInHierarchy)))
+				{
+					found = c;
+				}
+			}
+			return found;
+		}
+
+		// The screen as text: the panels brought in (active children of each UIPanelManager), then every active SpriteText.
+		public void Dump()
+		{
+			foreach (GameObject go in EngineHost.AllGameObjects)
+			{
+				if (go.activeInHierarchy && go.GetComponent(typeof(UIPanelManager)) != null)
+				{
+					foreach (Transform panel in go.transform)
+					{
+						if (panel.gameObject.activeInHierarchy)
+						{
+							EngineHost.Print("panel: " + panel.gameObject.name);
+						}
+					}
+				}
+			}
+			foreach (GameObject go in EngineHost.AllGameObjects)
+			{
+				SpriteText text = go.GetComponent(typeof(SpriteText)) as SpriteText;
+				if (text != null && go.activeInHierarchy && !string.IsNullOrEmpty(text.Text))
+				{
+					EngineHost.Print("text " + go.name + ": " + text.Text);
+				}
+			}
+		}
+	}
+}
