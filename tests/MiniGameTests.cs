@@ -76,4 +76,64 @@ public class MiniGameTests
 		GameHarness Next = StartMiniGame(0, new GameHarness(Game.m_DataFolder));
 		Assert.Contains("text m_txtHighScore: High: 1", Next.Screen());
 	}
+
+	static SnakePosition SnakeHead(SnakeRenderer Renderer)
+	{
+		return Renderer.m_CurrentSnake[Renderer.m_CurrentSnake.Count - 1];
+	}
+
+	// One arrow key, then frames until the snake has stepped.
+	static void SnakeStep(GameHarness Game, SnakeRenderer Renderer, string Key)
+	{
+		SnakePosition Head = SnakeHead(Renderer);
+		Game.Run("key " + Key);
+		for (int Frame = 0; Frame < 20 && Renderer.m_CurrentSnake != null && SnakeHead(Renderer) == Head; Frame++)
+		{
+			Game.Run("frames 1");
+		}
+	}
+
+	[Fact]
+	public void SnakeSteersToTheFoodScoresRunsIntoItselfAndKeepsItsBest()
+	{
+		GameHarness Game = StartMiniGame(2);
+		SnakeMosGameManager Snake = Live<SnakeMosGameManager>();
+		SnakeRenderer Renderer = Snake.m_SnakeRenderer;
+		Game.Run("frames 150");
+		Assert.False(Snake.m_txtInfo.gameObject.activeInHierarchy);
+
+		// The player turns toward the food the short way round the wrapping board, never straight back.
+		while (Snake.m_txtCurrentScore.Text == "Score: 0")
+		{
+			SnakePosition Head = SnakeHead(Renderer);
+			SnakePosition Neck = Renderer.m_CurrentSnake[Renderer.m_CurrentSnake.Count - 2];
+			FoodPosition Food = Renderer.m_CurrentFoodList[0];
+			int Dx = ((Food.m_X - Head.m_X) % 10 + 15) % 10 - 5;
+			int Dy = ((Food.m_Y - Head.m_Y) % 10 + 15) % 10 - 5;
+			string Key = Dx > 0 && Neck.m_X != Head.m_X + 1 ? "RightArrow" : Dx < 0 && Neck.m_X != Head.m_X - 1 ? "LeftArrow"
+				: Dy > 0 && Neck.m_Y != Head.m_Y + 1 ? "DownArrow" : Neck.m_Y != Head.m_Y - 1 ? "UpArrow" : "DownArrow";
+			SnakeStep(Game, Renderer, Key);
+		}
+		// Eating keeps the tail: six segments, and the score is the new length.
+		Assert.Equal("Score: 6", Snake.m_txtCurrentScore.Text);
+		Assert.Equal(6, Renderer.m_CurrentSnake.Count);
+
+		// A tight turn back into its own body ends the run; the best is saved after the game-over pause.
+		SnakePosition Last = SnakeHead(Renderer);
+		SnakePosition Before = Renderer.m_CurrentSnake[Renderer.m_CurrentSnake.Count - 2];
+		bool bAcross = Last.m_Y == Before.m_Y;
+		SnakeStep(Game, Renderer, bAcross ? "UpArrow" : "LeftArrow");
+		SnakeStep(Game, Renderer, bAcross ? (Last.m_X > Before.m_X ? "LeftArrow" : "RightArrow") : (Last.m_Y > Before.m_Y ? "UpArrow" : "DownArrow"));
+		SnakeStep(Game, Renderer, bAcross ? "DownArrow" : "RightArrow");
+		Game.Run("frames 1");
+		Assert.Equal("Game Over\nNew High Score!", Snake.m_txtInfo.Text);
+		Game.Run("frames 160");
+		Assert.Equal("High: 6", Snake.m_txtHighScore.Text);
+		Assert.Equal(6, SaveManager.instance.m_Minigame_HighScore_Snake);
+		Assert.Equal("Get Ready!", Snake.m_txtInfo.Text);
+		LeaveByTheExit(Game);
+
+		GameHarness Next = StartMiniGame(2, new GameHarness(Game.m_DataFolder));
+		Assert.Contains("text m_txtHighScore: High: 6", Next.Screen());
+	}
 }
