@@ -136,4 +136,53 @@ public class MiniGameTests
 		GameHarness Next = StartMiniGame(2, new GameHarness(Game.m_DataFolder));
 		Assert.Contains("text m_txtHighScore: High: 6", Next.Screen());
 	}
+
+	static int MosCell(BoulderMap Map)
+	{
+		return System.Array.FindIndex(Map.m_MapData, Cell => Cell.m_Type == eBoulderObjectType.Mos);
+	}
+
+	// Holds an arrow key until Mos has moved one cell (a held direction repeats every map tick).
+	static void BoulderStep(GameHarness Game, BoulderMap Map, string Key, int Count = 1)
+	{
+		for (int i = 0; i < Count; i++)
+		{
+			int From = MosCell(Map);
+			Game.Run("hold " + Key);
+			for (int Frame = 0; Frame < 30 && MosCell(Map) == From; Frame++)
+			{
+				Game.Run("frames 1");
+			}
+			Game.Run("release " + Key);
+		}
+	}
+
+	[Fact]
+	public void BoulderDigsToADiamondIsCrushedUnderABoulderAndTheLevelStartsAgain()
+	{
+		GameHarness Game = StartMiniGame(3);
+		BoulderMosGameManager Boulder = Live<BoulderMosGameManager>();
+		BoulderMap Map = Boulder.m_MapRenderer.m_CurrentMap;
+		Assert.Equal(2 + 1 * 20, MosCell(Map));
+		Assert.Equal("Score: 0/10", Boulder.m_txtCurrentScore.Text);
+
+		BoulderStep(Game, Map, "DownArrow", 2);
+		BoulderStep(Game, Map, "RightArrow");
+		Game.Run("frames 1");
+		Assert.Equal("Score: 1/10", Boulder.m_txtCurrentScore.Text);
+
+		// Along the row to under the boulder at (9,1), up beneath it and back down: it falls onto Mos.
+		BoulderStep(Game, Map, "RightArrow", 6);
+		BoulderStep(Game, Map, "UpArrow");
+		BoulderStep(Game, Map, "DownArrow");
+		Assert.Equal(9 + 3 * 20, MosCell(Map));
+		Game.Run("frames 30");
+		Assert.Equal(-1, MosCell(Map));
+
+		// With no Mos for 30 ticks the level loads again from the start.
+		Game.Run("frames 200");
+		Assert.Equal(2 + 1 * 20, MosCell(Map));
+		Assert.Equal("Score: 0/10", Boulder.m_txtCurrentScore.Text);
+		LeaveByTheExit(Game);
+	}
 }
