@@ -185,4 +185,29 @@ public class MiniGameTests
 		Assert.Equal("Score: 0/10", Boulder.m_txtCurrentScore.Text);
 		LeaveByTheExit(Game);
 	}
+
+	[Fact]
+	public void RunnerHopsOnATouchJumpsOnTheKeyRunsUpMetresFallsAndKeepsTheBestOfTheSession()
+	{
+		GameHarness Game = StartMiniGame(4);
+		RunnerMosGameManager Runner = Live<RunnerMosGameManager>();
+		Game.Run("frames 5");
+		float Ground = Runner.m_sprRunnerMos.transform.localPosition.y;
+		// A tap lets go at once and gives a short hop; back on the platform, a held jump goes higher.
+		Game.Run("click 480 320", "frames 8");
+		float Hop = Runner.m_sprRunnerMos.transform.localPosition.y - Ground;
+		Game.Run("frames 20", "hold Space", "frames 20", "release Space");
+		Assert.True(Runner.m_sprRunnerMos.transform.localPosition.y - Ground > Hop + 40f);
+
+		// Without more jumps Mos misses a platform and falls; the run's metres become the best and a new run starts.
+		for (int Frame = 0; Frame < 3000 && Runner.m_txtHighScore.Text == "High: 0m"; Frame++)
+		{
+			Game.Run("frames 1");
+		}
+		int Best = int.Parse(Runner.m_txtHighScore.Text.Substring(6).TrimEnd('m'));
+		Assert.True(Best > 20, Runner.m_txtHighScore.Text);
+		Game.Run("frames 1");
+		Assert.Equal("Score: 0m", Runner.m_txtCurrentScore.Text);
+		LeaveByTheExit(Game);
+	}
 }
