@@ -210,4 +210,62 @@ public class MiniGameTests
 		Assert.Equal("Score: 0m", Runner.m_txtCurrentScore.Text);
 		LeaveByTheExit(Game);
 	}
+
+	static int ScoreOf(SpriteText Text)
+	{
+		return int.Parse(Text.Text.Substring(Text.Text.IndexOf(' ') + 1).TrimEnd('m'));
+	}
+
+	[Fact]
+	public void DoodleSteersOntoPlatformsClimbsFallsAndKeepsTheBestOfTheSession()
+	{
+		GameHarness Game = StartMiniGame(1);
+		DoodleMosGameManager Doodle = Live<DoodleMosGameManager>();
+		// The player steers under the next platform up (the lowest one not well below Mos) and lands on it.
+		string Held = null;
+		float LastX = 0f;
+		for (int Frame = 0; Frame < 3000 && ScoreOf(Doodle.m_txtCurrentScore) < 60; Frame++)
+		{
+			Vector3 Mos = Doodle.m_sprDoodleMos.transform.localPosition;
+			float TargetY = float.MaxValue;
+			float Dx = 0f;
+			foreach (GameObject Go in EngineHost.AllGameObjects)
+			{
+				Vector3 At = Go.transform.localPosition;
+				if (Go.name == "m_pfbPlatform(Clone)" && At.y > Mos.y - 20f && At.y < TargetY)
+				{
+					TargetY = At.y;
+					Dx = Wrap(At.x + 8f - Mos.x);
+				}
+			}
+			float Speed = Wrap(Mos.x - LastX) - Mathf.Clamp(Dx * 0.1f, -8f, 8f);
+			LastX = Mos.x;
+			string Key = Speed > 0.3f ? "LeftArrow" : Speed < -0.3f ? "RightArrow" : null;
+			if (Key != Held)
+			{
+				Game.Run(Held == null ? "frames 0" : "release " + Held, Key == null ? "frames 0" : "hold " + Key);
+				Held = Key;
+			}
+			Game.Run("frames 1");
+		}
+		int Score = ScoreOf(Doodle.m_txtCurrentScore);
+		Assert.True(Score >= 60, Doodle.m_txtCurrentScore.Text);
+
+		// Running left at full speed, Mos soon misses a platform and falls out of the screen; the run's score becomes the best.
+		Game.Run(Held == null ? "frames 0" : "release " + Held, "hold LeftArrow");
+		string Before = Doodle.m_txtHighScore.Text;
+		for (int Frame = 0; Frame < 3000 && Doodle.m_txtHighScore.Text == Before; Frame++)
+		{
+			Score = ScoreOf(Doodle.m_txtCurrentScore);
+			Game.Run("frames 1");
+		}
+		Assert.Equal("High: " + Score, Doodle.m_txtHighScore.Text);
+		Assert.Equal("Score: 0", Doodle.m_txtCurrentScore.Text);
+		LeaveByTheExit(Game);
+	}
+
+	static float Wrap(float Dx)
+	{
+		return (Dx % 512f + 768f) % 512f - 256f;
+	}
 }
