@@ -103,7 +103,7 @@ public class MiniGameTests
 		Assert.False(Snake.m_txtInfo.gameObject.activeInHierarchy);
 
 		// The player turns toward the food the short way round the wrapping board, never straight back.
-		while (Snake.m_txtCurrentScore.Text == "Score: 0")
+		for (int Step = 0; Step < 100 && Snake.m_txtCurrentScore.Text == "Score: 0"; Step++)
 		{
 			SnakePosition Head = SnakeHead(Renderer);
 			SnakePosition Neck = Renderer.m_CurrentSnake[Renderer.m_CurrentSnake.Count - 2];
@@ -267,5 +267,123 @@ public class MiniGameTests
 	static float Wrap(float Dx)
 	{
 		return (Dx % 512f + 768f) % 512f - 256f;
+	}
+
+	[Fact]
+	public void SnakeIgnoresATurnStraightBackWrapsAcrossTheEdgeAndGrowsWhenItEats()
+	{
+		GameHarness Game = StartMiniGame(2);
+		SnakeRenderer Renderer = Live<SnakeMosGameManager>().m_SnakeRenderer;
+		Game.Run("frames 150");
+		// The food goes two cells past the right edge, on the row the snake runs along (head at 7,5).
+		FoodPosition Food = Renderer.m_CurrentFoodList[0];
+		Food.m_X = 0;
+		Food.m_Y = 5;
+
+		SnakeStep(Game, Renderer, "LeftArrow");
+		Assert.Equal(8, SnakeHead(Renderer).m_X);
+		SnakeStep(Game, Renderer, "RightArrow");
+		SnakeStep(Game, Renderer, "RightArrow");
+		Game.Run("frames 1");
+
+		// The head keeps counting past the edge (10 is column 0); eating there keeps the tail, so the snake is one longer.
+		Assert.Equal(10, SnakeHead(Renderer).m_X);
+		Assert.Equal(6, Renderer.m_CurrentSnake.Count);
+		Assert.Equal(5, Renderer.m_CurrentSnake[0].m_X);
+		Assert.Equal("Score: 6", Live<SnakeMosGameManager>().m_txtCurrentScore.Text);
+		Assert.NotSame(Food, Renderer.m_CurrentFoodList[0]);
+		SnakeStep(Game, Renderer, "RightArrow");
+		Assert.Equal(6, Renderer.m_CurrentSnake[0].m_X);
+	}
+
+	static readonly eBoulderObjectType[] BOULDER_CELLS = { eBoulderObjectType.Space, eBoulderObjectType.Dirt, eBoulderObjectType.SteelWall,
+		eBoulderObjectType.Boulder, eBoulderObjectType.Diamond, eBoulderObjectType.Mos, eBoulderObjectType.PreExit };
+
+	// A map from rows of cells: '#' steel, '.' dirt, ' ' space, 'O' boulder, '*' diamond, 'M' Mos, 'E' exit (closed, as the game loads one).
+	static BoulderMap BoulderLevel(params string[] Rows)
+	{
+		BoulderMap Map = new BoulderMap { m_Width = Rows[0].Length, m_Height = Rows.Length, m_Timer = 100f };
+		Map.m_MapData = new BoulderMapObject[Map.m_Width * Map.m_Height];
+		for (int i = 0; i < Map.m_MapData.Length; i++)
+		{
+			eBoulderObjectType Type = BOULDER_CELLS[" .#O*ME".IndexOf(Rows[i / Map.m_Width][i % Map.m_Width])];
+			Map.m_MapData[i] = new BoulderMapObject { m_Type = Type };
+			Map.m_MapData[i].SetObjectParams();
+			Map.m_DiamondsNeeded += Type == eBoulderObjectType.Diamond ? 1 : 0;
+		}
+		return Map;
+	}
+
+	static bool BoulderTick(BoulderMap Map, eTileDir Dir = eTileDir.none)
+	{
+		float X = 0f, Y = 0f;
+		return Map.Update(Dir, ref X, ref Y);
+	}
+
+	[Fact]
+	public void ABoulderFallsOneCellATickCrushesMosAndTheLevelAsksForARestart()
+	{
+		BoulderMap Map = BoulderLevel("#####", "# O #", "#   #", "# M #", "#####");
+		BoulderTick(Map);
+		BoulderTick(Map);
+		Assert.Equal(eBoulderObjectType.BoulderFalling, Map.m_MapData[7].m_Type);
+		BoulderTick(Map);
+		Assert.Equal(eBoulderObjectType.BoulderFalling, Map.m_MapData[12].m_Type);
+		Assert.Equal(eBoulderObjectType.Space, Map.m_MapData[7].m_Type);
+
+		// Landing on Mos blows up the 3x3 round it; the steel border stands, and the blast clears to space over five ticks.
+		BoulderTick(Map);
+		Assert.Equal(eBoulderObjectType.ExplodeToSpace0, Map.m_MapData[17].m_Type);
+		Assert.Equal(eBoulderObjectType.ExplodeToSpace0, Map.m_MapData[12].m_Type);
+		Assert.Equal(eBoulderObjectType.SteelWall, Map.m_MapData[22].m_Type);
+		for (int i = 0; i < 5; i++)
+		{
+			BoulderTick(Map);
+		}
+		Assert.Equal(eBoulderObjectType.Space, Map.m_MapData[17].m_Type);
+		bool bRestart = false;
+		for (int Tick = 0; Tick < 30 && !bRestart; Tick++)
+		{
+			bRestart = BoulderTick(Map);
+		}
+		Assert.True(bRestart);
+	}
+
+	[Fact]
+	public void DiamondsAreCountedAndTheExitOpensOnlyOnceAllAreCollected()
+	{
+		BoulderMap Map = BoulderLevel("#######", "#M*.*E#", "#######");
+		BoulderTick(Map);
+		BoulderTick(Map, eTileDir.right);
+		Assert.Equal(1, Map.m_DiamondsCollected);
+		BoulderTick(Map, eTileDir.right);
+		BoulderTick(Map);
+		Assert.Equal(eBoulderObjectType.PreExit, Map.m_MapData[12].m_Type);
+		BoulderTick(Map, eTileDir.right);
+		Assert.Equal(2, Map.m_DiamondsCollected);
+		Assert.Equal(eBoulderObjectType.Exit, Map.m_MapData[12].m_Type);
+		BoulderTick(Map, eTileDir.right);
+		Assert.True(Map.m_bWon);
+		Assert.Equal(eBoulderObjectType.Mos, Map.m_MapData[12].m_Type);
+	}
+
+	[Fact]
+	public void ACrateInTheWayCutsTheRunnersSpeedOnceAndItEasesBack()
+	{
+		GameHarness Game = StartMiniGame(4);
+		RunnerMosGameManager Runner = Live<RunnerMosGameManager>();
+		Game.Run("frames 5");
+		Assert.Equal(550f, Runner.m_GameSpeed, 1);
+		// A crate on the platform just ahead of Mos (at x -170, feet at y 100).
+		RunnerObstacle Crate = new RunnerObstacle { m_sprObstacle = new GameObject("Crate"), m_X = -160f, m_Y = 85f, m_Width = 30f };
+		((List<RunnerObstacle>)Private(Runner, "m_Crates")).Add(Crate);
+		Game.Run("frames 1");
+		Assert.True(Crate.m_bHit);
+		Assert.Equal(550f * 0.6f + (550f - 550f * 0.6f) * 0.02f, Runner.m_GameSpeed, 1);
+
+		// It tumbles away and is not hit again; the speed eases back by 2% of the gap a frame.
+		Game.Run("frames 30");
+		Assert.True(Crate.m_Y > 100f);
+		Assert.Equal(550f - 220f * Mathf.Pow(0.98f, 31f), Runner.m_GameSpeed, 1);
 	}
 }
