@@ -148,7 +148,7 @@ public class GameServer
 				{
 					ContentType = "application/octet-stream";
 				}
-				Console.WriteLine(pRequestLine[0] + " " + pRequestLine[1] + (ContentLength > 0 ? " [" + ContentLength + " bytes]" : "") + " -> " + Log);
+				Console.WriteLine(pRequestLine[0] + " " + FileName + (Query.Length > 0 ? "?" + Query : "") + (ContentLength > 0 ? " [" + ContentLength + " bytes]" : "") + " -> " + Log);
 
 				string Header = "HTTP/1.1 " + Status + (Status == 200 ? " OK" : " Not Found") + "\r\nContent-Type: " + ContentType +
 				                "\r\nContent-Length: " + pReply.Length + "\r\nConnection: close\r\n\r\n";
