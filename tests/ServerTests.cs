@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -24,6 +25,14 @@ public class ServerTests
 			lock (m_Text)
 			{
 				m_Text.Append(c);
+			}
+		}
+
+		public override string ToString()
+		{
+			lock (m_Text)
+			{
+				return m_Text.ToString();
 			}
 		}
 
@@ -59,6 +68,7 @@ public class ServerTests
 	static GameHarness BuyAndStartAgain(string PlayerId)
 	{
 		Environment.SetEnvironmentVariable("GAME_PLAYER_ID", PlayerId);
+		Environment.SetEnvironmentVariable("GAME_PLAYER_NAME", PlayerId);
 		GameHarness Shop = new GameHarness().StartToMainMenu();
 		IAPManager.TestAnswerPaid = true;
 		Shop.Run("call AreaSelectMenuManager.OnStartButtonPressed", "alert OK", "frames 120",
@@ -82,18 +92,130 @@ public class ServerTests
 		Assert.True(Done(), "not " + What);
 	}
 
+	// From the main menu into stage 1-1.
+	static void EnterFirstStage(GameHarness Game)
+	{
+		Game.Run("call AreaSelectMenuManager.OnStartButtonPressed", "frames 120", "call StageSelectMenuManager.OnStageButtonPressed 0 0 false", "frames 300");
+	}
+
+	// Runs right and jumps through the stage until the panel comes in.
+	static void RunToStageEnd(GameHarness Game, string Panel = "StageComplete")
+	{
+		int From = Game.m_Output.Count;
+		Func<bool> Done = () => Game.m_Output.FindIndex(From, Line => Line == "panel in: " + Panel) >= 0;
+		Game.Run("hold RightArrow");
+		for (int i = 0; i < 40 && !Done(); i++)
+		{
+			Game.Run("frames 30", "hold Space", "frames 12", "release Space");
+		}
+		Game.Run("release RightArrow");
+		Assert.True(Done(), "no panel " + Panel);
+	}
+
+	// Ann has put up her run of stage 1-1; Bob, who has finished that stage before, goes back into it.
+	static GameHarness EnterStageAfterAnothersRun(string Ann, string Bob)
+	{
+		GameHarness First = BuyAndStartAgain(Ann);
+		EnterFirstStage(First);
+		RunToStageEnd(First);
+		RunUntil(First, () => m_ServerLog.Holds("POST cmd_rbt.php?ne=" + Ne(Ann)), "uploaded");
+
+		GameHarness Game = BuyAndStartAgain(Bob);
+		EnterFirstStage(Game);
+		RunToStageEnd(Game);
+		Game.Run("call StageCompleteMenuManager.OnMenuButtonPressed", "frames 200", "call StageSelectMenuManager.OnStageButtonPressed 0 0 false", "frames 200");
+		return Game;
+	}
+
+	static string Ne(string PlayerId)
+	{
+		return WWW.EscapeURL(Convert.ToBase64String(Encoding.UTF8.GetBytes(PlayerId)));
+	}
+
+	// The ghost carrying this name tag, where it is drawn now.
+	static Vector3 GhostPosition(string Name)
+	{
+		foreach (GameObject Tag in EngineHost.AllGameObjects)
+		{
+			SpriteText Text = Tag.GetComponent(typeof(SpriteText)) as SpriteText;
+			if (Text != null && Text.Text == Name && Tag.activeInHierarchy)
+			{
+				return Tag.transform.parent.position;
+			}
+		}
+		throw new Exception("no ghost " + Name);
+	}
+
 	[Fact]
 	public void AfterThePurchaseTheNextStartSignsInAndRegisters()
 	{
 		GameHarness Game = BuyAndStartAgain("player-signin");
 
-		Assert.True(Game.Printed("play games: sign-in as Player (player-signin)"));
-		Assert.Contains(Game.m_Output, Line => Line.StartsWith("request: GET ") && Line.Contains("cmd_rp.php?ne=" + WWW.EscapeURL(Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("player-signin")))));
+		Assert.True(Game.Printed("play games: sign-in as player-signin (player-signin)"));
+		Assert.Contains(Game.m_Output, Line => Line.StartsWith("request: GET ") && Line.Contains("cmd_rp.php?ne=" + Ne("player-signin") + "&de="));
 		Assert.Equal("player-signin", PlayerPrefs.GetString("PlayerId"));
 		Game.AssertNoException();
 
 		// Once signed in, later starts sign in silently.
 		GameHarness Later = new GameHarness(Game.m_DataFolder).StartToMainMenu();
-		RunUntil(Later, () => Later.Printed("play games: silent sign-in as Player (player-signin)"), "signed in");
+		RunUntil(Later, () => Later.Printed("play games: silent sign-in as player-signin (player-signin)"), "signed in");
+	}
+
+	[Fact]
+	public void ANewBestTimeGoesUpWithItsGhost()
+	{
+		GameHarness Game = BuyAndStartAgain("player-upload");
+		EnterFirstStage(Game);
+		RunToStageEnd(Game);
+
+		long GhostSize = new FileInfo(Path.Combine(Game.m_DataFolder, "GhostReplay000.bytes")).Length;
+		string Upload = "POST cmd_rbt.php?ne=" + Ne("player-upload") + "&stage=0&besttime=" + SaveManager.instance.GetStageFastestTime(0, 0) +
+		                "&filesize=" + GhostSize + " [" + GhostSize + " bytes] -> TRUE#";
+		RunUntil(Game, () => m_ServerLog.Holds(Upload), "uploaded");
+		Game.AssertNoException();
+	}
+
+	[Fact]
+	public void TheStageScoreAndNewAchievementsGoToPlayGamesOnce()
+	{
+		GameHarness Game = BuyAndStartAgain("player-scores");
+		EnterFirstStage(Game);
+		RunToStageEnd(Game);
+
+		string Score = "play games: submit score " + (long)(SaveManager.instance.GetStageFastestTime(0, 0) * 1000f) + " to YOUR_LEADERBOARD_ID_0_0";
+		string Achievement = "play games: unlock achievement YOUR_ACHIEVEMENT_ID_100";
+		RunUntil(Game, () => Game.Printed(Score) && Game.Printed(Achievement), "submitted");
+		Game.Run("frames 10");
+
+		// The save remembers what Play Games took.
+		GameHarness Later = new GameHarness(Game.m_DataFolder).StartToMainMenu();
+		Later.Run("frames 300");
+		Assert.DoesNotContain(Later.m_Output, Line => Line.StartsWith("play games: submit") || Line.StartsWith("play games: unlock"));
+	}
+
+	[Fact]
+	public void AnotherPlayersGhostComesDownIntoTheStageAndReplays()
+	{
+		GameHarness Game = EnterStageAfterAnothersRun("Ann-ghost", "Bob-ghost");
+
+		Assert.Contains(Game.m_Output, Line => Line.StartsWith("request: GET ") && Line.Contains("cmd_ggd.php?ne=" + Ne("Bob-ghost") + "&stage=0&ov=2&gtm=7"));
+		RunUntil(Game, () => Game.Screen().Contains("text 0: Ann-ghost"), "ghost in the stage");
+		Vector3 Before = GhostPosition("Ann-ghost");
+		Game.Run("hold RightArrow", "frames 60", "release RightArrow");
+		Assert.NotEqual(Before, GhostPosition("Ann-ghost"));
+		Game.AssertNoException();
+	}
+
+	[Fact]
+	public void TheLeaderboardAfterTheStageRanksTheGhostsRunsWithThePlayers()
+	{
+		GameHarness Game = EnterStageAfterAnothersRun("Ann-board", "Bob-board");
+		RunUntil(Game, () => Game.Screen().Contains("text 0: Ann-board"), "ghost in the stage");
+
+		RunToStageEnd(Game, "Leaderboard");
+		List<string> Screen = Game.Screen();
+		Assert.Contains("text m_txtName: Ann-board", Screen);
+		Assert.Contains("text m_txtName: Bob-board", Screen);
+		Game.AssertNoException();
 	}
 }
