@@ -127,6 +127,17 @@ public class ServerTests
 		return Game;
 	}
 
+	// Options, Ghosts: each kind named is switched over, then back to the main menu (which saves).
+	static void SwitchGhostOptions(GameHarness Game, params string[] Kinds)
+	{
+		Game.Run("call AreaSelectMenuManager.OnOptionsButtonPressed", "frames 60", "call OptionsManager.OnGhostsButtonPressed", "frames 10");
+		foreach (string Kind in Kinds)
+		{
+			Game.Run("call GhostsDialogManager.On" + Kind + "GhostsButtonPressed");
+		}
+		Game.Run("call GhostsDialogManager.OnBackButtonPressed", "frames 10", "call OptionsManager.OnBackButtonPressed", "frames 60");
+	}
+
 	static string Ne(string PlayerId)
 	{
 		return WWW.EscapeURL(Convert.ToBase64String(Encoding.UTF8.GetBytes(PlayerId)));
@@ -217,5 +228,24 @@ public class ServerTests
 		Assert.Contains("text m_txtName: Ann-board", Screen);
 		Assert.Contains("text m_txtName: Bob-board", Screen);
 		Game.AssertNoException();
+	}
+
+	[Fact]
+	public void TheGhostOptionsChooseWhichGhostsAreAskedFor()
+	{
+		GameHarness Game = BuyAndStartAgain("player-masks");
+		SwitchGhostOptions(Game, "Friends", "Peers");
+		EnterFirstStage(Game);
+		RunToStageEnd(Game);
+		Game.Run("call StageCompleteMenuManager.OnMenuButtonPressed", "frames 200", "call StageSelectMenuManager.OnStageButtonPressed 0 0 false", "frames 200");
+		Assert.Contains(Game.m_Output, Line => Line.StartsWith("request: GET ") && Line.Contains("cmd_ggd.php?ne=" + Ne("player-masks") + "&stage=0&ov=2&gtm=2"));
+
+		// With best times off too, no ghosts are asked for.
+		GameHarness Later = new GameHarness(Game.m_DataFolder).StartToMainMenu();
+		SwitchGhostOptions(Later, "BestTime");
+		EnterFirstStage(Later);
+		Assert.True(Later.Printed("sound: LevelStart"));
+		Assert.DoesNotContain(Later.m_Output, Line => Line.Contains("cmd_ggd.php"));
+		Later.AssertNoException();
 	}
 }
