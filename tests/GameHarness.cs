@@ -21,6 +21,11 @@ public class GameHarness
 	{
 		m_DataFolder = DataFolder ?? Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", m_DataFolder);
+		// A stage the last run left open ends with it: ~Game would kill its map later, with that run's objects gone.
+		if (GameManager.m_Instance != null && typeof(GameManager).GetField("m_CurrentGame", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GameManager.m_Instance) is Game Last)
+		{
+			GC.SuppressFinalize(Last);
+		}
 		ForgetStatics(typeof(GameManager).Assembly, typeof(IAPManager).Assembly);
 		EngineHost.Reset();
 		EngineHost.Log = m_Output.Add;

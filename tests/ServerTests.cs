@@ -138,6 +138,18 @@ public class ServerTests
 		Game.Run("call GhostsDialogManager.OnBackButtonPressed", "frames 10", "call OptionsManager.OnBackButtonPressed", "frames 60");
 	}
 
+	// Frames run, the cairn updated each one as its stage does, until its count shows.
+	static string CairnCount(GameHarness Game, Cairn Stone, GameObject Root)
+	{
+		SpriteText Count = Root.GetComponentsInChildren<SpriteText>()[0];
+		RunUntil(Game, () =>
+		{
+			Stone.Update(null, true);
+			return Count.Text != "";
+		}, "counted");
+		return Count.Text;
+	}
+
 	static string Ne(string PlayerId)
 	{
 		return WWW.EscapeURL(Convert.ToBase64String(Encoding.UTF8.GetBytes(PlayerId)));
@@ -247,5 +259,43 @@ public class ServerTests
 		Assert.True(Later.Printed("sound: LevelStart"));
 		Assert.DoesNotContain(Later.m_Output, Line => Line.Contains("cmd_ggd.php"));
 		Later.AssertNoException();
+	}
+
+	[Fact]
+	public void ACairnShowsHowManyHaveUsedItAndCountsThePlayerOnce()
+	{
+		GameHarness Game = BuyAndStartAgain("player-cairn");
+		LevelComponentObject Info = new LevelComponentObject();
+		Info.m_Name = "Cairn";
+		Info.m_Attributes["area"] = "2";
+		GameObject Root = new GameObject("Objects");
+		Cairn Stone = new Cairn();
+		Stone.Create(Root, Info);
+		int Before = int.Parse(CairnCount(Game, Stone, Root));
+
+		Assert.True(Stone.IncrementCairnCount());
+		RunUntil(Game, () => m_ServerLog.Holds("GET cmd_icd.php?area=2 -> TRUE#"), "counted up");
+
+		// On a later visit the count comes from the server; the same player is not counted again.
+		GameObject Later = new GameObject("Objects");
+		Cairn Again = new Cairn();
+		Again.Create(Later, Info);
+		Assert.Equal((Before + 1).ToString(), CairnCount(Game, Again, Later));
+		Assert.False(Again.IncrementCairnCount());
+		Game.AssertNoException();
+	}
+
+	[Fact]
+	public void WithoutThePurchaseNothingIsSent()
+	{
+		Environment.SetEnvironmentVariable("GAME_PLAYER_ID", "player-unpaid");
+		GameHarness Game = new GameHarness().StartToMainMenu();
+		Game.Run("call AreaSelectMenuManager.OnStartButtonPressed", "alert OK", "frames 120", "call StageSelectMenuManager.OnStageButtonPressed 0 0 false", "frames 300");
+		RunToStageEnd(Game);
+		Game.Run("call StageCompleteMenuManager.OnMenuButtonPressed", "frames 200", "call StageSelectMenuManager.OnStageButtonPressed 0 0 false", "frames 300");
+
+		Assert.True(File.Exists(Path.Combine(Game.m_DataFolder, "GhostReplay000.bytes")));
+		Assert.DoesNotContain(Game.m_Output, Line => Line.StartsWith("request:") || Line.StartsWith("play games:"));
+		Assert.False(PlayerPrefs.HasKey("PlayerId"));
 	}
 }
