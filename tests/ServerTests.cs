@@ -38,10 +38,7 @@ public class ServerTests
 
 		public bool Holds(string Fragment)
 		{
-			lock (m_Text)
-			{
-				return m_Text.ToString().Contains(Fragment);
-			}
+			return ToString().Contains(Fragment);
 		}
 	}
 
