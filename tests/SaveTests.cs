@@ -1,0 +1,66 @@
+using InControl;
+using UnityEngine;
+using Xunit;
+
+// The save file (SaveManager through JSON) and the paid unlock it keeps.
+public class SaveTests
+{
+	// The controller arrays hold left, right, up, down, jump, pause.
+	const int JUMP = 4;
+
+	[Fact]
+	public void WhatTheSaveHoldsComesBackOnTheNextStart()
+	{
+		GameHarness First = new GameHarness();
+		SaveManager Save = SaveManager.instance;
+		Save.SetStageInfo(0, 2, 12.3f, new GhostData(), true, false, true, true);
+		Save.m_Stat_NumJumps = 42;
+		Save.m_Stat_DistanceTravelled = 1234.56f;
+		Save.SetOpenedWearableItem(eWearableItemType.Hats, 5);
+		Save.SetControllerConfig(eControllerConfig.Keyboard);
+		Save.m_ControllerConfigKey[JUMP] = KeyCode.Z;
+		Save.m_ControllerConfigPad[JUMP] = InputControlType.Action2;
+		Save.SaveData();
+
+		new GameHarness(First.m_DataFolder);
+		Save = SaveManager.instance;
+		bool bFastestTime = false, bAllCoins = true, bSkull = false, bCompleted = false;
+		Assert.True(Save.GetStageBadges(0, 2, ref bFastestTime, ref bAllCoins, ref bSkull, ref bCompleted));
+		Assert.True(bFastestTime && !bAllCoins && bSkull && bCompleted);
+		Assert.Equal(12.3f, Save.GetStageFastestTime(0, 2));
+		Assert.Equal(42, Save.m_Stat_NumJumps);
+		Assert.Equal(1234.56f, Save.m_Stat_DistanceTravelled);
+		Assert.True(Save.HasOpenedWearableItem(eWearableItemType.Hats, 5));
+		Assert.False(Save.HasOpenedWearableItem(eWearableItemType.Masks, 5));
+		Assert.Equal(eControllerConfig.Keyboard, Save.GetControllerConfig());
+		Assert.Equal(KeyCode.Z, Save.m_ControllerConfigKey[JUMP]);
+		Assert.Equal(InputControlType.Action2, Save.m_ControllerConfigPad[JUMP]);
+	}
+
+	// The locked area's stage button offers the unlock; its OK goes to the store.
+	static void BuyTheUnlock(GameHarness Game)
+	{
+		Game.Run("call StageSelectMenuManager.OnStageButtonPressed 1 0 false", "alert OK", "frames 5");
+	}
+
+	[Fact]
+	public void OnlyAPaidAnswerUnlocksTheFullGame()
+	{
+		GameHarness Game = new GameHarness().StartToMainMenu();
+		// Start answers the free-version notice, then the stage map scrolls to the second area.
+		Game.Run("call AreaSelectMenuManager.OnStartButtonPressed", "frames 5", "alert OK", "frames 120", "call StageSelectMenuManager.OnAreaButtonPressed 1", "frames 120");
+
+		BuyTheUnlock(Game);
+		Assert.True(Game.Printed("store: purchase debuglogging -> not paid"));
+		Assert.False(SaveManager.instance.GetDebugLogging());
+
+		IAPManager.TestAnswerPaid = true;
+		BuyTheUnlock(Game);
+		Assert.True(SaveManager.instance.GetDebugLogging());
+		Game.AssertNoException();
+
+		// Kept in the save for the next start.
+		new GameHarness(Game.m_DataFolder);
+		Assert.True(SaveManager.instance.GetDebugLogging());
+	}
+}
