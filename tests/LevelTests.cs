@@ -1,0 +1,82 @@
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// The level format (tests/Data/LevelRules.tmx, 10x10 tiles, loaded through the game's cache as a stage is):
+// what it parses into, the collision queries, and the collectable bins.
+public class LevelTests
+{
+	// A path from Maps/ to the test data, as Resources.Load reads it.
+	const string LEVEL = "../../../tests/Data/LevelRules";
+
+	[Fact]
+	public void ALevelFileParsesIntoTheObjectsTheMapReads()
+	{
+		new GameHarness();
+		LevelComponent Level = LevelComponentCache.Get(LEVEL);
+
+		Assert.Same(Level, LevelComponentCache.Get(LEVEL));
+		Assert.Equal(new Vector2(400, 400), Level.GetSize());
+		Assert.Equal(25f, Level.m_TargetTime);
+		Assert.Equal(new[] { "Objects", "Collectables" }, Level.m_ObjectGroups.ConvertAll(Group => Group.m_Name));
+
+		List<LevelComponentObject> Objects = Level.m_ObjectGroups[0].m_ObjectList;
+		Assert.Equal("Player", Objects[0].m_Name);
+		Assert.Equal("Player", Objects[0].m_Type);
+		Assert.Equal(new[] { 100, 100, 20, 20 }, new[] { Objects[0].m_X, Objects[0].m_Y, Objects[0].m_Width, Objects[0].m_Height });
+		Assert.Equal("true", Objects[1].GetAttributeString("active", "null"));
+		// An object with no type, its property looked up in any case, its polyline kept as an attribute.
+		Assert.Equal("null", Objects[2].m_Type);
+		Assert.Equal("loop", Objects[2].GetAttributeString("mode", "null"));
+		Assert.Equal("0,0 40,0 40,20", Objects[2].GetAttributeString("polyline", "null"));
+	}
+
+	[Fact]
+	public void CollisionQueriesAnswerFromTheLayersAndEmptyOutsideTheMap()
+	{
+		new GameHarness();
+		LevelComponent Level = LevelComponentCache.Get(LEVEL);
+
+		// Map units are 40 a tile, y down: the floor is tile row 9.
+		Assert.Equal(3, Level.GetTile(5, 9 * 40 + 5, eCollisionLayer.Foreground));
+		Assert.Equal(0, Level.GetTile(5, 8 * 40 + 35, eCollisionLayer.Foreground));
+		Assert.Equal(0, Level.GetTile(-5, 9 * 40 + 5, eCollisionLayer.Foreground));
+		Assert.Equal(0, Level.GetTile(400, 9 * 40 + 5, eCollisionLayer.Foreground));
+		short[] Row = new short[3];
+		Level.GetTiles(8, 9, eCollisionLayer.Foreground, ref Row, 3);
+		Assert.Equal(new short[] { 3, 3, 0 }, Row);
+
+		// Bit 0 is empty; a tile sets its layer's bit; a damage tile shows on the foreground too; a
+		// render-only layer collides with nothing.
+		Assert.Equal(1u, Level.GetPoint(100, 100, eCollisionLayer.Foreground));
+		Assert.Equal(1u, Level.GetPoint(100, -1, eCollisionLayer.Foreground));
+		Assert.Equal(1u << 1, Level.GetPoint(100, 9 * 40, eCollisionLayer.Foreground));
+		Assert.Equal(1u << 2, Level.GetPoint(1 * 40, 5 * 40, eCollisionLayer.Water));
+		Assert.Equal(1u | 1u << 4, Level.GetPoint(6 * 40, 5 * 40, eCollisionLayer.Foreground));
+		Assert.Equal(1u, Level.GetPoint(2 * 40, 2 * 40, eCollisionLayer.Foreground));
+	}
+
+	[Fact]
+	public void EveryCollectableIsFoundInTheBinTheMapSearchesAtItsPlace()
+	{
+		GameHarness Game = new GameHarness().StartToMainMenu();
+		Game.Run("call StageSelectMenuManager.OnStageButtonPressed 0 0 false");
+		PlayerPrefs.SetString("LastLevelName", LEVEL);
+		Game.Run("frames 60");
+		Game.AssertNoException();
+		Game Running = (Game)typeof(GameManager).GetField("m_CurrentGame", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameManager.m_Instance);
+		Map Stage = Running.GetMap();
+
+		// Five coins in four bins of 8x8 tiles, the two of the first bin apart in the file.
+		Assert.Equal(5, Stage.GetNumCoins());
+		foreach (LevelComponentObject Coin in LevelComponentCache.Get(LEVEL).m_ObjectGroups[1].m_ObjectList)
+		{
+			// The pickup point of a tile object (y at its bottom), in the half units the player passes.
+			int Found = 0;
+			Stage.ProcessCollectables(Coin.m_X + 10, Coin.m_Y - 10, 5, (Group, Index) => ++Found > 0);
+			Assert.Equal(1, Found);
+		}
+		Assert.Equal(5, Stage.GetNumCoinsCollected());
+	}
+}
