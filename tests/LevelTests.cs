@@ -1,12 +1,20 @@
+using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 // The level format (tests/Data/LevelRules.tmx, 10x10 tiles, loaded through the game's cache as a stage is):
 // what it parses into, the collision queries, and the collectable bins.
-public class LevelTests
+public class LevelTests : IDisposable
 {
+	Game m_Running;
+
+	// A game left running would be killed by its finalizer after the next test has reset the engine.
+	public void Dispose()
+	{
+		m_Running?.Kill();
+	}
+
 	// A path from Maps/ to the test data, as Resources.Load reads it.
 	const string LEVEL = "../../../tests/Data/LevelRules";
 
@@ -60,13 +68,8 @@ public class LevelTests
 	[Fact]
 	public void EveryCollectableIsFoundInTheBinTheMapSearchesAtItsPlace()
 	{
-		GameHarness Game = new GameHarness().StartToMainMenu();
-		Game.Run("call StageSelectMenuManager.OnStageButtonPressed 0 0 false");
-		PlayerPrefs.SetString("LastLevelName", LEVEL);
-		Game.Run("frames 60");
-		Game.AssertNoException();
-		Game Running = (Game)typeof(GameManager).GetField("m_CurrentGame", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameManager.m_Instance);
-		Map Stage = Running.GetMap();
+		m_Running = TriggerRuleTests.StartLevel(new GameHarness().StartToMainMenu(), LEVEL);
+		Map Stage = m_Running.GetMap();
 
 		// Five coins in four bins of 8x8 tiles, the two of the first bin apart in the file.
 		Assert.Equal(5, Stage.GetNumCoins());

@@ -1,24 +1,38 @@
+using System;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 // Rules of the warp, wind and sequence triggers, in a small level of their own (tests/Data/TriggerRules.tmx)
 // that the game loads the way it loads a stage.
-public class TriggerRuleTests
+public class TriggerRuleTests : IDisposable
 {
 	GameHarness m_Game;
+	Game m_Running;
 	Map m_Map;
 
-	// The stage button names its stage in LastLevelName; the test names its own level there before the fade
-	// loads it: a path from Maps/ to the test data, as Resources.Load reads it.
 	public TriggerRuleTests()
 	{
 		m_Game = new GameHarness().StartToMainMenu();
-		m_Game.Run("call StageSelectMenuManager.OnStageButtonPressed 0 0 false");
-		PlayerPrefs.SetString("LastLevelName", "../../../tests/Data/TriggerRules");
-		m_Game.Run("frames 60");
-		Game Running = (Game)typeof(GameManager).GetField("m_CurrentGame", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameManager.m_Instance);
-		m_Map = Running.GetMap();
+		m_Running = StartLevel(m_Game, "../../../tests/Data/TriggerRules");
+		m_Map = m_Running.GetMap();
+	}
+
+	// A game left running would be killed by its finalizer after the next test has reset the engine.
+	public void Dispose()
+	{
+		m_Running.Kill();
+	}
+
+	// The stage button names its stage in LastLevelName; a test names its own level there before the fade
+	// loads it (a path from Maps/ to the test data, as Resources.Load reads it), then takes the running game.
+	public static Game StartLevel(GameHarness Game, string Level)
+	{
+		Game.Run("call StageSelectMenuManager.OnStageButtonPressed 0 0 false");
+		PlayerPrefs.SetString("LastLevelName", Level);
+		Game.Run("frames 60");
+		Game.AssertNoException();
+		return (Game)typeof(GameManager).GetField("m_CurrentGame", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameManager.m_Instance);
 	}
 
 	[Fact]
