@@ -49,7 +49,22 @@ public class UIRadioBtn : AutoSpriteControlBase
 	public bool Value
 	{
 		get { return m_bValue; }
-		set { m_bValue = value; }
+		set
+		{
+			// One of a group (the radio buttons under the same parent) is on at a time.
+			if (value && transform.parent != null)
+			{
+				foreach (Transform sibling in transform.parent)
+				{
+					UIRadioBtn other = sibling.gameObject.GetComponent(typeof(UIRadioBtn)) as UIRadioBtn;
+					if (other != null)
+					{
+						other.m_bValue = false;
+					}
+				}
+			}
+			m_bValue = value;
+		}
 	}
 }
 

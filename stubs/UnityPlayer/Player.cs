@@ -93,6 +93,9 @@ namespace UnityPlayer
 						EngineHost.SetMouseButton(0, false);
 						RunFrames(1);
 						break;
+					case "drag":
+						Drag(words);
+						break;
 					case "call":
 						Call(words);
 						break;
@@ -112,6 +115,23 @@ namespace UnityPlayer
 				EngineHost.Print("bad command: " + command + " (" + e.Message + ")");
 			}
 			return !EngineHost.QuitRequested;
+		}
+
+		// "drag X1 Y1 X2 Y2 [N]": mouse button 0 down at X1,Y1, moved to X2,Y2 over N frames (10 if not given), then up.
+		private void Drag(string[] words)
+		{
+			float[] p = Array.ConvertAll(words[1..5], w => float.Parse(w, CultureInfo.InvariantCulture));
+			int frames = words.Length > 5 ? int.Parse(words[5]) : 10;
+			EngineHost.SetMousePosition(p[0], p[1]);
+			EngineHost.SetMouseButton(0, true);
+			RunFrames(1);
+			for (int i = 1; i <= frames; i++)
+			{
+				EngineHost.SetMousePosition(p[0] + (p[2] - p[0]) * i / frames, p[1] + (p[3] - p[1]) * i / frames);
+				RunFrames(1);
+			}
+			EngineHost.SetMouseButton(0, false);
+			RunFrames(1);
 		}
 
 		// "call Class.Method args": what a scene button wired to that handler does, on the live instance.
@@ -183,7 +203,7 @@ namespace UnityPlayer
 			return found;
 		}
 
-		// The screen as text: the panels brought in (active children of each UIPanelManager), then every active SpriteText.
+		// The screen as text: the panels brought in (active children of each UIPanelManager), then every active SpriteText and radio button that is on.
 		public void Dump()
 		{
 			foreach (GameObject go in EngineHost.AllGameObjects)
@@ -205,6 +225,11 @@ namespace UnityPlayer
 				if (text != null && go.activeInHierarchy && !string.IsNullOrEmpty(text.Text))
 				{
 					EngineHost.Print("text " + go.name + ": " + text.Text);
+				}
+				UIRadioBtn radio = go.GetComponent(typeof(UIRadioBtn)) as UIRadioBtn;
+				if (radio != null && go.activeInHierarchy && radio.Value)
+				{
+					EngineHost.Print("radio on: " + go.name);
 				}
 			}
 		}
