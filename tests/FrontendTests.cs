@@ -58,7 +58,7 @@ public class FrontendTests
 	}
 
 	// A save holding the first Stages stages of area 0, each with the given badges (fastest, all coins, skull, completed).
-	static string SaveWithStages(int Stages, bool bFastest, bool bCoins, bool bSkull)
+	public static string SaveWithStages(int Stages, bool bFastest, bool bCoins, bool bSkull)
 	{
 		GameHarness Earlier = new GameHarness();
 		for (int Stage = 0; Stage < Stages; Stage++)
@@ -95,5 +95,124 @@ public class FrontendTests
 		Assert.Equal(1, PlayerPrefs.GetInt("PrestigeMode"));
 		Assert.Equal("Area0_Stage0", PlayerPrefs.GetString("LastLevelName"));
 		Game.AssertNoException();
+	}
+}
+
+public class StageMapTests
+{
+	static GameHarness StageMap(string DataFolder = null)
+	{
+		GameHarness Game = new GameHarness(DataFolder).StartToMainMenu();
+		Game.Run("call AreaSelectMenuManager.OnStartButtonPressed", "alert OK", "frames 100");
+		return Game;
+	}
+
+	static StageButton Button(int Area, int Stage)
+	{
+		return StageSelectMenuManager.instance.m_StageButtons[Area].GetComponentsInChildren<StageButton>()[Stage];
+	}
+
+	[Fact]
+	public void AStageOfAreaOneStartsTheGame()
+	{
+		GameHarness Game = StageMap();
+		Game.Run("call StageSelectMenuManager.OnStageButtonPressed 0 1 false", "frames 120");
+		Assert.Equal("Area0_Stage1", PlayerPrefs.GetString("LastLevelName"));
+		Assert.Equal(0, PlayerPrefs.GetInt("PrestigeMode"));
+		Assert.Contains("text label: Pause", Game.Screen());
+		Game.AssertNoException();
+	}
+
+	[Fact]
+	public void ALaterAreaWhileUnpaidPromptsThePurchaseAndStaysLocked()
+	{
+		GameHarness Game = StageMap();
+		Game.Run("drag 800 320 200 320 200", "frames 60", "call StageSelectMenuManager.OnStageButtonPressed 1 0 false", "alert OK");
+		Assert.True(Game.Printed("store: purchase debuglogging -> not paid"));
+		Assert.False(SaveManager.instance.GetDebugLogging());
+		Assert.Contains("panel: StageSelect", Game.Screen());
+
+		Game.m_Output.Clear();
+		Game.Run("call StageSelectMenuManager.OnStageButtonPressed 1 0 false", "alert Cancel", "frames 60");
+		Assert.True(Game.m_Output.Exists(Line => Line.StartsWith("alert:")));
+		Assert.False(Game.Printed("store: purchase debuglogging -> not paid"));
+		Assert.Contains("panel: StageSelect", Game.Screen());
+		Game.AssertNoException();
+	}
+
+	[Fact]
+	public void DragAndFlickSwitchAreas()
+	{
+		GameHarness Game = StageMap();
+		// A slow drag of three quarters of an area to the left snaps to the next area.
+		Game.Run("drag 800 320 200 320 200", "frames 60");
+		Assert.Contains("radio on: m_AreaButtons1", Game.Screen());
+		// A short quick flick moves one area on.
+		Game.Run("drag 800 320 700 320 4", "frames 60");
+		Assert.Contains("radio on: m_AreaButtons2", Game.Screen());
+		// A short slow drag snaps back.
+		Game.Run("drag 500 320 460 320 40", "frames 60");
+		Assert.Contains("radio on: m_AreaButtons2", Game.Screen());
+		// A drag that starts off the stage band does nothing.
+		Game.Run("drag 800 620 100 620 4", "frames 60");
+		Assert.Contains("radio on: m_AreaButtons2", Game.Screen());
+		Game.AssertNoException();
+	}
+
+	[Fact]
+	public void PadFocusOnAnotherAreasStageSwitchesArea()
+	{
+		GameHarness Game = StageMap(FrontendTests.SaveWithStages(6, false, false, false));
+		Game.Run("pad DPadRight", "pad DPadRight", "frames 30");
+		Assert.Contains("radio on: m_AreaButtons0", Game.Screen());
+		Game.Run("pad DPadRight", "frames 60");
+		Assert.Contains("radio on: m_AreaButtons1", Game.Screen());
+		Game.Run("pad DPadLeft", "frames 60");
+		Assert.Contains("radio on: m_AreaButtons0", Game.Screen());
+		Game.AssertNoException();
+	}
+
+	[Fact]
+	public void BackReturnsToTheMainMenu()
+	{
+		GameHarness Game = StageMap();
+		Game.Run("call StageSelectMenuManager.OnBackButtonPressed", "frames 100");
+		Assert.True(Game.Printed("sound: GuiBackButton"));
+		Assert.Contains("panel: AreaSelect", Game.Screen());
+		Assert.DoesNotContain("panel: StageSelect", Game.Screen());
+	}
+
+	[Fact]
+	public void BadgesPadlocksAndGoldComeFromTheSave()
+	{
+		GameHarness Game = StageMap(FrontendTests.SaveWithStages(6, true, true, true));
+		List<string> Screen = Game.Screen();
+		Assert.Contains("text m_txtTotalBadges: Badges: 24", Screen);
+		Assert.Contains("text m_txtBadgesRequired: 34 badges unlock Area 4", Screen);
+		// Area 1 is all gold; area 2 is open by badges and completion; area 3 waits for area 2's stages.
+		Assert.True(StageSelectMenuManager.instance.m_StageButtonsGold[0].GetComponent<MeshRenderer>().enabled);
+		Assert.True(Button(0, 5).m_StageButtonGold.gameObject.activeSelf);
+		Assert.False(StageSelectMenuManager.instance.m_StagePadlocks[1].activeSelf);
+		Assert.True(StageSelectMenuManager.instance.m_StagePadlocks[2].activeSelf);
+		Assert.Equal(0, Button(0, 0).m_ToggleBadgeSkull.StateNum);
+	}
+
+	[Fact]
+	public void StagesAfterTheFirstUncompletedOneAreDisabled()
+	{
+		GameHarness Game = StageMap(FrontendTests.SaveWithStages(3, false, true, false));
+		Assert.Contains("text m_txtTotalBadges: Badges: 6", Game.Screen());
+		Assert.False(Button(0, 3).IsDisabled());
+		Assert.True(Button(0, 4).IsDisabled());
+		Assert.Equal(0, Button(0, 2).m_ToggleBadgeAllCoins.StateNum);
+		Assert.Equal(1, Button(0, 2).m_ToggleBadgeFastestTime.StateNum);
+		Assert.Equal(1, Button(0, 3).m_ToggleBadgeComplete.StateNum);
+		Assert.False(Button(0, 2).m_StageButtonGold.gameObject.activeSelf);
+		// Six badges are enough for area 2, but area 1 is not finished.
+		Assert.True(StageSelectMenuManager.instance.m_StagePadlocks[1].activeSelf);
+
+		// A disabled stage does nothing when pressed.
+		Game.Run("call StageSelectMenuManager.OnStageButtonPressed 0 4 true", "frames 60");
+		Assert.Contains("panel: StageSelect", Game.Screen());
 	}
 }

@@ -20,6 +20,9 @@ public class UIButton : AutoSpriteControlBase
 	public GameObject[] PadLRUD = new GameObject[4];
 	public bool PadIsBackButton;
 	public bool m_bPadDefaultFocus;
+	// The script and method the scene names for the moment pad focus lands on the button.
+	public MonoBehaviour scriptWithMethodToInvoke;
+	public string methodToInvokeOnFocus;
 
 	public void SetPadDefaultFocus(bool b)
 	{

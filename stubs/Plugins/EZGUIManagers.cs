@@ -85,6 +85,28 @@ public class UIManager : MonoBehaviour
 		m_Instance = this;
 	}
 
+	private static readonly InControl.InputControlType[] PAD_LRUD = { InControl.InputControlType.DPadLeft, InControl.InputControlType.DPadRight, InControl.InputControlType.DPadUp, InControl.InputControlType.DPadDown };
+
+	// The D-pad moves focus to the focused button's neighbour, which then runs its focus method.
+	void Update()
+	{
+		UIButton button = m_PadFocus as UIButton;
+		for (int i = 0; i < 4 && bPollPad && button != null; i++)
+		{
+			GameObject next = button.PadLRUD[i];
+			if (next != null && InControl.InputManager.ActiveDevice.GetControl(PAD_LRUD[i]).WasPressed)
+			{
+				SetPadFocus(next.GetComponent(typeof(IUIObject)) as IUIObject);
+				UIButton target = m_PadFocus as UIButton;
+				if (target != null && target.scriptWithMethodToInvoke != null)
+				{
+					target.scriptWithMethodToInvoke.GetType().GetMethod(target.methodToInvokeOnFocus, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).Invoke(target.scriptWithMethodToInvoke, null);
+				}
+				return;
+			}
+		}
+	}
+
 	public void SetPadFocus(IUIObject obj)
 	{
 		SetPadFocus(obj, 0);

@@ -206,8 +206,13 @@ namespace UnityPlayer
 				group.transform.localPosition = new Vector3(area * 400f, 0f, 0f);
 				for (int stage = 0; stage < PersistentGameData.NUM_STAGES_PER_AREA; stage++)
 				{
-					GameObject button = Obj("Stage" + stage, group, "MeshRenderer StageButton");
+					GameObject button = Obj("Stage" + stage, group, "MeshRenderer StageButton UIButton");
 					button.transform.localPosition = new Vector3((stage % 3) * 100f - 100f, (stage / 3) * -80f + 40f, 0f);
+					// The button tells its StageButton when pad focus lands on it.
+					StageButton stageButton = button.GetComponent<StageButton>();
+					stageButton.m_StageButton = button.GetComponent<UIButton>();
+					stageButton.m_StageButton.scriptWithMethodToInvoke = stageButton;
+					stageButton.m_StageButton.methodToInvokeOnFocus = "ButtonInFocus";
 				}
 				stageSelect.m_StageButtons[area] = group;
 				stageSelect.m_StageButtonsGold[area] = Obj("Gold", group, "MeshRenderer");
