@@ -216,3 +216,160 @@ public class StageMapTests
 		Assert.Contains("panel: StageSelect", Game.Screen());
 	}
 }
+
+public class OptionsTests
+{
+	static GameHarness Options(string DataFolder = null)
+	{
+		GameHarness Game = new GameHarness(DataFolder).StartToMainMenu();
+		Game.Run("call AreaSelectMenuManager.OnOptionsButtonPressed", "frames 100");
+		return Game;
+	}
+
+	[Fact]
+	public void BackSavesAndReturnsToTheMainMenu()
+	{
+		GameHarness Game = Options();
+		Game.Run("call OptionsManager.OnDPadToggleButtonPressed", "call OptionsManager.OnBackButtonPressed", "frames 100");
+		Assert.Contains("panel: AreaSelect", Game.Screen());
+
+		new GameHarness(Game.m_DataFolder).StartToMainMenu();
+		Assert.False(SaveManager.instance.GetDPadVisible());
+	}
+
+	[Fact]
+	public void ResetDataAsksThenClearsTheSave()
+	{
+		GameHarness Game = Options(FrontendTests.SaveWithStages(3, true, false, false));
+		Game.Run("call OptionsManager.OnResetDataButtonPressed", "frames 2");
+		Assert.Contains("panel: GenericDialog", Game.Screen());
+		Assert.Contains("text m_txtHeader: Reset Data", Game.Screen());
+		// No keeps the data.
+		Game.Run("call GenericDialogManager.OnButton2ButtonPressed", "frames 2");
+		Assert.DoesNotContain("panel: GenericDialog", Game.Screen());
+		Assert.Equal(6, SaveManager.instance.GetTotalBadges());
+
+		Game.Run("call OptionsManager.OnResetDataButtonPressed", "frames 2", "call GenericDialogManager.OnButton1ButtonPressed", "frames 2");
+		Assert.DoesNotContain("panel: GenericDialog", Game.Screen());
+		Assert.Equal(0, SaveManager.instance.GetTotalBadges());
+
+		new GameHarness(Game.m_DataFolder).StartToMainMenu();
+		Assert.Equal(0, SaveManager.instance.GetNumStagesCompleted());
+	}
+
+	[Fact]
+	public void CreditsShowUntilTheirButton()
+	{
+		GameHarness Game = Options();
+		Game.Run("call OptionsManager.OnCreditsButtonPressed", "frames 2");
+		Assert.Contains("text m_txtHeader: Credits", Game.Screen());
+		Game.Run("call GenericDialogManager.OnButton1ButtonPressed", "frames 2");
+		Assert.DoesNotContain("panel: GenericDialog", Game.Screen());
+		Assert.Contains("panel: Options", Game.Screen());
+	}
+
+	[Fact]
+	public void VolumeSlidersAreSaved()
+	{
+		GameHarness Game = Options();
+		Game.Run("call OptionsManager.OnVolumesButtonPressed", "frames 2");
+		Assert.Contains("panel: Volumes", Game.Screen());
+		Assert.Equal(SaveManager.instance.GetVolumeMusic(), VolumesDialogManager.instance.m_SliderVolumeMusic.Value);
+
+		// Dragging a slider sets its value, then runs its handler.
+		VolumesDialogManager.instance.m_SliderVolumeMusic.Value = 0.25f;
+		VolumesDialogManager.instance.m_SliderVolumeFX.Value = 0.5f;
+		Game.Run("call VolumesDialogManager.OnSliderVolumeMusic", "call VolumesDialogManager.OnSliderVolumeFX", "frames 2");
+		Assert.True(Game.Printed("sound: Jump"));
+		Game.Run("call VolumesDialogManager.OnButton1ButtonPressed", "frames 2");
+		Assert.DoesNotContain("panel: Volumes", Game.Screen());
+
+		new GameHarness(Game.m_DataFolder).StartToMainMenu();
+		Assert.Equal(0.25f, SaveManager.instance.GetVolumeMusic());
+		Assert.Equal(0.5f, SaveManager.instance.GetVolumeFX());
+	}
+
+	[Fact]
+	public void GhostTogglesFlipAndRelabel()
+	{
+		GameHarness Game = Options();
+		Game.Run("call OptionsManager.OnGhostsButtonPressed", "call GhostsDialogManager.OnRecentGhostsButtonPressed", "call GhostsDialogManager.OnFriendsGhostsButtonPressed",
+			"call GhostsDialogManager.OnBestTimeGhostsButtonPressed", "call GhostsDialogManager.OnPeersGhostsButtonPressed", "call GhostsDialogManager.OnPeersGhostsButtonPressed", "frames 2");
+		List<string> Screen = Game.Screen();
+		Assert.Contains("text m_RecentGhostsButtonText: Recent Ghosts: Off", Screen);
+		Assert.Contains("text m_BestTimeGhostsButtonText: Best Time Ghost: Off", Screen);
+		Assert.False(SaveManager.instance.FriendsGhostsOn);
+		Assert.True(SaveManager.instance.PeerGhostsOn);
+		Game.Run("call GhostsDialogManager.OnBackButtonPressed", "frames 2");
+		Assert.DoesNotContain("panel: Ghosts", Game.Screen());
+	}
+
+	[Fact]
+	public void ContactUsOpensMailAndPages()
+	{
+		GameHarness Game = Options();
+		Game.Run("call OptionsManager.OnContactUsButtonPressed", "call ContactUsDialogManager.OnReportAProblemButton", "call ContactUsDialogManager.OnWebsiteButtonPressed",
+			"call ContactUsDialogManager.OnTwitterButtonPressed", "call ContactUsDialogManager.OnFacebookButtonPressed", "frames 2");
+		Assert.Contains(Game.m_Output, Line => Line.StartsWith("mail composer:"));
+		Assert.Equal(3, Game.m_Output.FindAll(Line => Line.StartsWith("web view:")).Count);
+		Game.Run("call ContactUsDialogManager.OnBackButtonPressed", "frames 2");
+		Assert.DoesNotContain("panel: ContactUs", Game.Screen());
+	}
+
+	[Fact]
+	public void StatisticsShowTheSaveThenGoBack()
+	{
+		GameHarness Game = Options(FrontendTests.SaveWithStages(2, true, true, true));
+		Game.Run("call OptionsManager.OnStatsButtonPressed", "frames 100");
+		List<string> Screen = Game.Screen();
+		Assert.Contains("panel: Stats", Screen);
+		Assert.Contains("text m_txtValue: 2/30", Screen);
+		Assert.Contains("text m_txtValue: 8/120", Screen);
+		Game.Run("call StatsManager.OnBackButtonPressed", "frames 100");
+		Assert.Contains("panel: Options", Game.Screen());
+	}
+
+	[Fact]
+	public void ControllerConfigRebindsThePadAndRestoresDefaults()
+	{
+		GameHarness Game = Options();
+		Game.Run("call OptionsManager.OnControllerConfigButtonPressed", "frames 100", "call ControllerConfigManager.OnChangeButtonPressed", "frames 2");
+		foreach (string Button in new string[] { "Action2", "Action2", "Action3", "Action4", "LeftBumper", "RightBumper", "Action1" })
+		{
+			Game.Run("pad " + Button, "frames 2");
+		}
+		Assert.Contains("text m_txtPadValue: Button2", Game.Screen());
+		Assert.Contains("text m_txtPadValue: Button1", Game.Screen());
+		Assert.Equal(InControl.InputControlType.Action3, SaveManager.instance.m_ControllerConfigPad[1]);
+
+		Game.Run("call ControllerConfigManager.OnDefaultsButtonPressed", "frames 2");
+		Assert.Equal(InControl.InputControlType.DPadRight, SaveManager.instance.m_ControllerConfigPad[1]);
+		Game.Run("call ControllerConfigManager.OnBackButtonPressed", "frames 100");
+		Assert.Contains("panel: Options", Game.Screen());
+	}
+
+	[Fact]
+	public void RateGameAsksForAReview()
+	{
+		GameHarness Game = Options();
+		Game.Run("call OptionsManager.OnRateGameButtonPressed", "frames 2");
+		Assert.Contains(Game.m_Output, Line => Line.StartsWith("review prompt:"));
+	}
+
+	[Fact]
+	public void HiddenOptionsStillWork()
+	{
+		GameHarness Game = Options();
+		Game.Run("call OptionsManager.OnDifficultyButtonPressed", "call OptionsManager.OnDPadToggleButtonPressed", "call OptionsManager.OnDevModeButtonPressed",
+			"call OptionsManager.OnFlagButtonPressed", "call OptionsManager.OnFlagStateButtonPressed", "frames 2");
+		Assert.Equal("Difficulty: Easy", OptionsManager.instance.m_DifficultyButtonText.Text);
+		Assert.Equal("DPad: Off", OptionsManager.instance.m_DPadToggleButtonText.Text);
+		Assert.True(SaveManager.instance.GetDevMode());
+		Assert.Equal("Flag: eyeFlag02 - ON", OptionsManager.instance.m_FlagModeButtonText.Text);
+		Assert.Equal(1, SaveManager.instance.GetFlagValue("eyeFlag02"));
+
+		Game.Run("call OptionsManager.OnMiniGameButtonPressed 2", "frames 30");
+		Assert.True(Game.Printed("scene: MiniGame_SnakeMos"));
+		Game.AssertNoException();
+	}
+}
