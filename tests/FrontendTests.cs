@@ -373,3 +373,102 @@ public class OptionsTests
 		Game.AssertNoException();
 	}
 }
+
+public class CostumesTests
+{
+	static GameHarness Costumes(string DataFolder = null)
+	{
+		GameHarness Game = new GameHarness(DataFolder).StartToMainMenu();
+		Game.Run("call AreaSelectMenuManager.OnCostumesButtonPressed", "frames 100");
+		return Game;
+	}
+
+	static WearableItemListItem Row(int Index)
+	{
+		return ((Component)CostumesManager.instance.m_ScrollListItems.GetItem(Index)).GetComponent<WearableItemListItem>();
+	}
+
+	// Six badges unlock the cap (3 badges), still wrapped.
+	static string SixBadges()
+	{
+		return FrontendTests.SaveWithStages(6, false, false, false);
+	}
+
+	[Fact]
+	public void ChangingTabListsThatTypeWithANoneRow()
+	{
+		GameHarness Game = Costumes(SixBadges());
+		Assert.Equal(3, CostumesManager.instance.m_ScrollListItems.Count);
+		Assert.True(CostumesManager.instance.m_TypeTabsNotificationBadges[(int)eWearableItemType.Hats].activeSelf);
+
+		Game.Run("call CostumesManager.OnTypeChanged 3", "frames 2");
+		Assert.Equal(3, CostumesManager.instance.m_ScrollListItems.Count);
+		Assert.Equal(-1, Row(0).m_ItemIndex);
+		Assert.Equal(-1f, CostumesManager.instance.m_TypeTabs[3].transform.localPosition.z);
+		Assert.Equal(1f, CostumesManager.instance.m_TypeTabs[2].transform.localPosition.z);
+		Game.AssertNoException();
+	}
+
+	[Fact]
+	public void OpeningAPresentUnwrapsIt()
+	{
+		GameHarness Game = Costumes(SixBadges());
+		Game.Run("call CostumesManager.OnTypeChanged 3", "frames 2");
+		Assert.True(Row(1).m_sprPresentCover.gameObject.activeSelf);
+		Row(1).OnItemButtonPressed();
+		Game.Run("frames 120");
+		Assert.True(Game.Printed("sound: GuiOpenPresent"));
+		Assert.False(Row(1).m_sprPresentCover.gameObject.activeSelf);
+		Assert.True(SaveManager.instance.HasOpenedWearableItem(eWearableItemType.Hats, 0));
+		Assert.False(CostumesManager.instance.m_TypeTabsNotificationBadges[3].activeSelf);
+		// Opening does not put it on.
+		Assert.Equal(-1, SaveManager.instance.CurrentAddonHats);
+		Game.AssertNoException();
+	}
+
+	[Fact]
+	public void WearingAnItemThenBackSavesTheOutfitAndTheGhostTexture()
+	{
+		GameHarness Game = Costumes(SixBadges());
+		Game.Run("call CostumesManager.OnTypeChanged 3", "frames 2");
+		Row(1).OnItemButtonPressed();
+		Game.Run("frames 120");
+		Row(1).OnItemButtonPressed();
+		Assert.True(Game.Printed("sound: GuiChangeCostume"));
+		Assert.Equal(0, SaveManager.instance.CurrentAddonHats);
+		Assert.True(Row(1).m_sprHighlight.gameObject.activeSelf);
+		Assert.False(Row(0).m_sprHighlight.gameObject.activeSelf);
+
+		Game.Run("call CostumesManager.OnBackButtonPressed", "frames 100");
+		Assert.Contains("panel: AreaSelect", Game.Screen());
+		Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Game.m_DataFolder, "CustomMosGhost.png")));
+		Assert.Equal(1, SaveManager.instance.m_Stat_NumCostumeChanges);
+
+		new GameHarness(Game.m_DataFolder).StartToMainMenu();
+		Assert.Equal(0, SaveManager.instance.CurrentAddonHats);
+		Assert.True(SaveManager.instance.HasOpenedWearableItem(eWearableItemType.Hats, 0));
+	}
+
+	[Fact]
+	public void ResetTakesEverythingOffAndRandomPicksOnlyUnwrappedItems()
+	{
+		GameHarness Game = Costumes(SixBadges());
+		Game.Run("call CostumesManager.OnTypeChanged 3", "frames 2");
+		Row(1).OnItemButtonPressed();
+		Game.Run("frames 120");
+		Row(1).OnItemButtonPressed();
+		Game.Run("call CostumesManager.OnResetButtonPressed");
+		Assert.Equal(-1, SaveManager.instance.CurrentAddonHats);
+		Assert.Equal(0, SaveManager.instance.CurrentCostume);
+		Assert.True(Row(0).m_sprHighlight.gameObject.activeSelf);
+
+		// The scarf is unlocked but still wrapped, so it never comes up.
+		for (int i = 0; i < 10; i++)
+		{
+			Game.Run("call CostumesManager.OnRandomButtonPressed");
+			Assert.Equal(-1, SaveManager.instance.CurrentAddonAccessories);
+			Assert.InRange(SaveManager.instance.CurrentAddonHats, -1, 0);
+		}
+		Game.AssertNoException();
+	}
+}
