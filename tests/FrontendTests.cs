@@ -472,3 +472,29 @@ public class CostumesTests
 		Game.AssertNoException();
 	}
 }
+
+public class DayCharmsTests
+{
+	[Fact]
+	public void TheCalendarShowsCollectedCharmsAndTodayThenGoesBack()
+	{
+		GameHarness Earlier = new GameHarness();
+		SaveManager.instance.SetDayCharmCollected(5);
+		GameHarness Game = new GameHarness(Earlier.m_DataFolder).StartToMainMenu();
+		Game.Run("call AreaSelectMenuManager.OnDayCharmsButtonPressed", "frames 100");
+		Transform Cells = DayCharmsMenuManager.instance.m_CharmListObject.transform;
+		Assert.Equal(30, Cells.gameObject.GetComponentsInChildren<CharmMenuItem>().Length);
+		Assert.Equal(1, Cells.GetChild(4).GetChild(1).gameObject.GetComponent<UIStateToggleBtn>().StateNum);
+		Assert.Equal(0, Cells.GetChild(5).GetChild(1).gameObject.GetComponent<UIStateToggleBtn>().StateNum);
+		int Today = System.DateTime.Today.Day;
+		if (Today <= 30)
+		{
+			Assert.NotNull(Cells.GetChild(Today - 1).GetChild(0).gameObject.GetComponent<TextPulse>());
+		}
+
+		Game.Run("call DayCharmsMenuManager.OnBackButtonPressed", "frames 100");
+		Assert.Contains("panel: AreaSelect", Game.Screen());
+		Assert.DoesNotContain("panel: DayCharms", Game.Screen());
+		Game.AssertNoException();
+	}
+}
