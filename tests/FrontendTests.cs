@@ -58,7 +58,7 @@ public class FrontendTests
 	}
 
 	// A save holding the first Stages stages of area 0, each with the given badges (fastest, all coins, skull, completed).
-	public static string SaveWithStages(int Stages, bool bFastest, bool bCoins, bool bSkull)
+	static string SaveWithStages(int Stages, bool bFastest, bool bCoins, bool bSkull)
 	{
 		GameHarness Earlier = new GameHarness();
 		for (int Stage = 0; Stage < Stages; Stage++)
@@ -96,10 +96,7 @@ public class FrontendTests
 		Assert.Equal("Area0_Stage0", PlayerPrefs.GetString("LastLevelName"));
 		Game.AssertNoException();
 	}
-}
 
-public class StageMapTests
-{
 	static GameHarness StageMap(string DataFolder = null)
 	{
 		GameHarness Game = new GameHarness(DataFolder).StartToMainMenu();
@@ -119,6 +116,7 @@ public class StageMapTests
 		Game.Run("call StageSelectMenuManager.OnStageButtonPressed 0 1 false", "frames 120");
 		Assert.Equal("Area0_Stage1", PlayerPrefs.GetString("LastLevelName"));
 		Assert.Equal(0, PlayerPrefs.GetInt("PrestigeMode"));
+		Assert.True(Game.Printed("fade: out done"));
 		Assert.Contains("text label: Pause", Game.Screen());
 		Game.AssertNoException();
 	}
@@ -162,7 +160,7 @@ public class StageMapTests
 	[Fact]
 	public void PadFocusOnAnotherAreasStageSwitchesArea()
 	{
-		GameHarness Game = StageMap(FrontendTests.SaveWithStages(6, false, false, false));
+		GameHarness Game = StageMap(SaveWithStages(6, false, false, false));
 		Game.Run("pad DPadRight", "pad DPadRight", "frames 30");
 		Assert.Contains("radio on: m_AreaButtons0", Game.Screen());
 		Game.Run("pad DPadRight", "frames 60");
@@ -173,7 +171,7 @@ public class StageMapTests
 	}
 
 	[Fact]
-	public void BackReturnsToTheMainMenu()
+	public void StageMapBackReturnsToTheMainMenu()
 	{
 		GameHarness Game = StageMap();
 		Game.Run("call StageSelectMenuManager.OnBackButtonPressed", "frames 100");
@@ -185,7 +183,7 @@ public class StageMapTests
 	[Fact]
 	public void BadgesPadlocksAndGoldComeFromTheSave()
 	{
-		GameHarness Game = StageMap(FrontendTests.SaveWithStages(6, true, true, true));
+		GameHarness Game = StageMap(SaveWithStages(6, true, true, true));
 		List<string> Screen = Game.Screen();
 		Assert.Contains("text m_txtTotalBadges: Badges: 24", Screen);
 		Assert.Contains("text m_txtBadgesRequired: 34 badges unlock Area 4", Screen);
@@ -200,7 +198,7 @@ public class StageMapTests
 	[Fact]
 	public void StagesAfterTheFirstUncompletedOneAreDisabled()
 	{
-		GameHarness Game = StageMap(FrontendTests.SaveWithStages(3, false, true, false));
+		GameHarness Game = StageMap(SaveWithStages(3, false, true, false));
 		Assert.Contains("text m_txtTotalBadges: Badges: 6", Game.Screen());
 		Assert.False(Button(0, 3).IsDisabled());
 		Assert.True(Button(0, 4).IsDisabled());
@@ -215,10 +213,7 @@ public class StageMapTests
 		Game.Run("call StageSelectMenuManager.OnStageButtonPressed 0 4 true", "frames 60");
 		Assert.Contains("panel: StageSelect", Game.Screen());
 	}
-}
 
-public class OptionsTests
-{
 	static GameHarness Options(string DataFolder = null)
 	{
 		GameHarness Game = new GameHarness(DataFolder).StartToMainMenu();
@@ -227,7 +222,7 @@ public class OptionsTests
 	}
 
 	[Fact]
-	public void BackSavesAndReturnsToTheMainMenu()
+	public void OptionsBackSavesAndReturnsToTheMainMenu()
 	{
 		GameHarness Game = Options();
 		Game.Run("call OptionsManager.OnDPadToggleButtonPressed", "call OptionsManager.OnBackButtonPressed", "frames 100");
@@ -240,7 +235,7 @@ public class OptionsTests
 	[Fact]
 	public void ResetDataAsksThenClearsTheSave()
 	{
-		GameHarness Game = Options(FrontendTests.SaveWithStages(3, true, false, false));
+		GameHarness Game = Options(SaveWithStages(3, true, false, false));
 		Game.Run("call OptionsManager.OnResetDataButtonPressed", "frames 2");
 		Assert.Contains("panel: GenericDialog", Game.Screen());
 		Assert.Contains("text m_txtHeader: Reset Data", Game.Screen());
@@ -319,7 +314,7 @@ public class OptionsTests
 	[Fact]
 	public void StatisticsShowTheSaveThenGoBack()
 	{
-		GameHarness Game = Options(FrontendTests.SaveWithStages(2, true, true, true));
+		GameHarness Game = Options(SaveWithStages(2, true, true, true));
 		Game.Run("call OptionsManager.OnStatsButtonPressed", "frames 100");
 		List<string> Screen = Game.Screen();
 		Assert.Contains("panel: Stats", Screen);
@@ -372,10 +367,7 @@ public class OptionsTests
 		Assert.True(Game.Printed("scene: MiniGame_SnakeMos"));
 		Game.AssertNoException();
 	}
-}
 
-public class CostumesTests
-{
 	static GameHarness Costumes(string DataFolder = null)
 	{
 		GameHarness Game = new GameHarness(DataFolder).StartToMainMenu();
@@ -391,7 +383,7 @@ public class CostumesTests
 	// Six badges unlock the cap (3 badges), still wrapped.
 	static string SixBadges()
 	{
-		return FrontendTests.SaveWithStages(6, false, false, false);
+		return SaveWithStages(6, false, false, false);
 	}
 
 	[Fact]
@@ -471,10 +463,7 @@ public class CostumesTests
 		}
 		Game.AssertNoException();
 	}
-}
 
-public class DayCharmsTests
-{
 	[Fact]
 	public void TheCalendarShowsCollectedCharmsAndTodayThenGoesBack()
 	{
@@ -495,6 +484,23 @@ public class DayCharmsTests
 		Game.Run("call DayCharmsMenuManager.OnBackButtonPressed", "frames 100");
 		Assert.Contains("panel: AreaSelect", Game.Screen());
 		Assert.DoesNotContain("panel: DayCharms", Game.Screen());
+		Game.AssertNoException();
+	}
+
+	[Fact]
+	public void AchievementsEarnedShowAsPopupsOneAtATime()
+	{
+		GameHarness Game = new GameHarness(SaveWithStages(6, false, false, false));
+		// Once the frontend is up the achievements are checked: the six completed stages earn two, shown after the first 4 s.
+		Game.m_Player.Start();
+		Game.Run("frames 200");
+		Assert.DoesNotContain(Game.Screen(), Line => Line.StartsWith("text m_txtAchievementName"));
+		Game.Run("frames 100");
+		Assert.Contains("text m_txtAchievementName: Complete a stage", Game.Screen());
+		Game.Run("frames 185");
+		Assert.Contains("text m_txtAchievementName: Complete 6 stages", Game.Screen());
+		Game.Run("frames 185");
+		Assert.DoesNotContain(Game.Screen(), Line => Line.StartsWith("text m_txtAchievementName"));
 		Game.AssertNoException();
 	}
 }

@@ -27,6 +27,10 @@ namespace UnityPlayer
 		// The player opens the build's first scene.
 		public void Start()
 		{
+			// Fades draw nothing here, so the player prints them.
+			TransitionManager.TransitionStarted += () => EngineHost.Print(TransitionManager.instance.IsNormalFade() ? "fade: start" : "fade: whiteout");
+			TransitionManager.OnFadeInCompletedEvent += () => EngineHost.Print("fade: in done");
+			TransitionManager.OnFadeOutCompletedEvent += () => EngineHost.Print("fade: out done");
 			LoadScene("Intro");
 		}
 

@@ -123,7 +123,12 @@ namespace UnityPlayer
 			Find<PreIntroManager>(panels).m_GUICamera = guiCamera;
 			BuildStageSelect(Find<StageSelectMenuManager>(panels), guiCamera);
 			BuildOptions(Find<OptionsManager>(panels));
-			Obj("AchievementPopup", frontend, "AchievementPopup");
+			// The pop-up has its own camera and shows over the frontend and the game alike; its texts and trophy sit on its panel.
+			AchievementPopup popup = Obj("AchievementPopup", null, "AchievementPopup").GetComponent<AchievementPopup>();
+			popup.m_PopupPanel = Obj("m_PopupPanel", popup.gameObject);
+			popup.m_txtAchievementName = (SpriteText)Add(Obj("m_txtAchievementName", popup.m_PopupPanel), typeof(SpriteText));
+			popup.m_txtGenericText = (SpriteText)Add(Obj("m_txtGenericText", popup.m_PopupPanel), typeof(SpriteText));
+			popup.m_sprTrophy = (PackedSprite)Add(Obj("m_sprTrophy", popup.m_PopupPanel), typeof(PackedSprite));
 
 			GameManager manager = Obj("GameManager", game, "GameManager").GetComponent<GameManager>();
 			switcher.m_ObjGameManager = manager;
