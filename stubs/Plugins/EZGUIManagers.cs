@@ -87,11 +87,15 @@ public class UIManager : MonoBehaviour
 
 	private static readonly InControl.InputControlType[] PAD_LRUD = { InControl.InputControlType.DPadLeft, InControl.InputControlType.DPadRight, InControl.InputControlType.DPadUp, InControl.InputControlType.DPadDown };
 
-	// The D-pad moves focus to the focused button's neighbour, which then runs its focus method.
+	// The D-pad moves focus from a shown focused button to its neighbour, which then runs its focus method.
 	void Update()
 	{
 		UIButton button = m_PadFocus as UIButton;
-		for (int i = 0; i < 4 && bPollPad && button != null; i++)
+		if (!bPollPad || blockInput || button == null || !button.gameObject.activeInHierarchy)
+		{
+			return;
+		}
+		for (int i = 0; i < 4; i++)
 		{
 			GameObject next = button.PadLRUD[i];
 			if (next != null && InControl.InputManager.ActiveDevice.GetControl(PAD_LRUD[i]).WasPressed)
