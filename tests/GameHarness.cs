@@ -22,9 +22,10 @@ public class GameHarness
 		m_DataFolder = DataFolder ?? Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", m_DataFolder);
 		// The last run's game is never finalized, as its process would have ended: its Kill would touch the statics forgotten below.
-		if (!ReferenceEquals(GameManager.m_Instance, null))
+		object LastGame = ReferenceEquals(GameManager.m_Instance, null) ? null : typeof(GameManager).GetField("m_CurrentGame", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GameManager.m_Instance);
+		if (LastGame != null)
 		{
-			GC.SuppressFinalize(typeof(GameManager).GetField("m_CurrentGame", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GameManager.m_Instance) ?? "");
+			GC.SuppressFinalize(LastGame);
 		}
 		ForgetStatics(typeof(GameManager).Assembly, typeof(IAPManager).Assembly);
 		EngineHost.Reset();
