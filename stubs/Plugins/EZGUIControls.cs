@@ -20,6 +20,9 @@ public class UIButton : AutoSpriteControlBase
 	public GameObject[] PadLRUD = new GameObject[4];
 	public bool PadIsBackButton;
 	public bool m_bPadDefaultFocus;
+	// The script and method the scene names for the moment pad focus lands on the button.
+	public MonoBehaviour scriptWithMethodToInvoke;
+	public string methodToInvokeOnFocus;
 
 	public void SetPadDefaultFocus(bool b)
 	{
@@ -49,7 +52,22 @@ public class UIRadioBtn : AutoSpriteControlBase
 	public bool Value
 	{
 		get { return m_bValue; }
-		set { m_bValue = value; }
+		set
+		{
+			// One of a group (the radio buttons under the same parent) is on at a time.
+			if (value && transform.parent != null)
+			{
+				foreach (Transform sibling in transform.parent)
+				{
+					UIRadioBtn other = sibling.gameObject.GetComponent(typeof(UIRadioBtn)) as UIRadioBtn;
+					if (other != null)
+					{
+						other.m_bValue = false;
+					}
+				}
+			}
+			m_bValue = value;
+		}
 	}
 }
 

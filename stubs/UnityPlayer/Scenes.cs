@@ -123,7 +123,12 @@ namespace UnityPlayer
 			Find<PreIntroManager>(panels).m_GUICamera = guiCamera;
 			BuildStageSelect(Find<StageSelectMenuManager>(panels), guiCamera);
 			BuildOptions(Find<OptionsManager>(panels));
-			Obj("AchievementPopup", frontend, "AchievementPopup");
+			// The pop-up has its own camera and shows over the frontend and the game alike; its texts and trophy sit on its panel.
+			AchievementPopup popup = Obj("AchievementPopup", null, "AchievementPopup").GetComponent<AchievementPopup>();
+			popup.m_PopupPanel = Obj("m_PopupPanel", popup.gameObject);
+			popup.m_txtAchievementName = (SpriteText)Add(Obj("m_txtAchievementName", popup.m_PopupPanel), typeof(SpriteText));
+			popup.m_txtGenericText = (SpriteText)Add(Obj("m_txtGenericText", popup.m_PopupPanel), typeof(SpriteText));
+			popup.m_sprTrophy = (PackedSprite)Add(Obj("m_sprTrophy", popup.m_PopupPanel), typeof(PackedSprite));
 
 			GameManager manager = Obj("GameManager", game, "GameManager").GetComponent<GameManager>();
 			switcher.m_ObjGameManager = manager;
@@ -206,8 +211,13 @@ namespace UnityPlayer
 				group.transform.localPosition = new Vector3(area * 400f, 0f, 0f);
 				for (int stage = 0; stage < PersistentGameData.NUM_STAGES_PER_AREA; stage++)
 				{
-					GameObject button = Obj("Stage" + stage, group, "MeshRenderer StageButton");
+					GameObject button = Obj("Stage" + stage, group, "MeshRenderer StageButton UIButton");
 					button.transform.localPosition = new Vector3((stage % 3) * 100f - 100f, (stage / 3) * -80f + 40f, 0f);
+					// The button tells its StageButton when pad focus lands on it.
+					StageButton stageButton = button.GetComponent<StageButton>();
+					stageButton.m_StageButton = button.GetComponent<UIButton>();
+					stageButton.m_StageButton.scriptWithMethodToInvoke = stageButton;
+					stageButton.m_StageButton.methodToInvokeOnFocus = "ButtonInFocus";
 				}
 				stageSelect.m_StageButtons[area] = group;
 				stageSelect.m_StageButtonsGold[area] = Obj("Gold", group, "MeshRenderer");
