@@ -12,6 +12,7 @@ public class Sequence : Trigger
 	protected List<int> m_Order = new List<int>();
 	protected int m_NumEntered;
 	protected Map m_BaseMap;
+	protected bool m_bResetButtons;
 	
 	public Sequence()
 	{
@@ -86,6 +87,13 @@ public class Sequence : Trigger
 	public override void Update(Map BaseMap, bool bMapActive)
 	{
 		base.Update(BaseMap, bMapActive);
+		
+		// Buttons are popped back up after their own update: the wrong one moves its timer on after calling AddValue
+		if (m_bResetButtons)
+		{
+			m_bResetButtons = false;
+			BaseMap.ResetSwitchSequenceButtons(m_Name);
+		}
 	}
 	
 	//------------------------------------------------
@@ -114,7 +122,7 @@ public class Sequence : Trigger
 		{
 			// Wrong button: start again
 			m_NumEntered = 0;
-			m_BaseMap.ResetSwitchSequenceButtons(m_Name);
+			m_bResetButtons = true;
 			return;
 		}
 		

@@ -153,6 +153,10 @@ namespace UnityPlayer
 				}
 			}
 			store.m_Prefabs = prefabs.ToArray();
+			// Ropes are built in rope units (one is 47 map units) from links half a unit wide, so a rope of n units gets about 2n links.
+			GameObject link = Prefab("m_pfbRopeLink", "MeshRenderer Rigidbody2D HingeJoint2D Collider2D");
+			link.transform.localScale = new Vector3(1f / 16f, 1f / 16f, 1f);
+			prefabs.Find(prefab => prefab.Prefab.name == "pfbRope").Prefab.GetComponent<RopeObject>().m_pfbRopeLink = link;
 			store.m_Materials = Array.ConvertAll(MATERIALS.Split(' '), name =>
 			{
 				Material mat = Mat(name);
