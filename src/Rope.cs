@@ -11,10 +11,6 @@ public class Rope : Trigger
 	protected float m_TimeOffset;
 	protected string m_GfxType;
 	
-	public Rope()
-	{
-	}
-	
 	//------------------------------------------------
 	// Create
 	//------------------------------------------------
@@ -54,15 +50,6 @@ public class Rope : Trigger
 	}
 	
 	//------------------------------------------------
-	// Destroy
-	//------------------------------------------------
-	
-	public override void Kill()
-	{
-		base.Kill();
-	}
-	
-	//------------------------------------------------
 	// Reset (for restarting at a checkpoint)
 	//------------------------------------------------
 	
@@ -75,24 +62,6 @@ public class Rope : Trigger
 		{
 			Rope.Reset();
 		}
-	}
-	
-	//------------------------------------------------
-	// Update
-	//------------------------------------------------
-	
-	public override void Update(Map BaseMap, bool bMapActive)
-	{
-		base.Update(BaseMap, bMapActive);
-	}
-	
-	//------------------------------------------------
-	// PostCreate - tidy up after everything has been created
-	//------------------------------------------------
-	
-	public override void PostCreate(Map BaseMap)
-	{
-		base.PostCreate(BaseMap);
 	}
 	
 	//------------------------------------------------

@@ -14,10 +14,6 @@ public class Sequence : Trigger
 	protected Map m_BaseMap;
 	protected bool m_bResetButtons;
 	
-	public Sequence()
-	{
-	}
-	
 	//------------------------------------------------
 	// Create
 	//------------------------------------------------
@@ -42,15 +38,6 @@ public class Sequence : Trigger
 		}
 		
 		m_NumEntered = 0;
-	}
-	
-	//------------------------------------------------
-	// Destroy
-	//------------------------------------------------
-	
-	public override void Kill()
-	{
-		base.Kill();
 	}
 	
 	//------------------------------------------------

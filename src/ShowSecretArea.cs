@@ -1,56 +1,7 @@
-using UnityEngine;
 /// <summary>
 /// Widens the player's secret-area light while they are inside it (Player.HitTrigger); the box is
-/// all it needs.
+/// all it needs, so the trigger's own create, reset and update serve.
 /// </summary>
 public class ShowSecretArea : Trigger
 {
-	public ShowSecretArea()
-	{
-	}
-	
-	//------------------------------------------------
-	// Create
-	//------------------------------------------------
-	
-	public override void Create(GameObject ObjectRoot, LevelComponentObject ObjectInfo)
-	{
-		base.Create(ObjectRoot, ObjectInfo);
-	}
-	
-	//------------------------------------------------
-	// Destroy
-	//------------------------------------------------
-	
-	public override void Kill()
-	{
-		base.Kill();
-	}
-	
-	//------------------------------------------------
-	// Reset (for restarting at a checkpoint)
-	//------------------------------------------------
-	
-	public override void Reset(Map BaseMap)
-	{
-		base.Reset(BaseMap);
-	}
-	
-	//------------------------------------------------
-	// Update
-	//------------------------------------------------
-	
-	public override void Update(Map BaseMap, bool bMapActive)
-	{
-		base.Update(BaseMap, bMapActive);
-	}
-	
-	//------------------------------------------------
-	// PostCreate - tidy up after everything has been created
-	//------------------------------------------------
-	
-	public override void PostCreate(Map BaseMap)
-	{
-		base.PostCreate(BaseMap);
-	}
 }

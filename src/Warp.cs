@@ -9,10 +9,6 @@ public class Warp : Trigger
 	protected string m_TargetName;
 	protected Warp m_Destination;
 	
-	public Warp()
-	{
-	}
-	
 	//------------------------------------------------
 	// Create
 	//------------------------------------------------
@@ -26,15 +22,6 @@ public class Warp : Trigger
 	}
 	
 	//------------------------------------------------
-	// Destroy
-	//------------------------------------------------
-	
-	public override void Kill()
-	{
-		base.Kill();
-	}
-	
-	//------------------------------------------------
 	// Reset (for restarting at a checkpoint)
 	//------------------------------------------------
 	
@@ -43,15 +30,6 @@ public class Warp : Trigger
 		base.Reset(BaseMap);
 		
 		SetActivated(false);
-	}
-	
-	//------------------------------------------------
-	// Update
-	//------------------------------------------------
-	
-	public override void Update(Map BaseMap, bool bMapActive)
-	{
-		base.Update(BaseMap, bMapActive);
 	}
 	
 	//------------------------------------------------

@@ -7,10 +7,6 @@ public class Wind : Trigger
 {
 	protected Vector2 m_WindDirection;
 	
-	public Wind()
-	{
-	}
-	
 	//------------------------------------------------
 	// Create
 	//------------------------------------------------
@@ -37,42 +33,6 @@ public class Wind : Trigger
 				m_WindDirection = new Vector2(0.0f, Strength);
 				break;
 		}
-	}
-	
-	//------------------------------------------------
-	// Destroy
-	//------------------------------------------------
-	
-	public override void Kill()
-	{
-		base.Kill();
-	}
-	
-	//------------------------------------------------
-	// Reset (for restarting at a checkpoint)
-	//------------------------------------------------
-	
-	public override void Reset(Map BaseMap)
-	{
-		base.Reset(BaseMap);
-	}
-	
-	//------------------------------------------------
-	// Update
-	//------------------------------------------------
-	
-	public override void Update(Map BaseMap, bool bMapActive)
-	{
-		base.Update(BaseMap, bMapActive);
-	}
-	
-	//------------------------------------------------
-	// PostCreate - tidy up after everything has been created
-	//------------------------------------------------
-	
-	public override void PostCreate(Map BaseMap)
-	{
-		base.PostCreate(BaseMap);
 	}
 	
 	//------------------------------------------------

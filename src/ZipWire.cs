@@ -10,10 +10,6 @@ public class ZipWire : Trigger
 	protected float m_Height;
 	protected string m_GfxType;
 	
-	public ZipWire()
-	{
-	}
-	
 	//------------------------------------------------
 	// Create
 	//------------------------------------------------
@@ -42,15 +38,6 @@ public class ZipWire : Trigger
 	}
 	
 	//------------------------------------------------
-	// Destroy
-	//------------------------------------------------
-	
-	public override void Kill()
-	{
-		base.Kill();
-	}
-	
-	//------------------------------------------------
 	// Reset (for restarting at a checkpoint)
 	//------------------------------------------------
 	
@@ -63,24 +50,6 @@ public class ZipWire : Trigger
 		{
 			Rope.Reset();
 		}
-	}
-	
-	//------------------------------------------------
-	// Update
-	//------------------------------------------------
-	
-	public override void Update(Map BaseMap, bool bMapActive)
-	{
-		base.Update(BaseMap, bMapActive);
-	}
-	
-	//------------------------------------------------
-	// PostCreate - tidy up after everything has been created
-	//------------------------------------------------
-	
-	public override void PostCreate(Map BaseMap)
-	{
-		base.PostCreate(BaseMap);
 	}
 	
 	//------------------------------------------------
