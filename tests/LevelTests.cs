@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -17,6 +18,17 @@ public class LevelTests : IDisposable
 
 	// A path from Maps/ to the test data, as Resources.Load reads it.
 	const string LEVEL = "../../../tests/Data/LevelRules";
+
+	// The stage button names its stage in LastLevelName; the test names its own level there before the fade
+	// loads it, then takes the running game.
+	static Game StartLevel(GameHarness Game, string Level)
+	{
+		Game.Run("call StageSelectMenuManager.OnStageButtonPressed 0 0 false");
+		PlayerPrefs.SetString("LastLevelName", Level);
+		Game.Run("frames 60");
+		Game.AssertNoException();
+		return (Game)typeof(GameManager).GetField("m_CurrentGame", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameManager.m_Instance);
+	}
 
 	[Fact]
 	public void ALevelFileParsesIntoTheObjectsTheMapReads()
@@ -68,7 +80,7 @@ public class LevelTests : IDisposable
 	[Fact]
 	public void EveryCollectableIsFoundInTheBinTheMapSearchesAtItsPlace()
 	{
-		m_Running = TriggerRuleTests.StartLevel(new GameHarness().StartToMainMenu(), LEVEL);
+		m_Running = StartLevel(new GameHarness().StartToMainMenu(), LEVEL);
 		Map Stage = m_Running.GetMap();
 
 		// Five coins in four bins of 8x8 tiles, the two of the first bin apart in the file.
