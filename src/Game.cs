@@ -189,12 +189,11 @@ public class Game
 				bool Badge_AllCoins = false;
 				bool Badge_NoDeaths = false;
 				bool Badge_FastestTime = false;
-				// The second and fourth ref arguments are swapped relative to the call in Load, so
-				// these locals receive whichever flags GetStageBadges writes in those positions.
+				// GetStageBadges fills fastest time, all coins, skull, then completed (kept in Badge_NoDeaths).
 				bool Badge_AllSkulls = false;
 				bool Badge_DayCharm = false;	
 
-				SaveManager.instance.GetStageBadges( m_CurrentArea, m_CurrentStage, ref Badge_AllCoins, ref Badge_NoDeaths, ref Badge_FastestTime, ref Badge_AllSkulls );
+				SaveManager.instance.GetStageBadges( m_CurrentArea, m_CurrentStage, ref Badge_FastestTime, ref Badge_AllCoins, ref Badge_AllSkulls, ref Badge_NoDeaths );
 				int DayCharmDay = DayCharmManager.GetDayCharmDay( m_CurrentArea, m_CurrentStage );
 				if ( DayCharmDay != -1 ){
 					if ( SaveManager.instance.HasCollectedDayCharm(DayCharmDay) == true ){

@@ -182,6 +182,9 @@ public class GamePrefabStore : MonoBehaviour
 		int x=0;
 		foreach(GamePrefab prefab in m_Prefabs)
 		{
+			// Prefabs are keyed by prefab name, and a later duplicate name replaces the earlier
+			// one. The entry goes in first: the pre-spawn below looks it up.
+			m_PrefabsLookup[prefab.Prefab.name] = prefab;
 			if(prefab.MaxWarmInstances > 0)
 			{
 				// Pre-spawn instances for faster execution
@@ -200,9 +203,6 @@ public class GamePrefabStore : MonoBehaviour
 				}
 			}
 			
-			// Prefabs are keyed by prefab name, and a later duplicate name replaces the earlier
-			// one.
-			m_PrefabsLookup[prefab.Prefab.name] = prefab;
 			x++;
 		}
 		

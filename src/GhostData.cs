@@ -228,7 +228,7 @@ public class GhostData
         thestreamth.Close();
 
         // Get Compressed Output.
-        byte[] CompressedData = outputstreamth.GetBuffer();
+        byte[] CompressedData = outputstreamth.ToArray();
         return CompressedData;
     }
 

@@ -54,6 +54,8 @@ namespace UnityPlayer
 				+ "pfbFXWaterBubblesEntry pfbFXWaterBubblesSwimming pfbFXWaterSplashback",
 		};
 
+		private static readonly string[] WARM = { "ALT_CoinPickupFX", "ALT_SkullPickupRingFX", "ALT_DayCharmPickupFX", "LevelCompleteFX", "ALT_CheckpointFX", "ALT_CheckpointFX180" };
+
 		// Panels under the frontend's UIPanelManager (name: manager on it); the dialogs are shown by SetActive only.
 		private const string FRONTEND_PANELS = "PreIntro:PreIntroManager Intro:IntroManager AreaSelect:AreaSelectMenuManager "
 			+ "StageSelect:StageSelectMenuManager ServerSelect:ServerSelectMenuManager Options:OptionsManager Stats:StatsManager "
@@ -149,7 +151,9 @@ namespace UnityPlayer
 				string[] parts = line.Split(": ");
 				foreach (string name in parts[1].Split(' '))
 				{
-					prefabs.Add(new GamePrefab { Prefab = Prefab(name, parts[0]) });
+					// The effects the player asks for pooled get a warm pool, as the scene's store gives them.
+					int warm = Array.IndexOf(WARM, name) >= 0 ? 5 : 0;
+					prefabs.Add(new GamePrefab { Prefab = Prefab(name, parts[0]), NumWarmInstances = warm, MaxWarmInstances = warm });
 				}
 			}
 			store.m_Prefabs = prefabs.ToArray();

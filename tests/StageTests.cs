@@ -1,0 +1,52 @@
+using System.IO;
+using System.Reflection;
+using Xunit;
+
+// A stage played from the stage map with typed input, and the result the game keeps.
+public class StageTests
+{
+	// Area0_Stage0 from the stage map: jump onto the ledge for its coins, step back for the one below it,
+	// the skull and the checkpoint on the way, a jump over the wall, then on to the end.
+	static readonly string[] STAGE0_RUN =
+	{
+		"call AreaSelectMenuManager.OnStartButtonPressed", "alert OK", "frames 120",
+		"call StageSelectMenuManager.OnStageButtonPressed 0 0 false", "frames 200",
+		"hold RightArrow", "frames 64", "hold Space", "frames 60", "release Space", "frames 20",
+		"release RightArrow", "hold LeftArrow", "frames 8", "release LeftArrow", "hold RightArrow", "frames 140",
+		"hold Space", "frames 40", "release Space", "frames 200", "release RightArrow", "frames 200",
+	};
+
+	static GameHarness PlayStage0()
+	{
+		GameHarness Game = new GameHarness().StartToMainMenu();
+		Game.Run(STAGE0_RUN);
+		return Game;
+	}
+
+	static Game CurrentGame()
+	{
+		return (Game)typeof(GameManager).GetField("m_CurrentGame", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameManager.m_Instance);
+	}
+
+	[Fact]
+	public void AScriptedRunCompletesTheStageAndKeepsTheSaveAndTheGhost()
+	{
+		GameHarness Game = PlayStage0();
+
+		Assert.True(Game.Printed("sound: HitCheckpoint"));
+		Assert.True(Game.Printed("panel in: StageComplete"));
+		Assert.Contains(Game.m_Output, Line => Line.StartsWith("analytics event: stageComplete 1-1 time=8.1") && Line.EndsWith("coinsCollected=10, badgeCompleted=True, badgeAllCoins=True, badgeFastestTime=True, badgeSkull=True, dayCharmCollected=False"));
+		Assert.Contains("text m_txtItemsCollected: Coins: 10 / 10", Game.Screen());
+		Assert.True(File.Exists(Path.Combine(Game.m_DataFolder, "SaveManagerLocal.txt")));
+		// One frame of 6 bytes per step of the 8.1 s run; the file ends with the gzip trailer, whose last word is that size.
+		byte[] Stored = File.ReadAllBytes(Path.Combine(Game.m_DataFolder, "GhostReplay000.bytes"));
+		GhostData Ghost = new GhostData();
+		Ghost.SetFromCompressedData(Stored);
+		Assert.Equal(486, Ghost.GetNumFrames());
+		Assert.Equal(486 * 6, System.BitConverter.ToInt32(Stored, Stored.Length - 4));
+
+		Game.Run("call StageCompleteMenuManager.OnNextLevelButtonPressed", "frames 120");
+		Assert.Contains("text m_txtStageName: Stage 1-2", Game.Screen());
+		Game.AssertNoException();
+	}
+}
