@@ -12,15 +12,26 @@ public class StageTests
 		"call AreaSelectMenuManager.OnStartButtonPressed", "alert OK", "frames 120",
 		"call StageSelectMenuManager.OnStageButtonPressed 0 0 false", "frames 200",
 		"hold RightArrow", "frames 64", "hold Space", "frames 60", "release Space", "frames 20",
-		"release RightArrow", "hold LeftArrow", "frames 8", "release LeftArrow", "hold RightArrow", "frames 140",
-		"hold Space", "frames 40", "release Space", "frames 200", "release RightArrow", "frames 200",
+		"release RightArrow", "hold LeftArrow", "frames 8", "release LeftArrow", "hold RightArrow", "frames 133",
 	};
+	static readonly string[] STAGE0_END = { "hold Space", "frames 40", "release Space", "frames 200", "release RightArrow", "frames 200" };
 
-	static GameHarness PlayStage0()
+	static GameHarness PlayStage0(params string[] Rest)
 	{
 		GameHarness Game = new GameHarness().StartToMainMenu();
 		Game.Run(STAGE0_RUN);
+		Game.Run(Rest.Length > 0 ? Rest : STAGE0_END);
 		return Game;
+	}
+
+	static Player CurrentPlayer()
+	{
+		return CurrentGame().GetMap().GetCurrentPlayer();
+	}
+
+	static int NumGhostPlayers()
+	{
+		return ((System.Collections.IList)typeof(Map).GetField("m_GhostPlayers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(CurrentGame().GetMap())).Count;
 	}
 
 	static Game CurrentGame()
@@ -47,6 +58,43 @@ public class StageTests
 
 		Game.Run("call StageCompleteMenuManager.OnNextLevelButtonPressed", "frames 120");
 		Assert.Contains("text m_txtStageName: Stage 1-2", Game.Screen());
+		Game.AssertNoException();
+	}
+
+	[Fact]
+	public void ADeathRespawnsAtTheCheckpointOnceThenAtTheStart()
+	{
+		// Past the checkpoint, on into the spikes before the wall.
+		GameHarness Game = PlayStage0("frames 40", "release RightArrow", "frames 80");
+		Assert.True(Game.Printed("sound: Death"));
+		Assert.True(CameraGUI.instance.m_sprStaticHappyFace.gameObject.activeSelf);
+		Game.Run("frames 60");
+		Assert.Equal(new UnityEngine.Vector2(1200f, 680f), CurrentPlayer().GetPosition());
+		Assert.Contains("text m_txtCoins: 7/10", Game.Screen());
+
+		// The checkpoint is spent: the next death shows the sad face and starts the stage again, the failed run as a ghost.
+		Game.Run("hold RightArrow", "frames 40", "release RightArrow", "frames 125");
+		Assert.True(CameraGUI.instance.m_sprStaticSadFace.gameObject.activeSelf);
+		Game.Run("frames 40");
+		Assert.Equal(new UnityEngine.Vector2(120f, 680f), CurrentPlayer().GetPosition());
+		Assert.Contains("text m_txtCoins: 0/10", Game.Screen());
+		Assert.Equal(1, NumGhostPlayers());
+		Game.AssertNoException();
+	}
+
+	[Fact]
+	public void PauseContinuesMovesTheDPadRestartsAndExitsToTheStageMap()
+	{
+		GameHarness Game = PlayStage0("frames 20", "key Escape");
+		Assert.True(Game.Printed("panel in: Pause"));
+		Game.Run("call PauseMenuManager.OnContinueButtonPressed", "frames 10", "call GameManager.OnPauseButtonPressed", "frames 10",
+			"call PauseMenuManager.OnMoveDPadButtonPressed", "frames 10", "call MoveDPadManager.OnSaveButtonPressed", "frames 10");
+		Assert.Contains("panel: Pause", Game.Screen());
+		Game.Run("call PauseMenuManager.OnRestartButtonPressed", "frames 10");
+		Assert.Equal(new UnityEngine.Vector2(120f, 680f), CurrentPlayer().GetPosition());
+		Game.Run("pad Start", "frames 10", "call PauseMenuManager.OnMenuButtonPressed", "frames 120");
+		Assert.Contains("panel: StageSelect", Game.Screen());
+		Assert.True(File.Exists(Path.Combine(Game.m_DataFolder, "SaveManagerLocal.txt")));
 		Game.AssertNoException();
 	}
 }
