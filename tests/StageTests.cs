@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using Xunit;
@@ -7,18 +8,24 @@ public class StageTests
 {
 	// Area0_Stage0 from the stage map: jump onto the ledge for its coins, step back for the one below it,
 	// the skull and the checkpoint on the way, a jump over the wall, then on to the end.
+	static readonly string[] TO_STAGE_MAP = { "call AreaSelectMenuManager.OnStartButtonPressed", "alert OK", "frames 120" };
 	static readonly string[] STAGE0_RUN =
 	{
-		"call AreaSelectMenuManager.OnStartButtonPressed", "alert OK", "frames 120",
 		"call StageSelectMenuManager.OnStageButtonPressed 0 0 false", "frames 200",
 		"hold RightArrow", "frames 64", "hold Space", "frames 60", "release Space", "frames 20",
 		"release RightArrow", "hold LeftArrow", "frames 8", "release LeftArrow", "hold RightArrow", "frames 133",
 	};
 	static readonly string[] STAGE0_END = { "hold Space", "frames 40", "release Space", "frames 200", "release RightArrow", "frames 200" };
+	// The same with a second's stop past the wall.
+	static readonly string[] STAGE0_SLOW_END =
+	{
+		"hold Space", "frames 40", "release Space", "frames 20", "release RightArrow", "frames 60", "hold RightArrow", "frames 200", "release RightArrow", "frames 200",
+	};
 
 	static GameHarness PlayStage0(params string[] Rest)
 	{
 		GameHarness Game = new GameHarness().StartToMainMenu();
+		Game.Run(TO_STAGE_MAP);
 		Game.Run(STAGE0_RUN);
 		Game.Run(Rest.Length > 0 ? Rest : STAGE0_END);
 		return Game;
@@ -29,9 +36,9 @@ public class StageTests
 		return CurrentGame().GetMap().GetCurrentPlayer();
 	}
 
-	static int NumGhostPlayers()
+	static List<GhostPlayer> GhostPlayers()
 	{
-		return ((System.Collections.IList)typeof(Map).GetField("m_GhostPlayers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(CurrentGame().GetMap())).Count;
+		return (List<GhostPlayer>)typeof(Map).GetField("m_GhostPlayers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(CurrentGame().GetMap());
 	}
 
 	static Game CurrentGame()
@@ -78,7 +85,7 @@ public class StageTests
 		Game.Run("frames 40");
 		Assert.Equal(new UnityEngine.Vector2(120f, 680f), CurrentPlayer().GetPosition());
 		Assert.Contains("text m_txtCoins: 0/10", Game.Screen());
-		Assert.Equal(1, NumGhostPlayers());
+		Assert.Single(GhostPlayers());
 		Game.AssertNoException();
 	}
 
@@ -96,5 +103,27 @@ public class StageTests
 		Assert.Contains("panel: StageSelect", Game.Screen());
 		Assert.True(File.Exists(Path.Combine(Game.m_DataFolder, "SaveManagerLocal.txt")));
 		Game.AssertNoException();
+	}
+
+	[Fact]
+	public void TheNextStartShowsTheSavedRunAndABetterOneReplacesTheGhostThatReplaysInStep()
+	{
+		GameHarness First = PlayStage0(STAGE0_SLOW_END);
+		string GhostFile = Path.Combine(First.m_DataFolder, "GhostReplay000.bytes");
+		byte[] SlowGhost = File.ReadAllBytes(GhostFile);
+
+		GameHarness Next = new GameHarness(First.m_DataFolder).StartToMainMenu();
+		Next.Run(TO_STAGE_MAP);
+		Assert.Contains("text m_txtTotalBadges: Badges: 4", Next.Screen());
+		Next.Run(STAGE0_RUN);
+		Assert.Contains("text m_txtTimerFastest: 9.0", Next.Screen());
+		Next.Run(STAGE0_END);
+		Assert.NotEqual(SlowGhost, File.ReadAllBytes(GhostFile));
+
+		// Played again, the new best time's ghost runs where the player runs.
+		Next.Run("call StageCompleteMenuManager.OnRestartButtonPressed", "frames 100", "hold RightArrow", "frames 64", "hold Space", "frames 30");
+		GhostPlayer Ghost = Assert.Single(GhostPlayers());
+		Assert.Equal(CurrentPlayer().GetPosition().x, Ghost.m_X, 0);
+		Next.AssertNoException();
 	}
 }
