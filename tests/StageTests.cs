@@ -8,14 +8,14 @@ public class StageTests
 {
 	// Area0_Stage0 from the stage map: jump onto the ledge for its coins, step back for the one below it,
 	// the skull and the checkpoint on the way, a jump over the wall, then on to the end.
-	static readonly string[] TO_STAGE_MAP = { "call AreaSelectMenuManager.OnStartButtonPressed", "alert OK", "frames 120" };
-	static readonly string[] STAGE0_RUN =
+	public static readonly string[] TO_STAGE_MAP = { "call AreaSelectMenuManager.OnStartButtonPressed", "alert OK", "frames 120" };
+	public static readonly string[] STAGE0_RUN =
 	{
 		"call StageSelectMenuManager.OnStageButtonPressed 0 0 false", "frames 200",
 		"hold RightArrow", "frames 64", "hold Space", "frames 60", "release Space", "frames 20",
 		"release RightArrow", "hold LeftArrow", "frames 8", "release LeftArrow", "hold RightArrow", "frames 133",
 	};
-	static readonly string[] STAGE0_END = { "hold Space", "frames 40", "release Space", "frames 200", "release RightArrow", "frames 200" };
+	public static readonly string[] STAGE0_END = { "hold Space", "frames 40", "release Space", "frames 200", "release RightArrow", "frames 200" };
 	// The same with a second's stop past the wall.
 	static readonly string[] STAGE0_SLOW_END =
 	{
