@@ -99,6 +99,9 @@ public class StageTests
 		Assert.Contains("panel: Pause", Game.Screen());
 		Game.Run("call PauseMenuManager.OnRestartButtonPressed", "frames 10");
 		Assert.Equal(new UnityEngine.Vector2(120f, 680f), CurrentPlayer().GetPosition());
+		// The HUD's restart button does the same while running.
+		Game.Run("hold RightArrow", "frames 60", "release RightArrow", "frames 10", "call GameManager.OnRestartButtonPressed", "frames 10");
+		Assert.Equal(new UnityEngine.Vector2(120f, 680f), CurrentPlayer().GetPosition());
 		Game.Run("pad Start", "frames 10", "call PauseMenuManager.OnMenuButtonPressed", "frames 120");
 		Assert.Contains("panel: StageSelect", Game.Screen());
 		Assert.True(File.Exists(Path.Combine(Game.m_DataFolder, "SaveManagerLocal.txt")));
