@@ -55,7 +55,8 @@ public class StageRulesTests
 		float[] Timers = (float[])typeof(StageCompleteMenuManager).GetField("m_BadgeEffectTimers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(StageCompleteMenuManager.instance);
 		Assert.True(Timers[0] > 1000f);
 		Assert.True(Timers[1] < 1000f && Timers[2] < 1000f && Timers[3] < 1000f);
-		Assert.True(Timers[4] < -1000f);
+		// The day charm badge only on the day the game offers this stage's charm.
+		Assert.Equal(Helpers.GetCurrentDay() == 1, Timers[4] > -1000f);
 		Game.AssertNoException();
 	}
 

@@ -53,7 +53,10 @@ public class StageTests
 
 		Assert.True(Game.Printed("sound: HitCheckpoint"));
 		Assert.True(Game.Printed("panel in: StageComplete"));
-		Assert.Contains(Game.m_Output, Line => Line.StartsWith("analytics event: stageComplete 1-1 time=8.1") && Line.EndsWith("coinsCollected=10, badgeCompleted=True, badgeAllCoins=True, badgeFastestTime=True, badgeSkull=True, dayCharmCollected=False"));
+		// The day charm lies on the way; the game offers it on the 1st of the month only.
+		bool bCharmDay = Helpers.GetCurrentDay() == 1;
+		Assert.Equal(bCharmDay, Game.Printed("sound: DayCharm"));
+		Assert.Contains(Game.m_Output, Line => Line.StartsWith("analytics event: stageComplete 1-1 time=8.1") && Line.EndsWith("coinsCollected=10, badgeCompleted=True, badgeAllCoins=True, badgeFastestTime=True, badgeSkull=True, dayCharmCollected=" + bCharmDay));
 		Assert.Contains("text m_txtItemsCollected: Coins: 10 / 10", Game.Screen());
 		Assert.True(File.Exists(Path.Combine(Game.m_DataFolder, "SaveManagerLocal.txt")));
 		// One frame of 6 bytes per step of the 8.1 s run; the file ends with the gzip trailer, whose last word is that size.
