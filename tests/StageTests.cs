@@ -6,9 +6,9 @@ using Xunit;
 // A stage played from the stage map with typed input, and the result the game keeps.
 public class StageTests
 {
-	// Area0_Stage0 from the stage map: jump onto the ledge for its coins, step back for the one below it,
-	// the skull and the checkpoint on the way, a jump over the wall, then on to the end.
 	public static readonly string[] TO_STAGE_MAP = { "call AreaSelectMenuManager.OnStartButtonPressed", "alert OK", "frames 120" };
+	// Area0_Stage0 from the stage map: jump onto the ledge for its coins, step back for the one below it,
+	// the skull and the checkpoint on the way; then a jump over the spikes and the wall, on to the end.
 	public static readonly string[] STAGE0_RUN =
 	{
 		"call StageSelectMenuManager.OnStageButtonPressed 0 0 false", "frames 200",
