@@ -67,7 +67,7 @@ public class StageTests
 		Assert.Equal(486 * 6, System.BitConverter.ToInt32(Stored, Stored.Length - 4));
 
 		Game.Run("call StageCompleteMenuManager.OnNextLevelButtonPressed", "frames 120");
-		Assert.Contains("text m_txtStageName: Stage 1-2", Game.Screen());
+		Assert.Equal("Area0_Stage1", UnityEngine.PlayerPrefs.GetString("LastLevelName", ""));
 		Game.AssertNoException();
 	}
 
