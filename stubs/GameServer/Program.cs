@@ -50,18 +50,11 @@ public class GameServer
 	int[] m_CairnCounts = new int[NUM_CAIRN_COUNTS];
 	int m_NextPlayerID = 1;
 	int m_NextPackID = 1;
-	string m_DataFile;
 	object m_Lock = new object();
 
 	static void Main(string[] args)
 	{
 		instance = new GameServer();
-		if (args.Length > 1)
-		{
-			Directory.CreateDirectory(args[1]);
-			instance.m_DataFile = Path.Combine(args[1], "GameServerData.bin");
-			instance.Load();
-		}
 
 		TcpListener pListener = new TcpListener(IPAddress.Loopback, int.Parse(args[0]));
 		pListener.Start();
@@ -240,7 +233,6 @@ public class GameServer
 				if (Area >= 0 && Area < NUM_CAIRN_COUNTS)
 				{
 					m_CairnCounts[Area]++;
-					Save();
 				}
 				Reply = CairnCountsReply();
 				break;
@@ -304,7 +296,6 @@ public class GameServer
 				pKnownIDs.Add(pFriend.m_ID.ToString());
 			}
 		}
-		Save();
 		Console.WriteLine("  player " + pPlayer.m_ID + " '" + pPlayer.m_DisplayName + "' stats " + pPlayer.m_Stats + " costume " + string.Join(",", pPlayer.m_Costume));
 		return pKnownIDs.Count > 0 ? "TRUE#TRUE#" + string.Join(",", pKnownIDs) : "TRUE#FALSE#";
 	}
@@ -332,7 +323,6 @@ public class GameServer
 		pRun.m_DateTime = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 		pRun.m_Costume = (int[])pPlayer.m_Costume.Clone();
 		pRun.m_Ghost = pBody;
-		Save();
 		Console.WriteLine("  stored stage " + Stage + " time " + TimeMs + " ms, ghost " + pBody.Length + " bytes (filesize " + pParams["filesize"] + ")");
 		return "TRUE#" + pPlayer.m_ID;
 	}
@@ -402,7 +392,6 @@ public class GameServer
 
 		int PackID = m_NextPackID++;
 		m_Packs[string.Format("{0:000}_{1}.BIN", Stage, PackID)] = pStream.ToArray();
-		Save();
 		return "TRUE#" + PackID;
 	}
 
@@ -416,86 +405,5 @@ public class GameServer
 	string CairnCountsReply()
 	{
 		return "TRUE#" + string.Join(",", m_CairnCounts);
-	}
-
-	////////////////////////////////////////////////////////////////
-	//
-	// Optional data folder: the players, runs, counters and ids are kept in one file (packs are not)
-
-	void Save()
-	{
-		if (m_DataFile == null)
-		{
-			return;
-		}
-		using (BinaryWriter pWriter = new BinaryWriter(File.Create(m_DataFile)))
-		{
-			pWriter.Write(m_NextPlayerID);
-			pWriter.Write(m_NextPackID);
-			foreach (int Count in m_CairnCounts)
-			{
-				pWriter.Write(Count);
-			}
-			pWriter.Write(m_Players.Count);
-			foreach (StoredPlayer pPlayer in m_Players.Values)
-			{
-				pWriter.Write(pPlayer.m_ID);
-				pWriter.Write(pPlayer.m_PlayerId);
-				pWriter.Write(pPlayer.m_DisplayName);
-				pWriter.Write(pPlayer.m_Stats);
-				pWriter.Write(string.Join(",", pPlayer.m_Costume));
-				pWriter.Write(string.Join("!", pPlayer.m_Friends));
-			}
-			pWriter.Write(m_Runs.Count);
-			foreach (StoredRun pRun in m_Runs)
-			{
-				pWriter.Write(pRun.m_PlayerId);
-				pWriter.Write(pRun.m_Stage);
-				pWriter.Write(pRun.m_TimeMs);
-				pWriter.Write(pRun.m_DateTime);
-				pWriter.Write(string.Join(",", pRun.m_Costume));
-				WriteBlock(pWriter, pRun.m_Ghost);
-			}
-		}
-	}
-
-	void Load()
-	{
-		if (!File.Exists(m_DataFile))
-		{
-			return;
-		}
-		using (BinaryReader pReader = new BinaryReader(File.OpenRead(m_DataFile)))
-		{
-			m_NextPlayerID = pReader.ReadInt32();
-			m_NextPackID = pReader.ReadInt32();
-			for (int i = 0; i < NUM_CAIRN_COUNTS; ++i)
-			{
-				m_CairnCounts[i] = pReader.ReadInt32();
-			}
-			for (int i = pReader.ReadInt32(); i > 0; --i)
-			{
-				StoredPlayer pPlayer = new StoredPlayer();
-				pPlayer.m_ID = pReader.ReadInt32();
-				pPlayer.m_PlayerId = pReader.ReadString();
-				pPlayer.m_DisplayName = pReader.ReadString();
-				pPlayer.m_Stats = pReader.ReadString();
-				pPlayer.m_Costume = Array.ConvertAll(pReader.ReadString().Split(','), int.Parse);
-				pPlayer.m_Friends.AddRange(pReader.ReadString().Split('!', StringSplitOptions.RemoveEmptyEntries));
-				m_Players[pPlayer.m_PlayerId] = pPlayer;
-			}
-			for (int i = pReader.ReadInt32(); i > 0; --i)
-			{
-				StoredRun pRun = new StoredRun();
-				pRun.m_PlayerId = pReader.ReadString();
-				pRun.m_Stage = pReader.ReadInt32();
-				pRun.m_TimeMs = pReader.ReadInt32();
-				pRun.m_DateTime = pReader.ReadInt32();
-				pRun.m_Costume = Array.ConvertAll(pReader.ReadString().Split(','), int.Parse);
-				pRun.m_Ghost = pReader.ReadBytes(pReader.ReadInt32());
-				m_Runs.Add(pRun);
-			}
-		}
-		Console.WriteLine("GameServer: loaded " + m_Players.Count + " players, " + m_Runs.Count + " runs from " + m_DataFile);
 	}
 }
