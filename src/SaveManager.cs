@@ -1558,11 +1558,11 @@ public class SaveManager
 			}
 		}
 
+	public enum eDifficulty { Easy, Hard };
+
 	// Options for merging - if the current save picks
 	// new stuff from the input, then it returns number
 	// of changes made, otherwise it returns 0
-	public enum eDifficulty { Easy, Hard };
-
 	public enum eMergeFlags
 		{
 		FullRemote,	// Full Remote, keep none of our local settings
