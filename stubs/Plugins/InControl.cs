@@ -1,4 +1,4 @@
-// Stand-in for the InControl gamepad plug-in: one attached device, fed by the host (InputManager.Press / Hold).
+// Stand-in for the InControl gamepad plug-in: one attached device, fed by the host (InputManager.Press).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -61,7 +61,6 @@ namespace InControl
 	public class InputControl
 	{
 		internal int m_PressFrame = -1;
-		internal bool m_bHeld;
 
 		// True during the one frame run after the host pressed it.
 		public bool WasPressed
@@ -69,9 +68,10 @@ namespace InControl
 			get { return m_PressFrame == EngineHost.FrameCount; }
 		}
 
+		// The host's presses last one frame, so a control is held only while it was just pressed.
 		public bool IsPressed
 		{
-			get { return m_bHeld || WasPressed; }
+			get { return WasPressed; }
 		}
 	}
 
@@ -109,12 +109,6 @@ namespace InControl
 		public static void Press(InputControlType type)
 		{
 			m_Device.GetControl(type).m_PressFrame = EngineHost.FrameCount;
-		}
-
-		// Host hook: holds or releases the control.
-		public static void Hold(InputControlType type, bool held)
-		{
-			m_Device.GetControl(type).m_bHeld = held;
 		}
 	}
 }

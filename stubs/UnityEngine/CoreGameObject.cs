@@ -10,7 +10,6 @@ namespace UnityEngine
 		internal Transform m_transform;
 		internal bool m_bActiveSelf = true;
 		internal string m_tag = "Untagged";
-		internal bool m_bPrefab;
 
 		public GameObject() : this("New Game Object")
 		{
@@ -74,7 +73,7 @@ namespace UnityEngine
 			{
 				for (Transform t = m_transform; t != null; t = t.m_parent)
 				{
-					if (!t.m_gameObject.m_bActiveSelf || t.m_gameObject.m_bPrefab)
+					if (!t.m_gameObject.m_bActiveSelf)
 					{
 						return false;
 					}

@@ -194,13 +194,6 @@ namespace UnityEngine
 			}
 		}
 
-		// Makes go a prefab: it stays out of the scene (no messages, not found) while Instantiate gives live copies.
-		public static void MakePrefab(GameObject go)
-		{
-			go.m_bPrefab = true;
-			RefreshTree(go);
-		}
-
 		public static void SetKey(KeyCode key, bool held)
 		{
 			Input.Set(Input.s_keys, (int)key, held);
