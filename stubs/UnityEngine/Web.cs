@@ -38,8 +38,8 @@ namespace UnityEngine
 					}
 				}
 			}
-			// Only the path is printed: the game keeps its server's address out of sight.
-			EngineHost.Print("request: " + request.Method + " " + request.RequestUri.PathAndQuery);
+			// Only the file asked for is printed: the game keeps its server's address out of sight.
+			EngineHost.Print("request: " + request.Method + " " + request.RequestUri.Segments[request.RequestUri.Segments.Length - 1] + request.RequestUri.Query);
 			m_task = Send(request);
 		}
 
