@@ -266,9 +266,8 @@ public class ControllerConfigManager : MonoBehaviour {
     }
 
     private bool GetKeyPressed(ref KeyCode KeyPressed) {
-        // Always returns false, so keyboard capture never finishes and only a pad can start the
-        // sequence at index 0.
-        return false;
+        // Any keyboard key, from Backspace to Menu; mouse and joystick buttons come after it.
+        return this.GetKeyPressedRange(KeyCode.Backspace, KeyCode.Menu, ref KeyPressed);
     }
 
     private bool GetKeyPressedRange(KeyCode Start, KeyCode End, ref KeyCode KeyPressed) {

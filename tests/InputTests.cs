@@ -25,18 +25,18 @@ public class InputTests
 	}
 
 	[Fact]
-	public void ARebindingInTheControllerMenuChangesWhichButtonJumps()
+	public void ARebindingInTheControllerMenuChangesWhichKeyJumps()
 	{
 		GameHarness Game = new GameHarness().StartToMainMenu();
 		Game.Run("call AreaSelectMenuManager.OnOptionsButtonPressed", "frames 90", "call OptionsManager.OnControllerConfigButtonPressed", "frames 90");
 
-		// The menu asks for left, right, up, down, jump, pause in turn; jump goes to the second button.
-		Game.Run("call ControllerConfigManager.OnChangeButtonPressed", "frames 1", "pad DPadLeft", "pad DPadRight", "pad DPadUp", "pad DPadDown", "pad Action2", "pad Action3", "frames 1");
-		Assert.Contains("text m_txtPadValue: Button2", Game.Screen());
+		// The menu asks for left, right, up, down, jump, pause in turn; the first key makes it a keyboard pass.
+		Game.Run("call ControllerConfigManager.OnChangeButtonPressed", "frames 1", "key A", "key D", "key W", "key S", "key J", "key Escape", "frames 1");
+		Assert.Contains("text m_txtKeyValue: J", Game.Screen());
 
-		Game.Run("pad Action2");
+		Game.Run("hold J", "frames 1");
 		Assert.True(playarea.instance.GetPadJumpSelectPressed(true));
-		Game.Run("pad Action1");
+		Game.Run("release J", "hold Space", "frames 1");
 		Assert.False(playarea.instance.GetPadJumpSelectPressed(false));
 		Game.AssertNoException();
 	}
