@@ -182,6 +182,8 @@ public class BoulderMosGameManager : MonoBehaviour
             bUp = true;
           if( playarea.instance.GetPadDownPressed( false ) )
             bDown = true;
+          // Holding fire grabs: Mos works the next cell without stepping into it.
+          m_CurrentMap.m_bMosGrab = bFire;
 
           // Later checks win, so when several directions are held the priority is down, then up,
           // then right, then left.

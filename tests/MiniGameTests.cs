@@ -187,6 +187,27 @@ public class MiniGameTests
 	}
 
 	[Fact]
+	public void HoldingFireTakesTheNextCellsDiamondWithoutStepping()
+	{
+		GameHarness Game = StartMiniGame(3);
+		BoulderMosGameManager Boulder = Live<BoulderMosGameManager>();
+		BoulderMap Map = Boulder.m_MapRenderer.m_CurrentMap;
+		BoulderStep(Game, Map, "DownArrow", 2);
+
+		// The fire pad is held (GUI units are half screen pixels from the centre) while right is pressed.
+		Vector3 Fire = Boulder.m_sprGUIFire.transform.position;
+		EngineHost.SetMousePosition(480f + Fire.x * 2f, 320f + Fire.y * 2f);
+		EngineHost.SetMouseButton(0, true);
+		Game.Run("hold RightArrow", "frames 12", "release RightArrow");
+		EngineHost.SetMouseButton(0, false);
+		Game.Run("frames 1");
+
+		Assert.Equal(2 + 3 * 20, MosCell(Map));
+		Assert.Equal("Score: 1/10", Boulder.m_txtCurrentScore.Text);
+		Game.AssertNoException();
+	}
+
+	[Fact]
 	public void RunnerHopsOnATouchJumpsOnTheKeyRunsUpMetresFallsAndKeepsTheBestOfTheSession()
 	{
 		GameHarness Game = StartMiniGame(4);
