@@ -172,21 +172,17 @@ public enum eRelationshipType
 public enum eGamePlatform
 {
 	IOS,
-	Android,
 }
 
 public enum eGameIAPSystem
 {
 	APPLE,
-	GOOGLE,
 }
 
 public enum eGameSKU
 {
-	Full,
 }
 
 public enum eGameVendor
 {
-	None,
 }

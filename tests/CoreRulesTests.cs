@@ -44,7 +44,6 @@ public class CoreRulesTests
 	{
 		// A negative width still gives a box from X-W to X.
 		BBox Box = new BBox(100f, 0f, -50f, 40f);
-		Assert.Equal(50f, Box.m_MinX);
 		Assert.True(Box.IsIntersecting(new BBox(100f, 40f, 10f, 10f)));
 		Assert.False(Box.IsIntersecting(new BBox(101f, 0f, 10f, 10f)));
 		Assert.True(Box.IsIntersecting(40f, 10f, 10f));

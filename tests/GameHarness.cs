@@ -20,15 +20,6 @@ public class GameHarness
 	public GameHarness(string DataFolder = null)
 	{
 		m_DataFolder = DataFolder ?? Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-		// A process that ends never finalizes its game; here the last run's game would be, with its engine gone.
-		if (!ReferenceEquals(GameManager.m_Instance, null))
-		{
-			object LiveGame = typeof(GameManager).GetField("m_CurrentGame", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameManager.m_Instance);
-			if (LiveGame != null)
-			{
-				GC.SuppressFinalize(LiveGame);
-			}
-		}
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", m_DataFolder);
 		// The last run's game is never finalized, as its process would have ended: its Kill would touch the statics forgotten below.
 		object LastGame = ReferenceEquals(GameManager.m_Instance, null) ? null : typeof(GameManager).GetField("m_CurrentGame", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GameManager.m_Instance);

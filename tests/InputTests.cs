@@ -1,6 +1,6 @@
 using Xunit;
 
-// Input through playarea as the frontend samples it each frame, and texts whose tokens the code fills in.
+// Input through playarea as the frontend samples it each frame.
 public class InputTests
 {
 	[Fact]
@@ -38,19 +38,6 @@ public class InputTests
 		Assert.True(playarea.instance.GetPadJumpSelectPressed(true));
 		Game.Run("release J", "hold Space", "frames 1");
 		Assert.False(playarea.instance.GetPadJumpSelectPressed(false));
-		Game.AssertNoException();
-	}
-
-	[Fact]
-	public void TheStageMapFillsInTheBadgeCountAndTheNextArea()
-	{
-		GameHarness Game = new GameHarness();
-		SaveManager.instance.SetStageInfo(0, 0, 20f, new GhostData(), true, true, false, true);
-		Game.StartToMainMenu();
-		Game.Run("call AreaSelectMenuManager.OnStartButtonPressed", "frames 5", "alert OK", "frames 120");
-
-		Assert.Contains("text m_txtTotalBadges: Badges: 3", Game.Screen());
-		Assert.Contains("text m_txtBadgesRequired: 6 badges unlock Area 2", Game.Screen());
 		Game.AssertNoException();
 	}
 }

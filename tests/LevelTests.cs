@@ -6,16 +6,8 @@ using Xunit;
 
 // The level format (tests/Data/LevelRules.tmx, 10x10 tiles, loaded through the game's cache as a stage is):
 // what it parses into, the collision queries, and the collectable bins.
-public class LevelTests : IDisposable
+public class LevelTests
 {
-	Game m_Running;
-
-	// A game left running would be killed by its finalizer after the next test has reset the engine.
-	public void Dispose()
-	{
-		m_Running?.Kill();
-	}
-
 	// A path from Maps/ to the test data, as Resources.Load reads it.
 	const string LEVEL = "../../../tests/Data/LevelRules";
 
@@ -80,8 +72,7 @@ public class LevelTests : IDisposable
 	[Fact]
 	public void EveryCollectableIsFoundInTheBinTheMapSearchesAtItsPlace()
 	{
-		m_Running = StartLevel(new GameHarness().StartToMainMenu(), LEVEL);
-		Map Stage = m_Running.GetMap();
+		Map Stage = StartLevel(new GameHarness().StartToMainMenu(), LEVEL).GetMap();
 
 		// Five coins in four bins of 8x8 tiles, the two of the first bin apart in the file.
 		Assert.Equal(5, Stage.GetNumCoins());

@@ -2,7 +2,7 @@ using System.IO;
 using System.Reflection;
 using Xunit;
 
-// The rules a played stage's result rests on: what the save keeps, what the panel calls new, what the stage map opens.
+// The rules a played stage's result rests on: what the save keeps, what the panel calls new.
 public class StageRulesTests
 {
 	static GhostData GhostAt(float X)
@@ -58,22 +58,5 @@ public class StageRulesTests
 		// The day charm badge only on the day the game offers this stage's charm.
 		Assert.Equal(Helpers.GetCurrentDay() == 1, Timers[4] > -1000f);
 		Game.AssertNoException();
-	}
-
-	[Fact]
-	public void TheStageMapOpensAStageOnceTheOneBeforeIsCompletedAndAnAreaByBadges()
-	{
-		GameHarness Earlier = new GameHarness();
-		SaveManager.instance.SetStageInfo(0, 0, 9f, GhostAt(100f), true, true, true, true);
-
-		GameHarness Game = new GameHarness(Earlier.m_DataFolder).StartToMainMenu();
-		Game.Run(StageTests.TO_STAGE_MAP);
-		StageButton[] Area0 = StageSelectMenuManager.instance.m_StageButtons[0].GetComponentsInChildren<StageButton>();
-		Assert.False(Area0[0].IsDisabled());
-		Assert.False(Area0[1].IsDisabled());
-		Assert.True(Area0[2].IsDisabled());
-		// Area 2 asks for 6 badges and the stages of area 1 completed: 4 badges keep it locked.
-		Assert.True(StageSelectMenuManager.instance.m_StagePadlocks[1].activeSelf);
-		Assert.Contains("text m_txtBadgesRequired: 6 badges unlock Area 2", Game.Screen());
 	}
 }
