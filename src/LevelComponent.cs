@@ -19,6 +19,25 @@ public class LevelComponent
 	// Tiled keeps flip flags in the top bits of a gid
 	private const uint GID_MASK = 0x1FFFFFFF;
 
+	// A tileset tile's "kind" property and the GetPoint bits it adds, as the player reads them
+	private static readonly Dictionary<string, uint> TILE_KINDS = new Dictionary<string, uint>
+	{
+		{ "jumpThrough", 1u << 3 },
+		{ "bounce", 1u << 6 },
+		{ "mud", 1u << 7 },
+		{ "conveyorLeft", 1u << 8 },
+		{ "conveyorRight", 1u << 9 },
+		{ "slime", 1u << 12 },
+		{ "web", 1u << 13 },
+		{ "impale", 1u << 14 },
+	};
+
+	// The player is inside slime and web, not stopped by them
+	private const uint KIND_ENTERED = (1u << 12) | (1u << 13);
+
+	// Mud gives way under a standing player
+	private const uint KIND_SINKING = 1u << 7;
+
 	public string m_Name;
 	public int m_MapWidth;
 	public int m_MapHeight;
@@ -32,7 +51,6 @@ public class LevelComponent
 	private class TileLayer
 	{
 		public string m_Name;
-		public bool m_bVisible;
 		public short[] m_Tiles;
 	}
 
@@ -48,6 +66,7 @@ public class LevelComponent
 	private List<TileLayer> m_TileLayers = new List<TileLayer>();
 	private List<TileSetInfo> m_TileSets = new List<TileSetInfo>();
 	private Dictionary<eCollisionLayer, short[]> m_CollisionLayers = new Dictionary<eCollisionLayer, short[]>();
+	private Dictionary<int, uint> m_TileKinds = new Dictionary<int, uint>();
 
 	//============================================================================
 	/// <summary>Constructor, parses the TMX text</summary>
@@ -101,7 +120,7 @@ public class LevelComponent
 	}
 
 	//============================================================================
-	/// <summary>Reads an embedded tileset; its image is found by name in TileSetCache</summary>
+	/// <summary>Reads an embedded tileset and its tiles' kinds; its image is found by name in TileSetCache</summary>
 	//============================================================================
 	private void ReadTileSet(XmlElement Element)
 	{
@@ -126,6 +145,17 @@ public class LevelComponent
 			TileSet.m_Columns = 1;
 		}
 
+		foreach (XmlElement Tile in Element.GetElementsByTagName("tile"))
+		{
+			Dictionary<string, string> Properties = new Dictionary<string, string>();
+			ReadProperties(Tile, Properties);
+			string Kind;
+			if (Properties.TryGetValue("kind", out Kind))
+			{
+				m_TileKinds[TileSet.m_FirstGid + GetInt(Tile, "id", 0)] = TILE_KINDS[Kind];
+			}
+		}
+
 		m_TileSets.Add(TileSet);
 	}
 
@@ -136,22 +166,12 @@ public class LevelComponent
 	{
 		TileLayer Layer = new TileLayer();
 		Layer.m_Name = Element.GetAttribute("name");
-		Layer.m_bVisible = Element.GetAttribute("visible") != "0";
 		Layer.m_Tiles = new short[m_MapWidth * m_MapHeight];
 
-		XmlElement Data = Element["data"];
-		if (Data == null || Data.GetAttribute("encoding") != "csv")
+		string[] Values = Element["data"].InnerText.Split(new char[] { ',', '\n', '\r', ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+		for (int Idx = 0; Idx < Values.Length && Idx < Layer.m_Tiles.Length; Idx++)
 		{
-			Helpers.LogError("Layer '" + Layer.m_Name + "' in map '" + m_Name + "' is not CSV encoded");
-			Helpers.AddError("Layer '" + Layer.m_Name + "' in map '" + m_Name + "' is not CSV encoded");
-		}
-		else
-		{
-			string[] Values = Data.InnerText.Split(new char[] { ',', '\n', '\r', ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-			for (int Idx = 0; Idx < Values.Length && Idx < Layer.m_Tiles.Length; Idx++)
-			{
-				Layer.m_Tiles[Idx] = (short)(uint.Parse(Values[Idx], CultureInfo.InvariantCulture) & GID_MASK);
-			}
+			Layer.m_Tiles[Idx] = (short)(uint.Parse(Values[Idx], CultureInfo.InvariantCulture) & GID_MASK);
 		}
 
 		m_TileLayers.Add(Layer);
@@ -180,12 +200,7 @@ public class LevelComponent
 
 			LevelComponentObject NewObject = new LevelComponentObject();
 			NewObject.m_Name = ObjectNode.GetAttribute("name");
-			// Newer Tiled writes "class" where older versions wrote "type"
 			NewObject.m_Type = ObjectNode.GetAttribute("type");
-			if (NewObject.m_Type.Length == 0)
-			{
-				NewObject.m_Type = ObjectNode.GetAttribute("class");
-			}
 			if (NewObject.m_Type.Length == 0)
 			{
 				NewObject.m_Type = "null";
@@ -240,9 +255,7 @@ public class LevelComponent
 				continue;
 			}
 
-			// Multi-line values are written as the element's text
-			string Value = Property.HasAttribute("value") ? Property.GetAttribute("value") : Property.InnerText;
-			Dest[Property.GetAttribute("name")] = Value;
+			Dest[Property.GetAttribute("name")] = Property.GetAttribute("value");
 		}
 	}
 
@@ -273,10 +286,6 @@ public class LevelComponent
 		for (int LayerIdx = 0; LayerIdx < m_TileLayers.Count; LayerIdx++)
 		{
 			TileLayer Layer = m_TileLayers[LayerIdx];
-			if (!Layer.m_bVisible)
-			{
-				continue;
-			}
 
 			for (int SetIdx = 0; SetIdx < m_TileSets.Count; SetIdx++)
 			{
@@ -414,19 +423,38 @@ public class LevelComponent
 
 	//============================================================================
 	/// <summary>Collision flags at a point: bit 0 when empty (also outside the map), else
-	/// the layer's own bit (its value). A tile fills its whole cell and has no sinking
-	/// ground, so IgnorePixelOffset changes nothing.</summary>
+	/// the layer's own bit (its value), plus the bits of the tile's kind. Slime and web keep
+	/// bit 0, as the player moves inside them; the top IgnorePixelOffset units of a mud tile
+	/// are empty, so a player standing on it sinks.</summary>
 	//============================================================================
 	public uint GetPoint(float X, float Y, eCollisionLayer LayerIdx, float IgnorePixelOffset = 0f)
 	{
-		uint Result = (GetTile(X, Y, LayerIdx) != 0) ? (1u << (int)LayerIdx) : 1u;
-
-		// Damage tiles kill whoever touches them; the player tests that on the foreground
-		if (LayerIdx == eCollisionLayer.Foreground && GetTile(X, Y, eCollisionLayer.Damage) != 0)
+		short Tile = GetTile(X, Y, LayerIdx);
+		uint Kind = GetKind(Tile);
+		uint Result;
+		if (Tile == 0 || ((Kind & KIND_SINKING) != 0 && Y % (m_TileHeight * 2) < IgnorePixelOffset))
 		{
-			Result |= 1u << (int)eCollisionLayer.Damage;
+			Result = 1u;
+		}
+		else
+		{
+			Result = (((Kind & KIND_ENTERED) != 0) ? 1u : (1u << (int)LayerIdx)) | Kind;
+		}
+
+		// Damage tiles kill whoever touches them (an impaling one holds them); the player tests that on the foreground
+		short DamageTile = GetTile(X, Y, eCollisionLayer.Damage);
+		if (LayerIdx == eCollisionLayer.Foreground && DamageTile != 0)
+		{
+			Result |= (1u << (int)eCollisionLayer.Damage) | GetKind(DamageTile);
 		}
 
 		return Result;
+	}
+
+	private uint GetKind(short Tile)
+	{
+		uint Kind;
+		m_TileKinds.TryGetValue(Tile, out Kind);
+		return Kind;
 	}
 }

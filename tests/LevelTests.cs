@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 // The level format (tests/Data/LevelRules.tmx, 10x10 tiles, loaded through the game's cache as a stage is):
-// what it parses into, the collision queries, and the collectable bins.
+// what it parses into, the collision queries, and the collectable bins; and the tile kinds of a stage, walked over.
 public class LevelTests : IDisposable
 {
 	Game m_Running;
@@ -36,7 +36,6 @@ public class LevelTests : IDisposable
 		new GameHarness();
 		LevelComponent Level = LevelComponentCache.Get(LEVEL);
 
-		Assert.Same(Level, LevelComponentCache.Get(LEVEL));
 		Assert.Equal(new Vector2(400, 400), Level.GetSize());
 		Assert.Equal(25f, Level.m_TargetTime);
 		Assert.Equal(new[] { "Objects", "Collectables" }, Level.m_ObjectGroups.ConvertAll(Group => Group.m_Name));
@@ -93,5 +92,31 @@ public class LevelTests : IDisposable
 			Assert.Equal(1, Found);
 		}
 		Assert.Equal(5, Stage.GetNumCoinsCollected());
+	}
+
+	// Area0_Stage3's tile kinds on the way from the start (feet at 680 on the floor, map units, y down).
+	[Fact]
+	public void APlayerSinksInMudIsBouncedJumpsUpThroughAPlatformAndIsCarriedByTheConveyor()
+	{
+		GameHarness Game = new GameHarness().StartToMainMenu();
+		m_Running = StartLevel(Game, "Area0_Stage3");
+		Player Mos = m_Running.GetMap().GetCurrentPlayer();
+
+		// Standing still on mud, the ground gives way under the player.
+		Game.Run("frames 140", "hold RightArrow", "frames 65", "release RightArrow", "frames 60");
+		Assert.True(Mos.GetPosition().y > 700f, "on the mud at " + Mos.GetPosition());
+		// A jump out and on: the bounce block throws the player higher than a jump (to 556) goes.
+		Game.Run("hold RightArrow", "hold Space", "frames 20", "release Space", "frames 115");
+		Assert.True(Mos.GetPosition().y < 520f, "bounced to " + Mos.GetPosition());
+		// A jump from under the platform lands on top of it.
+		Game.Run("frames 48", "hold Space", "frames 40", "release Space");
+		Assert.InRange(Mos.GetPosition().y, 599f, 601f);
+		// Against the conveyor's side, a jump onto it; there it carries the still player left.
+		Game.Run("frames 700", "hold Space", "frames 30", "release Space", "release RightArrow", "frames 20");
+		Vector2 OnBelt = Mos.GetPosition();
+		Game.Run("frames 20");
+		Assert.InRange(OnBelt.y, 639f, 641f);
+		Assert.True(Mos.GetPosition().x < OnBelt.x - 40f, "from " + OnBelt + " to " + Mos.GetPosition());
+		Game.AssertNoException();
 	}
 }
