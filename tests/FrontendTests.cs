@@ -129,6 +129,10 @@ public class FrontendTests
 		Assert.True(Game.Printed("store: purchase debuglogging -> not paid"));
 		Assert.False(SaveManager.instance.GetDebugLogging());
 		Assert.Contains("panel: StageSelect", Game.Screen());
+		// "call" presses buttons only: no static method, plain class or argument that is not a typed value.
+		Game.Run("call SaveManager.SetDebugLogging true", "call StageSelectMenuManager.GetComponent SpriteText");
+		Assert.False(SaveManager.instance.GetDebugLogging());
+		Assert.Equal(2, Game.m_Output.FindAll(Line => Line.StartsWith("bad command: call")).Count);
 
 		Game.m_Output.Clear();
 		Game.Run("call StageSelectMenuManager.OnStageButtonPressed 1 0 false", "alert Cancel", "frames 60");
@@ -188,20 +192,20 @@ public class FrontendTests
 		Assert.Contains("text m_txtTotalBadges: Badges: 24", Screen);
 		Assert.Contains("text m_txtBadgesRequired: 34 badges unlock Area 4", Screen);
 		// Area 1 is all gold; area 2 is open by badges and completion; area 3 waits for area 2's stages.
-		Assert.True(StageSelectMenuManager.instance.m_StageButtonsGold[0].GetComponent<MeshRenderer>().enabled);
-		Assert.True(Button(0, 5).m_StageButtonGold.gameObject.activeSelf);
-		Assert.False(StageSelectMenuManager.instance.m_StagePadlocks[1].activeSelf);
-		Assert.True(StageSelectMenuManager.instance.m_StagePadlocks[2].activeSelf);
-		Assert.Equal(0, Button(0, 0).m_ToggleBadgeSkull.StateNum);
+		Assert.Contains("shown: Gold", Screen);
+		Assert.Equal(6, Screen.FindAll(Line => Line == "shown: m_StageButtonGold").Count);
+		Assert.Equal(new[] { "shown: m_StagePadlocks2", "shown: m_StagePadlocks3", "shown: m_StagePadlocks4" }, Screen.FindAll(Line => Line.Contains("Padlock")));
+		Assert.Contains("toggle m_ToggleBadgeSkull: 0", Screen);
 	}
 
 	[Fact]
 	public void StagesAfterTheFirstUncompletedOneAreDisabled()
 	{
 		GameHarness Game = StageMap(SaveWithStages(3, false, true, false));
-		Assert.Contains("text m_txtTotalBadges: Badges: 6", Game.Screen());
-		Assert.False(Button(0, 3).IsDisabled());
-		Assert.True(Button(0, 4).IsDisabled());
+		List<string> Screen = Game.Screen();
+		Assert.Contains("text m_txtTotalBadges: Badges: 6", Screen);
+		// Area 1's first four stages are bright, its fifth dimmed.
+		Assert.Equal("dimmed: Stage4", Screen.Find(Line => Line.StartsWith("dimmed")));
 		Assert.Equal(0, Button(0, 2).m_ToggleBadgeAllCoins.StateNum);
 		Assert.Equal(1, Button(0, 2).m_ToggleBadgeFastestTime.StateNum);
 		Assert.Equal(1, Button(0, 3).m_ToggleBadgeComplete.StateNum);
@@ -272,9 +276,8 @@ public class FrontendTests
 		Assert.Equal(SaveManager.instance.GetVolumeMusic(), VolumesDialogManager.instance.m_SliderVolumeMusic.Value);
 
 		// Dragging a slider sets its value, then runs its handler.
-		VolumesDialogManager.instance.m_SliderVolumeMusic.Value = 0.25f;
-		VolumesDialogManager.instance.m_SliderVolumeFX.Value = 0.5f;
-		Game.Run("call VolumesDialogManager.OnSliderVolumeMusic", "call VolumesDialogManager.OnSliderVolumeFX", "frames 2");
+		Game.Run("call UISlider.set_Value@m_SliderVolumeMusic 0.25", "call VolumesDialogManager.OnSliderVolumeMusic",
+			"call UISlider.set_Value@m_SliderVolumeFX 0.5", "call VolumesDialogManager.OnSliderVolumeFX", "frames 2");
 		Assert.True(Game.Printed("sound: Jump"));
 		Game.Run("call VolumesDialogManager.OnButton1ButtonPressed", "frames 2");
 		Assert.DoesNotContain("panel: Volumes", Game.Screen());
@@ -407,8 +410,7 @@ public class FrontendTests
 		GameHarness Game = Costumes(SixBadges());
 		Game.Run("call CostumesManager.OnTypeChanged 3", "frames 2");
 		Assert.True(Row(1).m_sprPresentCover.gameObject.activeSelf);
-		Row(1).OnItemButtonPressed();
-		Game.Run("frames 120");
+		Game.Run("call WearableItemListItem.OnItemButtonPressed@1", "frames 120");
 		Assert.True(Game.Printed("sound: GuiOpenPresent"));
 		Assert.False(Row(1).m_sprPresentCover.gameObject.activeSelf);
 		Assert.True(SaveManager.instance.HasOpenedWearableItem(eWearableItemType.Hats, 0));

@@ -2,7 +2,9 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using UnityEngine;
 
 namespace UnityPlayer
@@ -114,7 +116,7 @@ namespace UnityPlayer
 						break;
 				}
 			}
-			catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException || e is MissingMethodException)
+			catch (Exception e) when (e is FormatException || e is ArgumentException || e is InvalidCastException || e is IndexOutOfRangeException || e is MissingMethodException)
 			{
 				EngineHost.Print("bad command: " + command + " (" + e.Message + ")");
 			}
@@ -138,18 +140,24 @@ namespace UnityPlayer
 			RunFrames(1);
 		}
 
-		// "call Class.Method args": what a scene button wired to that handler does, on the live instance.
+		// "call Class.Method[@Object] args": what a scene button wired to that handler does: an instance method of a live
+		// MonoBehaviour, on the object named (its name, the end of its path as Area1/Stage2, or N: the Nth live one from 0).
 		private void Call(string[] words)
 		{
-			int dot = words[1].LastIndexOf('.');
-			Type type = SceneKit.FindType(words[1].Substring(0, dot)) ?? throw new ArgumentException("no class");
-			string name = words[1].Substring(dot + 1);
+			string[] parts = words[1].Split('@');
+			int dot = parts[0].LastIndexOf('.');
+			Type type = SceneKit.FindType(parts[0].Substring(0, dot));
+			if (!typeof(MonoBehaviour).IsAssignableFrom(type))
+			{
+				throw new ArgumentException("no MonoBehaviour class");
+			}
+			string name = parts[0].Substring(dot + 1);
 			MethodInfo method = null;
 			for (Type t = type; method == null && t != null; t = t.BaseType)
 			{
-				foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (m.Name == name && m.GetParameters().Length == words.Length - 2)
+					if (m.Name == name && !m.IsGenericMethod && m.GetParameters().Length == words.Length - 2)
 					{
 						method = m;
 					}
@@ -159,10 +167,10 @@ namespace UnityPlayer
 			{
 				throw new MissingMethodException("no method");
 			}
-			object target = method.IsStatic ? null : Live(type);
-			if (!method.IsStatic && target == null)
+			object target = Live(type, parts.Length > 1 ? parts[1] : null);
+			if (target == null)
 			{
-				EngineHost.Print("no live " + type.Name);
+				EngineHost.Print("no live " + words[1]);
 				return;
 			}
 			ParameterInfo[] parameters = method.GetParameters();
@@ -186,28 +194,23 @@ namespace UnityPlayer
 			}
 		}
 
-		// The component of that class on a live object (an active one first), or a plain class's static instance.
-		private static object Live(Type type)
+		// The component of that class on the object named (any if null), an active one first.
+		private static Component Live(Type type, string at)
 		{
-			if (!typeof(Component).IsAssignableFrom(type))
-			{
-				PropertyInfo p = type.GetProperty("instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-				FieldInfo f = type.GetField("instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-				return p != null ? p.GetValue(null) : f?.GetValue(null);
-			}
-			Component found = null;
-			foreach (GameObject go in EngineHost.AllGameObjects)
-			{
-				Component c = go.GetComponent(type);
-				if (c != null && (found == null || (go.activeInHierarchy && !found.gameObject.activeInHierarchy)))
-				{
-					found = c;
-				}
-			}
-			return found;
+			int nth;
+			bool bIndex = int.TryParse(at, out nth);
+			return EngineHost.AllGameObjects.Where(go => at == null || bIndex || PathOf(go.transform).EndsWith("/" + at)).Select(go => go.GetComponent(type))
+				.Where(c => c != null).OrderBy(c => c.gameObject.activeInHierarchy ? 0 : 1).ElementAtOrDefault(bIndex ? nth : 0);
 		}
 
-		// The screen as text: the panels brought in (active children of each UIPanelManager), then every active SpriteText and radio button that is on.
+		private static string PathOf(Transform t)
+		{
+			return t == null ? "" : PathOf(t.parent) + "/" + t.gameObject.name;
+		}
+
+		// The screen as text: the panels brought in (active children of each UIPanelManager), then down the hierarchy every
+		// active SpriteText, radio button that is on, state toggle not faded out (its state), dimmed button, and the stage
+		// map's padlocks, gold and day charms shown.
 		public void Dump()
 		{
 			foreach (GameObject go in EngineHost.AllGameObjects)
@@ -225,16 +228,47 @@ namespace UnityPlayer
 			}
 			foreach (GameObject go in EngineHost.AllGameObjects)
 			{
-				SpriteText text = go.GetComponent(typeof(SpriteText)) as SpriteText;
-				if (text != null && go.activeInHierarchy && !string.IsNullOrEmpty(text.Text))
+				if (go.transform.parent == null)
 				{
-					EngineHost.Print("text " + go.name + ": " + text.Text);
+					Dump(go);
 				}
-				UIRadioBtn radio = go.GetComponent(typeof(UIRadioBtn)) as UIRadioBtn;
-				if (radio != null && go.activeInHierarchy && radio.Value)
-				{
-					EngineHost.Print("radio on: " + go.name);
-				}
+			}
+		}
+
+		private static void Dump(GameObject go)
+		{
+			if (!go.activeInHierarchy)
+			{
+				return;
+			}
+			SpriteText text = go.GetComponent(typeof(SpriteText)) as SpriteText;
+			if (text != null && !string.IsNullOrEmpty(text.Text))
+			{
+				EngineHost.Print("text " + go.name + ": " + text.Text);
+			}
+			UIRadioBtn radio = go.GetComponent(typeof(UIRadioBtn)) as UIRadioBtn;
+			if (radio != null && radio.Value)
+			{
+				EngineHost.Print("radio on: " + go.name);
+			}
+			UIStateToggleBtn toggle = go.GetComponent(typeof(UIStateToggleBtn)) as UIStateToggleBtn;
+			if (toggle != null && toggle.Color.a > 0f)
+			{
+				EngineHost.Print("toggle " + go.name + ": " + toggle.StateNum);
+			}
+			UIButton button = go.GetComponent(typeof(UIButton)) as UIButton;
+			if (button != null && button.Color.a < 1f)
+			{
+				EngineHost.Print("dimmed: " + go.name);
+			}
+			Renderer shown = go.GetComponent(typeof(Renderer)) as Renderer;
+			if (Regex.IsMatch(go.name, "Padlock|Gold|SpriteDayCharm") && (shown == null || shown.enabled))
+			{
+				EngineHost.Print("shown: " + go.name);
+			}
+			foreach (Transform child in go.transform)
+			{
+				Dump(child.gameObject);
 			}
 		}
 	}
