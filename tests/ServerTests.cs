@@ -61,9 +61,10 @@ public class ServerTests
 		SpinWait.SpinUntil(() => m_ServerLog.Holds("listening on 127.0.0.1:" + Port), 5000);
 	}
 
-	// A new player buys the full game at the stage map's purchase prompt, then starts the game again.
-	static GameHarness BuyAndStartAgain(string PlayerId)
+	// A new player (with the friends named) buys the full game at the stage map's purchase prompt, then starts the game again.
+	static GameHarness BuyAndStartAgain(string PlayerId, string Friends = null)
 	{
+		Environment.SetEnvironmentVariable("GAME_PLAYER_FRIENDS", Friends);
 		Environment.SetEnvironmentVariable("GAME_PLAYER_ID", PlayerId);
 		Environment.SetEnvironmentVariable("GAME_PLAYER_NAME", PlayerId);
 		GameHarness Shop = new GameHarness().StartToMainMenu();
@@ -109,15 +110,17 @@ public class ServerTests
 		Assert.True(Done(), "no panel " + Panel);
 	}
 
-	// Ann has put up her run of stage 1-1; Bob, who has finished that stage before, goes back into it.
-	static GameHarness EnterStageAfterAnothersRun(string Ann, string Bob)
+	// Ann has put up her run of stage 1-1; Bob, her friend, who has finished that stage before, switches the ghost kinds
+	// named off and goes back into it.
+	static GameHarness EnterStageAfterAnothersRun(string Ann, string Bob, params string[] GhostsOff)
 	{
 		GameHarness First = BuyAndStartAgain(Ann);
 		EnterFirstStage(First);
 		RunToStageEnd(First);
 		RunUntil(First, () => m_ServerLog.Holds("POST cmd_rbt.php?ne=" + Ne(Ann)), "uploaded");
 
-		GameHarness Game = BuyAndStartAgain(Bob);
+		GameHarness Game = BuyAndStartAgain(Bob, Ann);
+		SwitchGhostOptions(Game, GhostsOff);
 		EnterFirstStage(Game);
 		RunToStageEnd(Game);
 		Game.Run("call StageCompleteMenuManager.OnMenuButtonPressed", "frames 200", "call StageSelectMenuManager.OnStageButtonPressed 0 0 false", "frames 200");
@@ -216,9 +219,11 @@ public class ServerTests
 	[Fact]
 	public void AnotherPlayersGhostComesDownIntoTheStageAndReplays()
 	{
-		GameHarness Game = EnterStageAfterAnothersRun("Ann-ghost", "Bob-ghost");
+		GameHarness Game = EnterStageAfterAnothersRun("Ann-ghost", "Bob-ghost", "BestTime", "Peers");
 
-		Assert.Contains(Game.m_Output, Line => Line.StartsWith("request: GET ") && Line.Contains("cmd_ggd.php?ne=" + Ne("Bob-ghost") + "&stage=0&ov=2&gtm=7"));
+		// Only friends' ghosts are asked for: Ann's comes as Bob's friend's.
+		Assert.Contains(Game.m_Output, Line => Line.StartsWith("request: GET cmd_rp.php") && Line.EndsWith("&fs=" + Ne("Ann-ghost")));
+		Assert.Contains(Game.m_Output, Line => Line.StartsWith("request: GET ") && Line.Contains("cmd_ggd.php?ne=" + Ne("Bob-ghost") + "&stage=0&ov=2&gtm=1"));
 		RunUntil(Game, () => Game.Screen().Contains("text 0: Ann-ghost"), "ghost in the stage");
 		Vector3 Before = GhostPosition("Ann-ghost");
 		Game.Run("hold RightArrow", "frames 60", "release RightArrow");

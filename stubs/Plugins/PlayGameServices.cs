@@ -1,4 +1,5 @@
-// Stand-in for the Prime31 Play Game Services plug-in: a local sign-in (player id and name from GAME_PLAYER_ID / GAME_PLAYER_NAME)
+// Stand-in for the Prime31 Play Game Services plug-in: a local sign-in (player id and name from GAME_PLAYER_ID / GAME_PLAYER_NAME,
+// friends' ids from GAME_PLAYER_FRIENDS)
 // that keeps submitted scores and unlocked achievements in memory and answers through GPGManager's events on the next frame.
 using System;
 using System.Collections.Generic;
@@ -163,7 +164,8 @@ public class PlayGameServices
 		EngineHost.Print("play games: achievements [" + string.Join(", ", m_Achievements) + "]");
 	}
 
-	// Only the local player is on the leaderboards, with the score last submitted to each.
+	// The local player is on the leaderboards with the score last submitted to each; the social one also lists the
+	// player's friends (GAME_PLAYER_FRIENDS, ids separated by commas), whose scores are not known here.
 	public static void loadScoresForLeaderboard(string leaderboardId, GPGLeaderboardTimeScope timeScope, bool isSocial, bool personalWindow)
 	{
 		EngineHost.Print("play games: load scores of " + leaderboardId);
@@ -180,6 +182,13 @@ public class PlayGameServices
 			score.playerId = m_Player.playerId;
 			score.displayName = m_Player.name;
 			score.value = kept;
+			scores.Add(score);
+		}
+		foreach (string friend in (isSocial ? Environment.GetEnvironmentVariable("GAME_PLAYER_FRIENDS") ?? "" : "").Split(',', StringSplitOptions.RemoveEmptyEntries))
+		{
+			GPGScore score = new GPGScore();
+			score.playerId = friend;
+			score.displayName = friend;
 			scores.Add(score);
 		}
 		GPGManager.LoadScoresSucceeded(scores);

@@ -1,4 +1,5 @@
-// Stand-in for Unity's WWW: a real HTTP request through HttpClient (which honours http_proxy), polled through isDone.
+// Stand-in for Unity's WWW: a real HTTP request through HttpClient, polled through isDone. Every request goes through
+// http_proxy (default http://127.0.0.1:8080), which must be on 127.0.0.1; no_proxy is not read.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -10,7 +11,16 @@ namespace UnityEngine
 {
 	public sealed class WWW
 	{
-		private static readonly HttpClient s_client = new HttpClient();
+		private static readonly Lazy<HttpClient> s_client = new Lazy<HttpClient>(() =>
+		{
+			string setting = Environment.GetEnvironmentVariable("http_proxy");
+			Uri proxy = new Uri(string.IsNullOrEmpty(setting) ? "http://127.0.0.1:8080" : setting);
+			if (proxy.Host != "127.0.0.1")
+			{
+				throw new HttpRequestException("http_proxy is not on 127.0.0.1: " + setting);
+			}
+			return new HttpClient(new HttpClientHandler { Proxy = new WebProxy(proxy), UseProxy = true });
+		});
 
 		private Task m_task;
 		private byte[] m_bytes;
@@ -47,7 +57,7 @@ namespace UnityEngine
 		{
 			try
 			{
-				using (HttpResponseMessage response = await s_client.SendAsync(request).ConfigureAwait(false))
+				using (HttpResponseMessage response = await s_client.Value.SendAsync(request).ConfigureAwait(false))
 				{
 					m_bytes = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
 					if (!response.IsSuccessStatusCode)

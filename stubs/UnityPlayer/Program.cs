@@ -7,11 +7,6 @@ namespace UnityPlayer
 	{
 		public static void Main()
 		{
-			// The game's server requests go to the server stand-in on this machine, never to the address the game names.
-			if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("http_proxy")))
-			{
-				Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:8080");
-			}
 			new Player().Run(Console.In);
 		}
 	}
