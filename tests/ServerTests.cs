@@ -10,7 +10,7 @@ using System.Threading;
 using UnityEngine;
 using Xunit;
 
-// The server jobs behind the purchase, against the server stand-in running in this process on 127.0.0.1.
+// The server jobs, behind the purchase but for the cairn counters, against the server stand-in running in this process on 127.0.0.1.
 public class ServerTests
 {
 	// What the server prints (the console of this process).
@@ -138,16 +138,12 @@ public class ServerTests
 		Game.Run("call GhostsDialogManager.OnBackButtonPressed", "frames 10", "call OptionsManager.OnBackButtonPressed", "frames 60");
 	}
 
-	// Frames run, the cairn updated each one as its stage does, until its count shows.
-	static string CairnCount(GameHarness Game, Cairn Stone, GameObject Root)
+	// Frames run until the cairn shows its count.
+	static int CairnCount(GameHarness Game)
 	{
-		SpriteText Count = Root.GetComponentsInChildren<SpriteText>()[0];
-		RunUntil(Game, () =>
-		{
-			Stone.Update(null, true);
-			return Count.Text != "";
-		}, "counted");
-		return Count.Text;
+		string Count = null;
+		RunUntil(Game, () => (Count = Game.Screen().Find(Line => Line.StartsWith("text 0: "))) != null, "counted");
+		return int.Parse(Count.Substring(8));
 	}
 
 	static string Ne(string PlayerId)
@@ -263,28 +259,24 @@ public class ServerTests
 		Later.AssertNoException();
 	}
 
+	// src/Cairn.cs asks for the counts itself, without the purchase: an unpaid player walks stage 1-5 past the rock to the cairn.
 	[Fact]
 	public void ACairnShowsHowManyHaveUsedItAndCountsThePlayerOnce()
 	{
-		GameHarness Game = BuyAndStartAgain("player-cairn");
-		LevelComponentObject Info = new LevelComponentObject();
-		Info.m_Name = "Cairn";
-		Info.m_Attributes["area"] = "2";
-		GameObject Root = new GameObject("Objects");
-		Cairn Stone = new Cairn();
-		Stone.Create(Root, Info);
-		int Before = int.Parse(CairnCount(Game, Stone, Root));
-
-		Assert.True(Stone.IncrementCairnCount());
-		RunUntil(Game, () => m_ServerLog.Holds("GET cmd_icd.php?area=2 -> TRUE#"), "counted up");
+		GameHarness Game = new GameHarness().StartToMainMenu();
+		Game.Run("call StageSelectMenuManager.OnStageButtonPressed 0 4 false", "frames 200");
+		int Before = CairnCount(Game);
+		Game.Run("hold RightArrow", "frames 900", "release RightArrow");
+		RunUntil(Game, () => m_ServerLog.Holds("GET cmd_icd.php?area=0 -> TRUE#" + (Before + 1) + ","), "counted up");
 
 		// On a later visit the count comes from the server; the same player is not counted again.
-		GameObject Later = new GameObject("Objects");
-		Cairn Again = new Cairn();
-		Again.Create(Later, Info);
-		Assert.Equal((Before + 1).ToString(), CairnCount(Game, Again, Later));
-		Assert.False(Again.IncrementCairnCount());
-		Game.AssertNoException();
+		GameHarness Later = new GameHarness(Game.m_DataFolder).StartToMainMenu();
+		Later.Run("call StageSelectMenuManager.OnStageButtonPressed 0 4 false", "frames 200");
+		Assert.Equal(Before + 1, CairnCount(Later));
+		Later.Run("hold RightArrow", "frames 900", "release RightArrow");
+		Assert.True(Later.Printed("sound: LevelComplete"));
+		Assert.False(Later.Printed("request: GET cmd_icd.php?area=0"));
+		Later.AssertNoException();
 	}
 
 	[Fact]
