@@ -10,7 +10,7 @@ using System.Threading;
 using UnityEngine;
 using Xunit;
 
-// The server jobs behind the purchase, against the server stand-in running in this process on 127.0.0.1.
+// The server jobs, behind the purchase but for the cairn counters, against the server stand-in running in this process on 127.0.0.1.
 public class ServerTests
 {
 	// What the server prints (the console of this process).
@@ -61,9 +61,10 @@ public class ServerTests
 		SpinWait.SpinUntil(() => m_ServerLog.Holds("listening on 127.0.0.1:" + Port), 5000);
 	}
 
-	// A new player buys the full game at the stage map's purchase prompt, then starts the game again.
-	static GameHarness BuyAndStartAgain(string PlayerId)
+	// A new player (with the friends named) buys the full game at the stage map's purchase prompt, then starts the game again.
+	static GameHarness BuyAndStartAgain(string PlayerId, string Friends = null)
 	{
+		Environment.SetEnvironmentVariable("GAME_PLAYER_FRIENDS", Friends);
 		Environment.SetEnvironmentVariable("GAME_PLAYER_ID", PlayerId);
 		Environment.SetEnvironmentVariable("GAME_PLAYER_NAME", PlayerId);
 		GameHarness Shop = new GameHarness().StartToMainMenu();
@@ -109,15 +110,17 @@ public class ServerTests
 		Assert.True(Done(), "no panel " + Panel);
 	}
 
-	// Ann has put up her run of stage 1-1; Bob, who has finished that stage before, goes back into it.
-	static GameHarness EnterStageAfterAnothersRun(string Ann, string Bob)
+	// Ann has put up her run of stage 1-1; Bob, her friend, who has finished that stage before, switches the ghost kinds
+	// named off and goes back into it.
+	static GameHarness EnterStageAfterAnothersRun(string Ann, string Bob, params string[] GhostsOff)
 	{
 		GameHarness First = BuyAndStartAgain(Ann);
 		EnterFirstStage(First);
 		RunToStageEnd(First);
 		RunUntil(First, () => m_ServerLog.Holds("POST cmd_rbt.php?ne=" + Ne(Ann)), "uploaded");
 
-		GameHarness Game = BuyAndStartAgain(Bob);
+		GameHarness Game = BuyAndStartAgain(Bob, Ann);
+		SwitchGhostOptions(Game, GhostsOff);
 		EnterFirstStage(Game);
 		RunToStageEnd(Game);
 		Game.Run("call StageCompleteMenuManager.OnMenuButtonPressed", "frames 200", "call StageSelectMenuManager.OnStageButtonPressed 0 0 false", "frames 200");
@@ -135,16 +138,12 @@ public class ServerTests
 		Game.Run("call GhostsDialogManager.OnBackButtonPressed", "frames 10", "call OptionsManager.OnBackButtonPressed", "frames 60");
 	}
 
-	// Frames run, the cairn updated each one as its stage does, until its count shows.
-	static string CairnCount(GameHarness Game, Cairn Stone, GameObject Root)
+	// Frames run until the cairn shows its count.
+	static int CairnCount(GameHarness Game)
 	{
-		SpriteText Count = Root.GetComponentsInChildren<SpriteText>()[0];
-		RunUntil(Game, () =>
-		{
-			Stone.Update(null, true);
-			return Count.Text != "";
-		}, "counted");
-		return Count.Text;
+		string Count = null;
+		RunUntil(Game, () => (Count = Game.Screen().Find(Line => Line.StartsWith("text 0: "))) != null, "counted");
+		return int.Parse(Count.Substring(8));
 	}
 
 	static string Ne(string PlayerId)
@@ -216,9 +215,11 @@ public class ServerTests
 	[Fact]
 	public void AnotherPlayersGhostComesDownIntoTheStageAndReplays()
 	{
-		GameHarness Game = EnterStageAfterAnothersRun("Ann-ghost", "Bob-ghost");
+		GameHarness Game = EnterStageAfterAnothersRun("Ann-ghost", "Bob-ghost", "BestTime", "Peers");
 
-		Assert.Contains(Game.m_Output, Line => Line.StartsWith("request: GET ") && Line.Contains("cmd_ggd.php?ne=" + Ne("Bob-ghost") + "&stage=0&ov=2&gtm=7"));
+		// Only friends' ghosts are asked for: Ann's comes as Bob's friend's.
+		Assert.Contains(Game.m_Output, Line => Line.StartsWith("request: GET cmd_rp.php") && Line.EndsWith("&fs=" + Ne("Ann-ghost")));
+		Assert.Contains(Game.m_Output, Line => Line.StartsWith("request: GET ") && Line.Contains("cmd_ggd.php?ne=" + Ne("Bob-ghost") + "&stage=0&ov=2&gtm=1"));
 		RunUntil(Game, () => Game.Screen().Contains("text 0: Ann-ghost"), "ghost in the stage");
 		Vector3 Before = GhostPosition("Ann-ghost");
 		Game.Run("hold RightArrow", "frames 60", "release RightArrow");
@@ -258,28 +259,24 @@ public class ServerTests
 		Later.AssertNoException();
 	}
 
+	// src/Cairn.cs asks for the counts itself, without the purchase: an unpaid player walks stage 1-5 past the rock to the cairn.
 	[Fact]
 	public void ACairnShowsHowManyHaveUsedItAndCountsThePlayerOnce()
 	{
-		GameHarness Game = BuyAndStartAgain("player-cairn");
-		LevelComponentObject Info = new LevelComponentObject();
-		Info.m_Name = "Cairn";
-		Info.m_Attributes["area"] = "2";
-		GameObject Root = new GameObject("Objects");
-		Cairn Stone = new Cairn();
-		Stone.Create(Root, Info);
-		int Before = int.Parse(CairnCount(Game, Stone, Root));
-
-		Assert.True(Stone.IncrementCairnCount());
-		RunUntil(Game, () => m_ServerLog.Holds("GET cmd_icd.php?area=2 -> TRUE#"), "counted up");
+		GameHarness Game = new GameHarness().StartToMainMenu();
+		Game.Run("call StageSelectMenuManager.OnStageButtonPressed 0 4 false", "frames 200");
+		int Before = CairnCount(Game);
+		Game.Run("hold RightArrow", "frames 900", "release RightArrow");
+		RunUntil(Game, () => m_ServerLog.Holds("GET cmd_icd.php?area=0 -> TRUE#" + (Before + 1) + ","), "counted up");
 
 		// On a later visit the count comes from the server; the same player is not counted again.
-		GameObject Later = new GameObject("Objects");
-		Cairn Again = new Cairn();
-		Again.Create(Later, Info);
-		Assert.Equal((Before + 1).ToString(), CairnCount(Game, Again, Later));
-		Assert.False(Again.IncrementCairnCount());
-		Game.AssertNoException();
+		GameHarness Later = new GameHarness(Game.m_DataFolder).StartToMainMenu();
+		Later.Run("call StageSelectMenuManager.OnStageButtonPressed 0 4 false", "frames 200");
+		Assert.Equal(Before + 1, CairnCount(Later));
+		Later.Run("hold RightArrow", "frames 900", "release RightArrow");
+		Assert.True(Later.Printed("sound: LevelComplete"));
+		Assert.False(Later.Printed("request: GET cmd_icd.php?area=0"));
+		Later.AssertNoException();
 	}
 
 	[Fact]
