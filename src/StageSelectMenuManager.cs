@@ -715,7 +715,7 @@ public class StageSelectMenuManager : MonoBehaviour
 		{
 			// Clear out old positions
 			Vector3 MouseWorldPos = m_GUI2DCamera.ScreenToWorldPoint(Input.mousePosition);
-			for(int i = 3; i > 0; i--)
+			for(int i = 3; i >= 0; i--)
 			{
 				m_LastWorldPos[i] = MouseWorldPos;
 			}

@@ -146,7 +146,7 @@ public class FrontendTests
 		Game.Run("drag 800 320 200 320 200", "frames 60");
 		Assert.Contains("radio on: m_AreaButtons1", Game.Screen());
 		// A short quick flick moves one area on.
-		Game.Run("drag 800 320 700 320 4", "frames 60");
+		Game.Run("drag 800 320 700 320 3", "frames 60");
 		Assert.Contains("radio on: m_AreaButtons2", Game.Screen());
 		// A short slow drag snaps back.
 		Game.Run("drag 500 320 460 320 40", "frames 60");
