@@ -58,6 +58,7 @@ public class StageTests
 		Assert.Equal(bCharmDay, Game.Printed("sound: DayCharm"));
 		Assert.Contains(Game.m_Output, Line => Line.StartsWith("analytics event: stageComplete 1-1 time=8.1") && Line.EndsWith("coinsCollected=10, badgeCompleted=True, badgeAllCoins=True, badgeFastestTime=True, badgeSkull=True, dayCharmCollected=" + bCharmDay));
 		Assert.Contains("text m_txtItemsCollected: Coins: 10 / 10", Game.Screen());
+		Assert.Contains("text m_txtStageName: Stage 1-1", Game.Screen());
 		Assert.True(File.Exists(Path.Combine(Game.m_DataFolder, "SaveManagerLocal.txt")));
 		// One frame of 6 bytes per step of the 8.1 s run; the file ends with the gzip trailer, whose last word is that size.
 		byte[] Stored = File.ReadAllBytes(Path.Combine(Game.m_DataFolder, "GhostReplay000.bytes"));
