@@ -245,12 +245,12 @@ public class GameManager : MonoBehaviour
 			}
 			
 			// Stage 5 of areas 0 to 3 leads into the next area. That move is blocked until the
-			// total badge count reaches what area iArea+1 requires.
+			// total badge count reaches what area iArea+1 requires, and while unpaid, as on the stage map.
 			if (iStage == 5 && bWildpants == true && iArea < 4)
 			{
 				int iRequiredBadges = SaveManager.instance.GetBadgesRequired(iArea + 1);
 				int iTotalBadges = SaveManager.instance.GetTotalBadges();
-				if (iTotalBadges < iRequiredBadges)
+				if (iTotalBadges < iRequiredBadges || SaveManager.instance.GetDebugLogging() == false)
 				{
 					bWildpants = false;
 				}
