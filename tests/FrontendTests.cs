@@ -58,7 +58,7 @@ public class FrontendTests
 	}
 
 	// A save holding the first Stages stages of area 0, each with the given badges (fastest, all coins, skull, completed).
-	static string SaveWithStages(int Stages, bool bFastest, bool bCoins, bool bSkull)
+	internal static string SaveWithStages(int Stages, bool bFastest, bool bCoins, bool bSkull)
 	{
 		GameHarness Earlier = new GameHarness();
 		for (int Stage = 0; Stage < Stages; Stage++)

@@ -73,6 +73,27 @@ public class StageTests
 	}
 
 	[Fact]
+	public void BehindThePaidUnlockAStageOfTheSecondAreaPlaysToItsEndWithItsBadges()
+	{
+		GameHarness Game = new GameHarness(FrontendTests.SaveWithStages(6, true, true, true)).StartToMainMenu();
+		Game.Run(TO_STAGE_MAP);
+		IAPManager.TestAnswerPaid = true;
+		try
+		{
+			Game.Run("call StageSelectMenuManager.OnAreaButtonPressed 1", "frames 120", "call StageSelectMenuManager.OnStageButtonPressed 1 0 false", "alert OK", "alert OK");
+		}
+		finally
+		{
+			IAPManager.TestAnswerPaid = false;
+		}
+		// Along the floor past its coins and its skull to its end, inside its target time.
+		Game.Run("call StageSelectMenuManager.OnStageButtonPressed 1 0 false", "frames 200", "hold RightArrow", "frames 320", "release RightArrow", "frames 250");
+		Assert.Contains("text m_txtLevelNameHeader: Stage 2-1 Complete", Game.Screen());
+		Assert.Contains(Game.m_Output, Line => Line.StartsWith("analytics event: stageComplete 2-1") && Line.Contains("coinsCollected=5, badgeCompleted=True, badgeAllCoins=True, badgeFastestTime=True, badgeSkull=True"));
+		Game.AssertNoException();
+	}
+
+	[Fact]
 	public void ADeathRespawnsAtTheCheckpointOnceThenAtTheStart()
 	{
 		// Past the checkpoint, on into the spikes before the wall.
