@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -69,7 +70,7 @@ public class FrontendTests
 	}
 
 	[Fact]
-	public void PrestigeShowsOnlyBehindThePaidUnlock()
+	public void PrestigeShowsOnlyBehindThePaidUnlockAndARunGoesStageToStageToItsPanel()
 	{
 		GameHarness Game = new GameHarness(SaveWithStages(6, false, false, false)).StartToMainMenu();
 		Assert.Contains("text label: Start", Game.Screen());
@@ -88,12 +89,24 @@ public class FrontendTests
 		}
 		Assert.True(Game.Printed("store: purchase debuglogging -> paid"));
 		Assert.Contains("text label: Prestige", Game.Screen());
+		// The save keeps the unlock for the next start.
+		Game = new GameHarness(Game.m_DataFolder).StartToMainMenu();
+		Assert.Contains("text label: Prestige", Game.Screen());
 
 		Game.Run("call AreaSelectMenuManager.OnPrestigeButtonPressed", "frames 30");
 		Assert.Contains("panel: PrestigeStart", Game.Screen());
 		Game.Run("call PrestigeStartMenuManager.OnStartButtonPressed", "frames 200");
 		Assert.Equal(1, PlayerPrefs.GetInt("PrestigeMode"));
 		Assert.Equal("Area0_Stage0", PlayerPrefs.GetString("LastLevelName"));
+
+		// Stage 1-1 run to its end moves the run on to 1-2, where the player walks into the water and drowns: the run ends.
+		Game.Run(StageTests.STAGE0_RUN.Skip(2).Concat(StageTests.STAGE0_END).Append("frames 300").ToArray());
+		Assert.Equal("Area0_Stage1", PlayerPrefs.GetString("LastLevelName"));
+		Assert.Contains("text m_txtStageName: Stage 1-2", Game.Screen());
+		Game.Run("hold RightArrow", "frames 200", "release RightArrow", "frames 1100");
+		List<string> Screen = Game.Screen();
+		Assert.Contains("panel: PrestigeComplete", Screen);
+		Assert.Contains(Screen, Line => Line.StartsWith("text m_txtLastRun:") && Line.EndsWith(" Area 1 Stage 1"));
 		Game.AssertNoException();
 	}
 

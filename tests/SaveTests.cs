@@ -2,7 +2,7 @@ using InControl;
 using UnityEngine;
 using Xunit;
 
-// The save file (SaveManager through JSON) and the paid unlock it keeps.
+// The save file (SaveManager through JSON).
 public class SaveTests
 {
 	// The controller arrays hold left, right, up, down, jump, pause.
@@ -35,32 +35,5 @@ public class SaveTests
 		Assert.Equal(eControllerConfig.Keyboard, Save.GetControllerConfig());
 		Assert.Equal(KeyCode.Z, Save.m_ControllerConfigKey[JUMP]);
 		Assert.Equal(InputControlType.Action2, Save.m_ControllerConfigPad[JUMP]);
-	}
-
-	// The locked area's stage button offers the unlock; its OK goes to the store.
-	static void BuyTheUnlock(GameHarness Game)
-	{
-		Game.Run("call StageSelectMenuManager.OnStageButtonPressed 1 0 false", "alert OK", "frames 5");
-	}
-
-	[Fact]
-	public void OnlyAPaidAnswerUnlocksTheFullGame()
-	{
-		GameHarness Game = new GameHarness().StartToMainMenu();
-		// Start answers the free-version notice, then the stage map scrolls to the second area.
-		Game.Run("call AreaSelectMenuManager.OnStartButtonPressed", "frames 5", "alert OK", "frames 120", "call StageSelectMenuManager.OnAreaButtonPressed 1", "frames 120");
-
-		BuyTheUnlock(Game);
-		Assert.True(Game.Printed("store: purchase debuglogging -> not paid"));
-		Assert.False(SaveManager.instance.GetDebugLogging());
-
-		IAPManager.TestAnswerPaid = true;
-		BuyTheUnlock(Game);
-		Assert.True(SaveManager.instance.GetDebugLogging());
-		Game.AssertNoException();
-
-		// Kept in the save for the next start.
-		new GameHarness(Game.m_DataFolder);
-		Assert.True(SaveManager.instance.GetDebugLogging());
 	}
 }
