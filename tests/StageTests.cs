@@ -58,6 +58,7 @@ public class StageTests
 		Assert.Equal(bCharmDay, Game.Printed("sound: DayCharm"));
 		Assert.Contains(Game.m_Output, Line => Line.StartsWith("analytics event: stageComplete 1-1 time=8.1") && Line.EndsWith("coinsCollected=10, badgeCompleted=True, badgeAllCoins=True, badgeFastestTime=True, badgeSkull=True, dayCharmCollected=" + bCharmDay));
 		Assert.Contains("text m_txtItemsCollected: Coins: 10 / 10", Game.Screen());
+		Assert.Contains("text m_txtStageName: Stage 1-1", Game.Screen());
 		Assert.True(File.Exists(Path.Combine(Game.m_DataFolder, "SaveManagerLocal.txt")));
 		// One frame of 6 bytes per step of the 8.1 s run; the file ends with the gzip trailer, whose last word is that size.
 		byte[] Stored = File.ReadAllBytes(Path.Combine(Game.m_DataFolder, "GhostReplay000.bytes"));
@@ -68,6 +69,27 @@ public class StageTests
 
 		Game.Run("call StageCompleteMenuManager.OnNextLevelButtonPressed", "frames 120");
 		Assert.Equal("Area0_Stage1", UnityEngine.PlayerPrefs.GetString("LastLevelName", ""));
+		Game.AssertNoException();
+	}
+
+	[Fact]
+	public void BehindThePaidUnlockAStageOfTheSecondAreaPlaysToItsEndWithItsBadges()
+	{
+		GameHarness Game = new GameHarness(FrontendTests.SaveWithStages(6, true, true, true)).StartToMainMenu();
+		Game.Run(TO_STAGE_MAP);
+		IAPManager.TestAnswerPaid = true;
+		try
+		{
+			Game.Run("call StageSelectMenuManager.OnAreaButtonPressed 1", "frames 120", "call StageSelectMenuManager.OnStageButtonPressed 1 0 false", "alert OK", "alert OK");
+		}
+		finally
+		{
+			IAPManager.TestAnswerPaid = false;
+		}
+		// Along the floor past its coins and its skull to its end, inside its target time.
+		Game.Run("call StageSelectMenuManager.OnStageButtonPressed 1 0 false", "frames 200", "hold RightArrow", "frames 320", "release RightArrow", "frames 250");
+		Assert.Contains("text m_txtLevelNameHeader: Stage 2-1 Complete", Game.Screen());
+		Assert.Contains(Game.m_Output, Line => Line.StartsWith("analytics event: stageComplete 2-1") && Line.Contains("coinsCollected=5, badgeCompleted=True, badgeAllCoins=True, badgeFastestTime=True, badgeSkull=True"));
 		Game.AssertNoException();
 	}
 
