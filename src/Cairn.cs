@@ -117,7 +117,7 @@ public class Cairn : Trigger
 						else
 						{
 							// Have to assume server downloads ordered by area number
-							if(m_Area >= 0 && m_Area <= 5)
+							if(m_Area >= 0 && m_Area < CountArr.Length)
 							{
 								// A non-numeric entry throws here, which leaves the download
 								// handle set.
