@@ -443,9 +443,14 @@ public class CameraGUI : MonoBehaviour
 	//Set up the ripple FX (when he dies)
 	public void	SetRippleFX(bool bActive, float X, float Y, Camera FXCamera)
 	{
+		if (m_bRippleFXActive && !bActive)
+		{
+			m_sprGameMap.SetActive(true);
+			m_sprGameMapRippleFX.SetActive(false);
+		}
 		m_bRippleFXActive = bActive;
-		// Reset even when deactivating. UpdateRippleFX then returns early, so the map isn't
-		// swapped back here.
+		// Reset even when deactivating. UpdateRippleFX then returns early, so a running ripple's
+		// map is swapped back here.
 		m_RippleFXAlpha = 1;
 		m_RippleFXCentre = new Vector3(X,Y,1);
 		// Must be non-null while active, because UpdateRippleFX projects through it.
