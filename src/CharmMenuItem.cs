@@ -23,7 +23,8 @@ public class CharmMenuItem : MonoBehaviour {
 	// Update is called once per frame
 	void Update () 
 	{
-		// m_Rotation is never advanced, so the offset stays at 3.
+		// m_Rotation advances by m_RotationSpeed degrees per second.
+		m_Rotation = (m_Rotation + m_RotationSpeed * Time.deltaTime) % 360.0f;
 		m_toggleSpritePos.y = 3.0f + Mathf.Sin (m_Rotation * Mathf.Deg2Rad) * 3.0f;
 		m_toggleSprite.transform.localPosition = m_toggleSpritePos;
 	}
