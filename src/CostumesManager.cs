@@ -206,9 +206,9 @@ public class CostumesManager : MonoBehaviour
 			AddItem(i, availableItems[i], bLocked, bPresentCover, bRebuildList, scrollListIdx);
 			scrollListIdx++;
 		}
-		// m_SelectedItemIndex is an item index, but it is passed here as a scroll-list index.
-		m_ScrollListItems.ScrollToItem(m_SelectedItemIndex, 0f);
-		m_ScrollListItems.SetCurPadItem(m_SelectedItemIndex, false);
+		// m_SelectedItemIndex is an item index, so it is shifted past the "none" row to give its scroll-list index.
+		m_ScrollListItems.ScrollToItem(m_SelectedItemIndex + (bHasEmptyItemSlot ? 1 : 0), 0f);
+		m_ScrollListItems.SetCurPadItem(m_SelectedItemIndex + (bHasEmptyItemSlot ? 1 : 0), false);
 	}
 
 	private int GetSelectedItemIndex(ref bool bHasEmptyItemSlot)

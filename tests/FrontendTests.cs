@@ -412,6 +412,8 @@ public class FrontendTests
 		Game.Run("call CostumesManager.OnTypeChanged 3", "frames 2");
 		Assert.Equal(3, CostumesManager.instance.m_ScrollListItems.Count);
 		Assert.Equal(-1, Row(0).m_ItemIndex);
+		// With no hat worn, the pad's focus is on the none row.
+		Assert.Equal(0, CostumesManager.instance.m_ScrollListItems.m_CurPadItem);
 		Assert.Equal(-1f, CostumesManager.instance.m_TypeTabs[3].transform.localPosition.z);
 		Assert.Equal(1f, CostumesManager.instance.m_TypeTabs[2].transform.localPosition.z);
 		Game.AssertNoException();
