@@ -1265,7 +1265,7 @@ public class DynamicComponent
                             m_YAccel += 0.3f;
 
                             DynamicComponent OtherPlatform = null;
-                            uint Collide = BaseMap.GetPoint(m_InternalXY.x + 20, m_InternalXY.y - m_PlatformCollisionOffsetBottom - 1, ref OtherPlatform, eCollisionLayer.Foreground, this);
+                            uint Collide = BaseMap.GetPoint(m_InternalXY.x + 20, m_InternalXY.y - m_PlatformCollisionOffsetBottom + m_PlatformSize.y - 1, ref OtherPlatform, eCollisionLayer.Foreground, this);
                             // Bit 2 of a point result means solid foreground.
                             if ((Collide & 2) != 0)
                             {
@@ -1868,7 +1868,8 @@ public class DynamicComponent
 	                        {
 	                            foreach (DynamicComponent DynComp in m_SwitchTriggerObjects)
 	                            {
-	                                DynComp.SetActive(true);
+	                                if (DynComp != null)
+	                                    DynComp.SetActive(true);
 	                            }
 	                        }
 
