@@ -139,6 +139,12 @@ public class FireGhost : Enemy
 		{
 			case eType.splineFireGhost:
 			{
+				// The timer is scaled for a full out-and-back cycle, so it is wrapped once as
+				// UpdateSplineFireGhost does.
+				if (m_Timer > m_Duration)
+				{
+					m_Timer -= m_Duration;
+				}
 				float TValue = m_Timer / m_Duration;
 				Vector2 SplinePos = m_SplineObject.GetSplinePos(TValue);
 				// The same -20/+20 offset is used in the spline update, so the ghost doesn't jump
