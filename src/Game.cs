@@ -781,7 +781,7 @@ public class Game
 		// or all-null input changes nothing.
 		List<GhostData> AdditionalGhostList = new List<GhostData>();
 
-		foreach ( GhostData Ghost in InputAdditionalGhostList ){
+		foreach ( GhostData Ghost in ( InputAdditionalGhostList ?? new List<GhostData>() ) ){
 			if ( Ghost != null ){
 				AdditionalGhostList.Add( Ghost );
 			}
@@ -807,7 +807,7 @@ public class Game
 		string FilePath = FolderName + FileName + ".bytes";
 		byte[] CompressedData = null;
 		if ( File.Exists ( FilePath ) == true ){
-			FileStream MyFile = new FileStream( FilePath, FileMode.Open);
+			FileStream MyFile = new FileStream( FilePath, FileMode.Open, FileAccess.Read );
 			BinaryReader Reader = new BinaryReader( MyFile );
 			int NumBytes = (int)MyFile.Length;
 			CompressedData = Reader.ReadBytes( NumBytes );
