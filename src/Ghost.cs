@@ -125,8 +125,10 @@ public class Ghost : Enemy
 		{
 		case eType.splineGhost:		
 			
-			// This starts the ghost at its spline position for the offset time, but the timer is
-			// scaled for a full out-and-back cycle, so a timeOffset of 1 gives PosT 2 here.
+			// This starts the ghost at its spline position for the offset time. The timer is
+			// scaled for a full out-and-back cycle, so it is wrapped once as UpdateSplineGhost does.
+			if( m_Timer > m_Duration)
+				m_Timer -= m_Duration;
 			float PosT = m_Timer / m_Duration;
 			Vector2 NewPos = m_SplineObject.GetSplinePos(PosT);
 			// The shift of -20, +20 matches the one used each frame in UpdateSplineGhost, so the
