@@ -103,6 +103,7 @@ public class IntroManager : MonoBehaviour
       m_MasterFade -= Time.deltaTime * 2.0f;
       if (m_MasterFade < -0.2f)
       {
+        m_bActive = false;
         AreaSelectMenuManager.instance.SetPanelActive(true);
         return;
       }
@@ -180,6 +181,7 @@ public class IntroManager : MonoBehaviour
     // A timer of 20 is reached about 4.96 s after activation.
     if (m_Timer > 20.0f)
     {
+      m_bActive = false;
       AreaSelectMenuManager.instance.SetPanelActive(true);
     }
 	}
