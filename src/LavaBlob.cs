@@ -92,7 +92,7 @@ public class LavaBlob : Enemy
 		float StartX = m_XY.x;
 		float StartY = m_XY.y;
 
-		if( m_CurrentDelay <= 0.0f )
+		if( m_CurrentDelay < 0.0f )
 		{
 			StartY += m_BlobYVel;
 
@@ -159,7 +159,7 @@ public class LavaBlob : Enemy
 			
 			if( m_CurrentDelay < 0.0f )
 			{
-				m_CurrentDelay = 0.0f;
+				m_CurrentDelay = -dt;
 
 				// Launch speed is -sqrt(0.2025 * h) * 2.83, which is about -1.27 * sqrt(h). A
 				// height of 60 gives about -9.9 units per frame.
