@@ -86,7 +86,7 @@ public class LeaderboardManager : MonoBehaviour
           {
             return -1;
           }
-          return 1;
+          return (x.m_Time > y.m_Time) ? 1 : 0;
         }
       );
       
