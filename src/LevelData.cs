@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 // Generics used for level data format - conversions to specific game data types will be serialised out
@@ -40,9 +41,9 @@ public class LevelComponentObject
 			float x = Default;
 			try
 			{
-				// Convert uses the current culture, so the decimal separator depends on the device
-				// locale. SetAttributeFloat's ToString matches it only on the same locale.
-				x = Convert.ToSingle(outval);				
+				// Parsed with the invariant culture, so the decimal separator does not depend on the device
+				// locale. SetAttributeFloat writes with the same culture.
+				x = Convert.ToSingle(outval, CultureInfo.InvariantCulture);				
 			}
 			catch
 			{
@@ -113,7 +114,7 @@ public class LevelComponentObject
 	
 	public void SetAttributeFloat(string Name, float Default)
 	{
-		m_Attributes[Name] = Default.ToString();
+		m_Attributes[Name] = Default.ToString(CultureInfo.InvariantCulture);
 	}
 	
 	public void SetAttributeBool(string Name, bool Default)

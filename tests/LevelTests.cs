@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -41,6 +43,19 @@ public class LevelTests
 		Assert.Equal("null", Objects[2].m_Type);
 		Assert.Equal("loop", Objects[2].GetAttributeString("mode", "null"));
 		Assert.Equal("0,0 40,0 40,20", Objects[2].GetAttributeString("polyline", "null"));
+
+		// On a device whose locale writes decimals with a comma, a stage's decimals read the same.
+		CultureInfo Culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			LevelComponentObject Crumble = LevelComponentCache.Get("Area0_Stage5").m_ObjectGroups.SelectMany(Group => Group.m_ObjectList).First(Object => Object.m_Name == "Crumble0");
+			Assert.Equal(0.5f, Crumble.GetAttributeFloat("startPause", 0f));
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = Culture;
+		}
 	}
 
 	[Fact]
