@@ -358,7 +358,7 @@ public class Lightning : Trigger
 		
 		// Sorts deeper branches first, with higher origin Y first inside each depth. The 10000
 		// weight keeps depth dominant as long as Y stays within that range.
-		segmentList.Sort(delegate(LSegment x, LSegment y) { return x.depth*10000.0f-x.originY > y.depth*10000.0f-y.originY ? -1 : 1; });
+		segmentList.Sort(delegate(LSegment x, LSegment y) { return (y.depth*10000.0f-y.originY).CompareTo(x.depth*10000.0f-x.originY); });
 	}
 	
 	// - old method for lightning generation
