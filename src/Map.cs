@@ -614,9 +614,16 @@ public class Map
         Enemy NewEnemy = null;
         NewEnemy = CreateEnemy(m_ObjectRoot, CurObject);
 
-        // A null enemy from an unknown type is queued unchecked, and the queue is added to
+        // A null enemy from an unknown type is logged and not queued; the queue is added to
         // m_Enemies after the update loop.
-        m_EnemiesToSpawn.Add(NewEnemy);
+        if (NewEnemy != null)
+        {
+            m_EnemiesToSpawn.Add(NewEnemy);
+        }
+        else
+        {
+            Helpers.Log("Warning: Enemy type not recognised - " + CurObject.GetAttributeString("type", "null"));
+        }
     }
 
     //================================================================================
