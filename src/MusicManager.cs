@@ -123,5 +123,6 @@ public class MusicManager : MonoBehaviour
     public void StopMusic()
     {
         m_AudioPlayback.Stop();
+        m_LastTrackPlayed = -1;
     }
 }
