@@ -273,9 +273,11 @@ public class PogoZombie : Enemy
 	{
 		if( m_NearbyPlatforms != null )
 		{
-			// This moves m_XY only; m_InternalXY is left behind, so the next active update
-			// recomputes m_XY from m_InternalXY.
-			m_XY += m_NearbyPlatforms[0].GetMovementLastUpdate();
+			// Moves both m_XY and m_InternalXY, so the next active update recomputes m_XY
+			// from a logical position that followed the platform.
+			Vector2 movement = m_NearbyPlatforms[0].GetMovementLastUpdate();
+			m_XY += movement;
+			m_InternalXY += movement;
 		}
 
 		return false;
