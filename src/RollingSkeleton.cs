@@ -50,6 +50,14 @@ public class RollingSkeleton : Enemy
         m_FrameV = 0;               // Animation Row
         m_WaitTimer= 0.0f;
         
+        if (m_bIsRolling== true)
+        {
+            if (m_RenderSprite.anchor!= SpriteRoot.ANCHOR_METHOD.BOTTOM_LEFT)
+            {
+                m_RenderSprite.SetAnchor(SpriteRoot.ANCHOR_METHOD.BOTTOM_LEFT);
+            }
+            m_XY_VisualOffset.x= m_XY_VisualOffset.y= 0;
+        }
         m_bIsRolling= false;
         m_RollingRotation= 0.0f;
     
