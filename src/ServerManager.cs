@@ -346,7 +346,6 @@ public class ServerManager: MonoBehaviour
 										}
 									}
                                     PlayerPrefsX.SetIntArray("FriendServerIDs", pFriendsAsInt);
-                                    PlayerPrefsX.SetIntArray("FriendServerIDs", new int[0]);
                                 }
 								else
 								{
