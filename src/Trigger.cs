@@ -299,8 +299,8 @@ public class Trigger
 	
 	public float GetCentreDist(Vector2 FromPos)
 	{
-		// Result is 1 on the box edge along the dominant axis. It is signed, so positions left of
-		// or above the centre produce negative values.
+		// Result is 1 on the box edge along the dominant axis. It is unsigned, so positions on
+		// either side of the centre produce positive values.
 		Vector2 Diff = FromPos - m_XYCentre;
 		
 		// Get the distance, normalised for our width and height
@@ -308,7 +308,7 @@ public class Trigger
 		Diff.y /= m_WH.y * 0.5f;
 		
 		// Pick the bigger one
-		return Mathf.Max(Diff.x, Diff.y);
+		return Mathf.Max(Mathf.Abs(Diff.x), Mathf.Abs(Diff.y));
 	}
 
 	//------------------------------------------------
