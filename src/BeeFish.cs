@@ -149,7 +149,12 @@ public class BeeFish : Enemy
             case eType.splineFish:
                 // A spline runs one way over Duration, unlike the ping-pong bob. The -20 / +20
                 // offset matches the update methods, and seeding m_CurChaseDest stops the smoothed
-                // position from sliding in from somewhere else on the first frame.
+                // position from sliding in from somewhere else on the first frame. The timer is
+                // scaled for the bob's full cycle, so it is wrapped once as the spline update does.
+                if (m_Timer > m_Duration)
+                {
+                    m_Timer -= m_Duration;
+                }
                 float splineT = m_Timer / m_Duration;
 
                 Vector2 Result = m_SplineObject.GetSplinePos(splineT);

@@ -142,7 +142,12 @@ public class BigSaw : Enemy
                 break;
             case eType.splineBigSaw:
                 // A spline period is one duration, not two. The same timeOffset therefore places
-                // spline saws and sweeping saws at different phases.
+                // spline saws and sweeping saws at different phases. The timer is wrapped once,
+                // as UpdateSplineBigSaw does, so an offset above 0.5 starts inside the spline.
+                if (m_Timer > m_Duration)
+                {
+                    m_Timer -= m_Duration;
+                }
                 float Duration = m_Timer / m_Duration;
                 Vector2 SplinePos = m_SplineObject.GetSplinePos(Duration);
                 m_XY.x = SplinePos.x;

@@ -99,8 +99,11 @@ public class Jellyfish : Enemy
                 m_XY = UpdateJellyfishPosition();
                 break;
             case eType.splineJellyfish:
-                // A timer above the duration gives T > 1 here. The spline update wraps the timer
-                // to [0, duration], but this first placement does not.
+                // The timer is wrapped once into [0, duration], as the spline update does.
+                if (m_Timer > m_Duration)
+                {
+                    m_Timer -= m_Duration;
+                }
                 float T = m_Timer / m_Duration;
                 Vector2 SplinePos = m_SplineObject.GetSplinePos(T);
                 m_XY.x = SplinePos.x - 20.0f;
