@@ -110,8 +110,8 @@ public class Background
 		float A;
 		float B;
 		try {
-		A = System.Convert.ToSingle(Temp[0]);
-		B = System.Convert.ToSingle(Temp[1]);
+		A = System.Convert.ToSingle(Temp[0], System.Globalization.CultureInfo.InvariantCulture);
+		B = System.Convert.ToSingle(Temp[1], System.Globalization.CultureInfo.InvariantCulture);
 		Vector2 OutString = new Vector2(A,B);
 		return OutString;
 		} catch {

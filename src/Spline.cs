@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 
 /// <summary>
@@ -61,8 +62,8 @@ public class Spline
 		{
 			string[] XYArray = P.Split(new char[]{','});
 			
-			float X = Convert.ToSingle(XYArray[0]);
-			float Y = Convert.ToSingle(XYArray[1]);
+			float X = Convert.ToSingle(XYArray[0], CultureInfo.InvariantCulture);
+			float Y = Convert.ToSingle(XYArray[1], CultureInfo.InvariantCulture);
 			
 			X *= 2.0f;
 			Y *= 2.0f;
