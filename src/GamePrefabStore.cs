@@ -224,7 +224,7 @@ public class GamePrefabStore : MonoBehaviour
 		
 		if (File.Exists(filename) == true)
 		{
-			FileStream f = new FileStream(filename, FileMode.Open);
+			FileStream f = new FileStream(filename, FileMode.Open, FileAccess.Read);
 			
 			BinaryReader reader = new BinaryReader(f);
 			int count = (int)f.Length;
@@ -250,7 +250,7 @@ public class GamePrefabStore : MonoBehaviour
 		
 		if (File.Exists(filename) == true)
 		{
-			FileStream f = new FileStream(filename, FileMode.Open);
+			FileStream f = new FileStream(filename, FileMode.Open, FileAccess.Read);
 			
 			BinaryReader reader = new BinaryReader(f);
 			int count = (int)f.Length;

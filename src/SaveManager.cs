@@ -517,7 +517,7 @@ public class SaveManager
 				if (File.Exists(Filename))
 				{
 					// Reads the whole replay file in one call, so its length must fit in an int.
-					FileStream fsSource = new FileStream(Filename, FileMode.Open);
+					FileStream fsSource = new FileStream(Filename, FileMode.Open, FileAccess.Read);
 					BinaryReader BRS = new BinaryReader(fsSource);
 					int BytesToRead = (int)fsSource.Length;
 					CompressedData = BRS.ReadBytes(BytesToRead);
