@@ -99,12 +99,12 @@ public class Game
 			bCollectable = false;
 		}
 
-		bool bBadgeCompleted = false;
-		bool bBadgeAllCoins = false;
 		bool bBadgeFastestTime = false;
+		bool bBadgeAllCoins = false;
+		bool bBadgeSkull = false;
 		bool bBadgeAllSkulls = false;
-		bool bBadgeNoDeaths = false;
-		SaveManager.instance.GetStageBadges(m_CurrentArea, m_CurrentStage, ref bBadgeCompleted, ref bBadgeAllCoins, ref bBadgeFastestTime, ref bBadgeNoDeaths);
+		bool bBadgeCompleted = false;
+		SaveManager.instance.GetStageBadges(m_CurrentArea, m_CurrentStage, ref bBadgeFastestTime, ref bBadgeAllCoins, ref bBadgeSkull, ref bBadgeCompleted);
 		bool bCollectedSkullOnStage = SaveManager.instance.HasStageSkull(m_CurrentArea, m_CurrentStage);	
 
 		bool bRockAlreadyCollected = SaveManager.instance.HasCollectedRock(m_CurrentArea);
@@ -120,13 +120,13 @@ public class Game
 		if ( m_GameType == eGameType.Prestige ){
 			bStagePrestigeCompleted = false;
 		}
-		if ( bBadgeNoDeaths == false ){
+		if ( bBadgeCompleted == false ){
 			bStagePrestigeCompleted = false;
 		}
 		
 		string StageName = TextManager.GetText("FE_PRESTIGE_STAGE");
 		StageName = StageName.Replace ((char)40+"Number"+(char)41, ((m_CurrentArea+1)+"-"+(m_CurrentStage+1)));                
-		CameraGUI.instance.SetStageNameActive( StageName, true, bStagePrestigeCompleted, bBadgeNoDeaths, bBadgeAllCoins, bBadgeCompleted, bCollectedSkullOnStage, bCollectable );
+		CameraGUI.instance.SetStageNameActive( StageName, true, bStagePrestigeCompleted, bBadgeCompleted, bBadgeAllCoins, bBadgeFastestTime, bCollectedSkullOnStage, bCollectable );
 	}
 
 
@@ -187,13 +187,13 @@ public class Game
 
 				/// badges
 				bool Badge_AllCoins = false;
-				bool Badge_NoDeaths = false;
+				bool Badge_Completed = false;
 				bool Badge_FastestTime = false;
-				// GetStageBadges fills fastest time, all coins, skull, then completed (kept in Badge_NoDeaths).
+				// GetStageBadges fills fastest time, all coins, skull, then completed.
 				bool Badge_AllSkulls = false;
 				bool Badge_DayCharm = false;	
 
-				SaveManager.instance.GetStageBadges( m_CurrentArea, m_CurrentStage, ref Badge_FastestTime, ref Badge_AllCoins, ref Badge_AllSkulls, ref Badge_NoDeaths );
+				SaveManager.instance.GetStageBadges( m_CurrentArea, m_CurrentStage, ref Badge_FastestTime, ref Badge_AllCoins, ref Badge_AllSkulls, ref Badge_Completed );
 				int DayCharmDay = DayCharmManager.GetDayCharmDay( m_CurrentArea, m_CurrentStage );
 				if ( DayCharmDay != -1 ){
 					if ( SaveManager.instance.HasCollectedDayCharm(DayCharmDay) == true ){
@@ -209,7 +209,7 @@ public class Game
 				bool AllSkulls = false;
 				// Always true, so the completed badge is recorded on every finish regardless of
 				// deaths.
-				bool AnyDeaths = true;
+				bool Completed = true;
 				bool NewRock = false;
 				bool DayCharmCollected = false;
 				// Target time counts as met when equal, e.g. 30.0 against a target of 30.0 awards
@@ -241,7 +241,7 @@ public class Game
 
 				// A true result means the save took the new time as a best, so the locally held
 				// best ghost is swapped for the one just saved.
-				if ( SaveManager.instance.SetStageInfo( m_CurrentArea, m_CurrentStage, m_CurrentTime, Player.GetGhostData(), BestTime, AllCoins, AllSkulls, AnyDeaths ) == true ){
+				if ( SaveManager.instance.SetStageInfo( m_CurrentArea, m_CurrentStage, m_CurrentTime, Player.GetGhostData(), BestTime, AllCoins, AllSkulls, Completed ) == true ){
 					// stage complete
 					// remove previous fastest best time ghost
 					// replace with new best time ghost from the save data
@@ -271,7 +271,7 @@ public class Game
 
 				StageCompleteMenuManager.instance.SetPanelActive( true );
 				StageCompleteMenuManager.instance.SetPanelInfo( (m_CurrentArea+1), (m_CurrentStage+1), m_CurrentTime, m_TargetTime, m_Map.GetNumCoinsCollected(), m_Map.GetNumCoins() );
-				StageCompleteMenuManager.instance.SetBadgeInfo( Badge_NoDeaths, AnyDeaths, Badge_AllCoins, AllCoins, Badge_FastestTime, BestTime, Badge_AllSkulls, AllSkulls, Badge_DayCharm, DayCharmCollected );
+				StageCompleteMenuManager.instance.SetBadgeInfo( Badge_Completed, Completed, Badge_AllCoins, AllCoins, Badge_FastestTime, BestTime, Badge_AllSkulls, AllSkulls, Badge_DayCharm, DayCharmCollected );
 				{
 					UnityAnalytics.CustomEvent(
 						"stageComplete " + (m_CurrentArea + 1) + "-" + (m_CurrentStage + 1),
@@ -279,7 +279,7 @@ public class Game
 						{
 							{ "time", m_CurrentTime },
 							{ "coinsCollected", m_Map.GetNumCoinsCollected() },
-							{ "badgeCompleted", AnyDeaths },
+							{ "badgeCompleted", Completed },
 							{ "badgeAllCoins", AllCoins },
 							{ "badgeFastestTime", BestTime },
 							{ "badgeSkull", AllSkulls },

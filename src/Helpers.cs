@@ -195,15 +195,15 @@ public class Helpers
 			Stage = 0;
 		}
 
-		bool bComplete = false;
-		bool bButter = false;
-		bool bEbony = false;
-		bool bIvory = false;
+		bool bBadgeFastestTime = false;
+		bool bBadgeAllCoins = false;
+		bool bBadgeSkull = false;
+		bool bBadgeCompleted = false;
 
-		SaveManager.instance.GetStageBadges(Area, Stage, ref bComplete, ref bButter, ref bEbony, ref bIvory);
+		SaveManager.instance.GetStageBadges(Area, Stage, ref bBadgeFastestTime, ref bBadgeAllCoins, ref bBadgeSkull, ref bBadgeCompleted);
 
-		// Only the ivory badge decides the result. The other badges are read and ignored.
-		return bIvory;
+		// Only the completed badge decides the result. The other badges are read and ignored.
+		return bBadgeCompleted;
 	}
 
 	public static bool InRange(float a, float v, float b)

@@ -120,10 +120,10 @@ public class ModeSwitcher : MonoBehaviour {
 					m_ObjGame.SetActive(true);	
 					m_ObjGameManager.LoadLevel();
 					
-					bool friendBadge = false;
-					bool peerBadge = false;
-					bool timeBadge = false;
-					bool heartBadge = false;
+					bool bBadgeFastestTime = false;
+					bool bBadgeAllCoins = false;
+					bool bBadgeSkull = false;
+					bool bBadgeCompleted = false;
 					
 					PlayerPrefs.DeleteKey( "SelectedServerIDs" );
 					
@@ -131,7 +131,7 @@ public class ModeSwitcher : MonoBehaviour {
 					int curStage = PlayerPrefs.GetInt("CurrentStage", 0);
 					// Server ghosts load only when GetStageBadges succeeds and at least one ghost
 					// option is on.
-					if( SaveManager.instance.GetStageBadges(curArea, curStage, ref friendBadge, ref peerBadge, ref timeBadge, ref heartBadge ) )
+					if( SaveManager.instance.GetStageBadges(curArea, curStage, ref bBadgeFastestTime, ref bBadgeAllCoins, ref bBadgeSkull, ref bBadgeCompleted ) )
 					{
 						if( SaveManager.instance.FriendsGhostsOn || SaveManager.instance.BestTimeGhostsOn || SaveManager.instance.PeerGhostsOn )
 							m_ObjGameManager.LoadServerGhosts();

@@ -314,11 +314,11 @@ public class StageSelectMenuManager : MonoBehaviour
 				
 				// Stage Buttons
 				float BestTime = 999f;
-				bool bBadgeCompleteLevel = false;
-				bool bBadgeAllCoinsCollected = false;
-				bool bBadgeWithinTimeLimit = false;
-				bool bBadgeSkullCollected = false;
-				SaveManager.instance.GetStageBadges(CurArea, CurStage, ref bBadgeCompleteLevel, ref bBadgeAllCoinsCollected, ref bBadgeWithinTimeLimit, ref bBadgeSkullCollected);
+				bool bBadgeFastestTime = false;
+				bool bBadgeAllCoins = false;
+				bool bBadgeSkull = false;
+				bool bBadgeCompleted = false;
+				SaveManager.instance.GetStageBadges(CurArea, CurStage, ref bBadgeFastestTime, ref bBadgeAllCoins, ref bBadgeSkull, ref bBadgeCompleted);
 				
 				BestTime = SaveManager.instance.GetStageFastestTime(CurArea, CurStage);
 				
@@ -329,13 +329,13 @@ public class StageSelectMenuManager : MonoBehaviour
 					bHasNewDay = true;
 				}
 				
-				Button.Setup(CurArea, CurStage, BestTime, bBadgeCompleteLevel, bBadgeAllCoinsCollected, bBadgeWithinTimeLimit, bBadgeSkullCollected,
+				Button.Setup(CurArea, CurStage, BestTime, bBadgeFastestTime, bBadgeAllCoins, bBadgeSkull, bBadgeCompleted,
 						new StageButton.StageSelected(OnStageButtonPressed), new StageButton.StageSelected(OnStageButtonInFocus), new StageButton.StageSelected(OnStageButtonServerSelectPressed),
 						false, bFirstUnCompletedStage, bHasNewDay);
 
-				// Every stage after the first stage without a skull badge is passed true for
+				// Every stage after the first stage without a completed badge is passed true for
 				// bFirstUnCompletedStage.
-				if(bBadgeSkullCollected == false)
+				if(bBadgeCompleted == false)
 				{
 					bFirstUnCompletedStage = true;
 				}
