@@ -204,8 +204,7 @@ public class Player
 		WearableItemData spriteData = costumeList[ currentCostume ];
 		
 		string textureName = "Shared/Mos/Costumes/" + spriteData.m_Texture;
-		Texture2D tex = GamePrefabStore.instance.GetTexture( textureName );
-		m_GameObject.renderer.material.mainTexture = tex;
+		m_GameObject.renderer.material.mainTexture = GamePrefabStore.instance.GetTexture( textureName );
 		
 		// Setup costume addons.
 		m_HatCostumeObject = null;
@@ -340,8 +339,7 @@ public class Player
 		
 		string addonTexture = "Shared/Mos/" + Type.ToString() + "/" + addonData.m_Texture;
 		
-		Texture2D tex = GamePrefabStore.instance.GetTexture( addonTexture );
-		addonObject.renderer.material.mainTexture = tex;
+		addonObject.renderer.material.mainTexture = GamePrefabStore.instance.GetTexture( addonTexture );
 		
 		return addonObject;
 	}
@@ -1565,7 +1563,7 @@ public class Player
 			int Test = -10;
 			do
 			{
-				float ControlPoint = (float)(Y + Test);
+				float ControlPoint = Y + Test;
 				
 				P = BaseMap.GetPoint( m_NearbyPlatforms, X + 14.0f, ControlPoint, ref Comp, eCollisionLayer.Foreground, null, SinkingGroundTimer );
 				if ( ( P & ( 1<<1 ) ) != 0 )
@@ -1588,7 +1586,7 @@ public class Player
 			Test = -10;
 			do
 			{
-				float ControlPoint = (float)(Y + Test);
+				float ControlPoint = Y + Test;
 				
 				P = BaseMap.GetPoint( m_NearbyPlatforms, X + 20.0f, ControlPoint, ref Comp, eCollisionLayer.Foreground, null, SinkingGroundTimer );
 				if ( ( P & ( 1<<1 ) ) != 0 )
@@ -1611,7 +1609,7 @@ public class Player
 			Test = -10;
 			do
 			{
-				float ControlPoint = (float)(Y + Test);
+				float ControlPoint = Y + Test;
 
 				P = BaseMap.GetPoint( m_NearbyPlatforms, X + 26.0f, ControlPoint, ref Comp, eCollisionLayer.Foreground, null, SinkingGroundTimer );
 				if ( ( P & ( 1<<1 ) ) != 0 )
@@ -1679,7 +1677,7 @@ public class Player
 
 			for ( int Test = 1; Test < 25; Test++ )
 			{
-				float ControlPoint = (float)(Y + Test );
+				float ControlPoint = Y + Test;
 
 				P = BaseMap.GetPoint( m_NearbyPlatforms, X + 14.0f, ControlPoint, ref Comp, eCollisionLayer.Foreground, null, SinkingGroundTimer );
 				if ( ( P & ( 1<<1 ) ) != 0 )
@@ -1693,7 +1691,7 @@ public class Player
 
 			for ( int Test = 1; Test < 25; Test++ )
 			{
-				float ControlPoint = (float)(Y + Test );
+				float ControlPoint = Y + Test;
 
 				P = BaseMap.GetPoint( m_NearbyPlatforms, X + 20.0f, ControlPoint, ref Comp, eCollisionLayer.Foreground, null, SinkingGroundTimer );
 				if ( ( P & ( 1<<1 ) ) != 0 )
@@ -1707,7 +1705,7 @@ public class Player
 			
 			for ( int Test = 1; Test < 25; Test++ )
 			{
-				float ControlPoint = (float)(Y + Test );
+				float ControlPoint = Y + Test;
 
 				P = BaseMap.GetPoint( m_NearbyPlatforms, X + 26.0f, ControlPoint, ref Comp, eCollisionLayer.Foreground, null, SinkingGroundTimer );
 				if ( ( P & ( 1<<1 ) ) != 0 )
@@ -1745,7 +1743,7 @@ public class Player
 				
 				for ( int Test = 1; Test < 25; Test++ )
 				{
-					float ControlPoint = (float)( Y + Test );
+					float ControlPoint = Y + Test;
 					
 					P = BaseMap.GetPoint( m_NearbyPlatforms, X + 19.0f, ControlPoint - 37, eCollisionLayer.Foreground, 0 );
 					if ( ( P & ( 1<<0 ) ) != 0 )
@@ -1768,7 +1766,7 @@ public class Player
 					
 					for ( int Test = 1; Test < 25; Test++ )
 					{
-						float ControlPoint = (float)( Y + Test );
+						float ControlPoint = Y + Test;
 						
 						P = BaseMap.GetPoint( m_NearbyPlatforms, X + 15.0f, ControlPoint - 37, eCollisionLayer.Foreground, 0 );
 						if ( ( P & ( 1<<0 ) ) != 0 )
@@ -1792,7 +1790,7 @@ public class Player
 
 					for ( int Test = 1; Test < 25; Test++ )
 					{
-						float ControlPoint = (float)( Y + Test );
+						float ControlPoint = Y + Test;
 
 						P = BaseMap.GetPoint( m_NearbyPlatforms, X + 23.0f, ControlPoint - 37, eCollisionLayer.Foreground, 0 );
 						if ( ( P & ( 1<<0 ) ) != 0 )
@@ -1944,7 +1942,7 @@ public class Player
 			LeftPoint = X;
 			for ( int Test = 1; Test < 25; Test++ )
 			{
-				float ControlPoint = (float)(X + Test);
+				float ControlPoint = X + Test;
 				
 				P = BaseMap.GetPoint( m_NearbyPlatforms, ControlPoint + HitTestOffset_Left, WallY - 15.0f, eCollisionLayer.Foreground, 0 );
 				if ( ( P & ( 1<<0 ) ) != 0 )
@@ -1960,7 +1958,7 @@ public class Player
 			RightPoint = X;
 			for ( int Test = 1; Test < 25; Test++ )
 			{
-				float ControlPoint = (float)(X - Test);
+				float ControlPoint = X - Test;
 
 				P = BaseMap.GetPoint( m_NearbyPlatforms, ControlPoint + HitTestOffset_Right, WallY - 15.0f, eCollisionLayer.Foreground, 0 );
 				if ( ( P & ( 1<<0 ) ) != 0 )
@@ -2370,7 +2368,7 @@ public class Player
 			int Test = -10;
 			do
 			{
-				float ControlPoint = (float)(Y - Test);
+				float ControlPoint = Y - Test;
 				
 				P = BaseMap.GetPoint( m_NearbyPlatforms, X + 14.0f, ControlPoint, ref Comp, eCollisionLayer.Foreground, null, SinkingGroundTimer );
 				if ( ( P & ( 1<<1 ) ) != 0 )
@@ -2392,7 +2390,7 @@ public class Player
 			Test = -10;
 			do
 			{
-				float ControlPoint = (float)(Y - Test);
+				float ControlPoint = Y - Test;
 				
 				P = BaseMap.GetPoint( m_NearbyPlatforms, X + 20.0f, ControlPoint, ref Comp, eCollisionLayer.Foreground, null, SinkingGroundTimer );
 				if ( ( P & ( 1<<1 ) ) != 0 )
@@ -2414,7 +2412,7 @@ public class Player
 			Test = -10;
 			do
 			{
-				float ControlPoint = (float)(Y - Test);
+				float ControlPoint = Y - Test;
 
 				P = BaseMap.GetPoint( m_NearbyPlatforms, X + 26.0f, ControlPoint, ref Comp, eCollisionLayer.Foreground, null, SinkingGroundTimer );
 				if ( ( P & ( 1<<1 ) ) != 0 )
@@ -2463,7 +2461,7 @@ public class Player
 
 			for ( int Test = 1; Test < 25; Test++ )
 			{
-				float ControlPoint = (float)(Y - Test );
+				float ControlPoint = Y - Test;
 
 				P = BaseMap.GetPoint( m_NearbyPlatforms, X + 14.0f, ControlPoint, ref Comp, eCollisionLayer.Foreground, null, SinkingGroundTimer );
 				if ( ( P & ( 1<<1 ) ) != 0 )
@@ -2476,7 +2474,7 @@ public class Player
 
 			for ( int Test = 1; Test < 25; Test++ )
 			{
-				float ControlPoint = (float)(Y - Test );
+				float ControlPoint = Y - Test;
 
 				P = BaseMap.GetPoint( m_NearbyPlatforms, X + 20.0f, ControlPoint, ref Comp, eCollisionLayer.Foreground, null, SinkingGroundTimer );
 				if ( ( P & ( 1<<1 ) ) != 0 )
@@ -2489,7 +2487,7 @@ public class Player
 			
 			for ( int Test = 1; Test < 25; Test++ )
 			{
-				float ControlPoint = (float)(Y - Test );
+				float ControlPoint = Y - Test;
 
 				P = BaseMap.GetPoint( m_NearbyPlatforms, X + 26.0f, ControlPoint, ref Comp, eCollisionLayer.Foreground, null, SinkingGroundTimer );
 				if ( ( P & ( 1<<1 ) ) != 0 )
@@ -2515,7 +2513,7 @@ public class Player
 				
 				for ( int Test = 1; Test < 25; Test++ )
 				{
-					float ControlPoint = (float)( Y - Test );
+					float ControlPoint = Y - Test;
 					
 					P = BaseMap.GetPoint( m_NearbyPlatforms, X + 19.0f, ControlPoint + 37, eCollisionLayer.Foreground, 0 );
 					if ( ( P & ( 1<<0 ) ) != 0 )
@@ -2538,7 +2536,7 @@ public class Player
 					
 					for ( int Test = 1; Test < 25; Test++ )
 					{
-						float ControlPoint = (float)( Y - Test );
+						float ControlPoint = Y - Test;
 						
 						P = BaseMap.GetPoint( m_NearbyPlatforms, X + 15.0f, ControlPoint + 37, eCollisionLayer.Foreground, 0 );
 						if ( ( P & ( 1<<0 ) ) != 0 )
@@ -2562,7 +2560,7 @@ public class Player
 
 					for ( int Test = 1; Test < 25; Test++ )
 					{
-						float ControlPoint = (float)( Y - Test );
+						float ControlPoint = Y - Test;
 
 						P = BaseMap.GetPoint( m_NearbyPlatforms, X + 23.0f, ControlPoint + 37, eCollisionLayer.Foreground, 0 );
 						if ( ( P & ( 1<<0 ) ) != 0 )
@@ -2713,7 +2711,7 @@ public class Player
 			LeftPoint = X;
 			for ( int Test = 1; Test < 25; Test++ )
 			{
-				float ControlPoint = (float)(X + Test);
+				float ControlPoint = X + Test;
 				
 				P = BaseMap.GetPoint( m_NearbyPlatforms, ControlPoint + HitTestOffset_Left, WallY + 15.0f, eCollisionLayer.Foreground, 0 );
 				if ( ( P & ( 1<<0 ) ) != 0 )
@@ -2729,7 +2727,7 @@ public class Player
 			RightPoint = X;
 			for ( int Test = 1; Test < 25; Test++ )
 			{
-				float ControlPoint = (float)(X - Test);
+				float ControlPoint = X - Test;
 
 				P = BaseMap.GetPoint( m_NearbyPlatforms, ControlPoint + HitTestOffset_Right, WallY + 15.0f, eCollisionLayer.Foreground, 0 );
 				if ( ( P & ( 1<<0 ) ) != 0 )
@@ -2819,30 +2817,30 @@ public class Player
 			
 				{
 					float VX = 0;
-					float VY = 0;
-					float VA = 0;
+					float RopeLength = 0;
+					float RopeAngle = 0;
 					// GetRopePoint writes the attachment position into X and Y, which are then
 					// offset 20 units out along the rope angle to place the body.
-					m_CurRopeObject.GetRopePoint( ref m_X, ref m_Y, m_AttachedToRopePoint, ref VA, ref VY, ref VX );
+					m_CurRopeObject.GetRopePoint( ref m_X, ref m_Y, m_AttachedToRopePoint, ref RopeAngle, ref RopeLength, ref VX );
 	
-					m_X += Mathf.Sin( ( VA + 90 ) * Mathf.Deg2Rad ) * -20;
-					m_Y += Mathf.Cos( ( VA + 90 ) * Mathf.Deg2Rad ) * -20;
+					m_X += Mathf.Sin( ( RopeAngle + 90 ) * Mathf.Deg2Rad ) * -20;
+					m_Y += Mathf.Cos( ( RopeAngle + 90 ) * Mathf.Deg2Rad ) * -20;
 					
-					// The grip slides down the rope toward 65% of VY, moving 1/8 of the remaining
+					// The grip slides down the rope toward 65% of RopeLength, moving 1/8 of the remaining
 					// distance clamped to 0.1..1 each frame. For example, a gap of 4 moves 0.125.
-					if ( m_AttachedToRopePoint < ( 0.65f * VY ) )
+					if ( m_AttachedToRopePoint < ( 0.65f * RopeLength ) )
 					{
 						float Speed = 1.0f / 8.0f;
-						float Diff = ( 0.65f * VY ) - m_AttachedToRopePoint;
+						float Diff = ( 0.65f * RopeLength ) - m_AttachedToRopePoint;
 						Diff = Mathf.Clamp( Diff, 0.1f, 1.0f );
 						
 						m_AttachedToRopePoint += Speed * Diff;
 						
-						m_GameObject.transform.rotation = Quaternion.Lerp( m_GameObject.transform.rotation, Quaternion.Euler( 0, 0, VA ), 0.1f );
+						m_GameObject.transform.rotation = Quaternion.Lerp( m_GameObject.transform.rotation, Quaternion.Euler( 0, 0, RopeAngle ), 0.1f );
 					}
 					
 					// This overwrites the Lerp above, so the body always snaps to the rope angle.
-					m_GameObject.transform.eulerAngles = new Vector3( 0, 0, VA );
+					m_GameObject.transform.eulerAngles = new Vector3( 0, 0, RopeAngle );
 					
 					if ( m_bLeftKeyDown || m_bRightKeyDown )
 					{
@@ -3001,15 +2999,15 @@ public class Player
 
                 {
                     float VX = 0;
-                    float VY = 0;
-                    float VA = 0;
-                    bool bRopeEnded = m_CurRopeObject.GetRopePoint( ref m_X, ref m_Y, m_AttachedToRopePoint, ref VA, ref VY, ref VX );
+                    float RopeLength = 0;
+                    float RopeAngle = 0;
+                    bool bRopeEnded = m_CurRopeObject.GetRopePoint( ref m_X, ref m_Y, m_AttachedToRopePoint, ref RopeAngle, ref RopeLength, ref VX );
 
-                    m_X += Mathf.Sin( ( VA + 90 ) * Mathf.Deg2Rad ) * -20;
-                    m_Y += Mathf.Cos( ( VA + 90 ) * Mathf.Deg2Rad ) * -20;
+                    m_X += Mathf.Sin( ( RopeAngle + 90 ) * Mathf.Deg2Rad ) * -20;
+                    m_Y += Mathf.Cos( ( RopeAngle + 90 ) * Mathf.Deg2Rad ) * -20;
 
 					float Speed = 1.0f / 8.0f;
-					float Diff = ( 0.65f * VY ) - m_AttachedToRopePoint;
+					float Diff = ( 0.65f * RopeLength ) - m_AttachedToRopePoint;
 					// The computed Diff is overwritten, so a zip wire always advances a fixed
 					// 1.1/8 per frame.
 					Diff = 1.1f;
@@ -3017,8 +3015,8 @@ public class Player
 					
 					m_CurRopeObject.ApplyForce(m_AttachedToRopePoint, 0, 80);
 					
-					m_GameObject.transform.rotation = Quaternion.Lerp( m_GameObject.transform.rotation, Quaternion.Euler( 0, 0, VA ), 0.1f );
-					m_GameObject.transform.eulerAngles = new Vector3( 0, 0, VA );
+					m_GameObject.transform.rotation = Quaternion.Lerp( m_GameObject.transform.rotation, Quaternion.Euler( 0, 0, RopeAngle ), 0.1f );
+					m_GameObject.transform.eulerAngles = new Vector3( 0, 0, RopeAngle );
 					
                     if ( m_bJumpKeyDown && m_bJumpValid )
                     {
@@ -3036,7 +3034,7 @@ public class Player
                     }
 					
 					// Near the end of the wire, the player is released with the wire's velocity.
-					if ( m_AttachedToRopePoint > ( 0.96f * VY ) )
+					if ( m_AttachedToRopePoint > ( 0.96f * RopeLength ) )
 					{
 						m_XV = VX * 1.0f;
 						m_YV = 0;
@@ -3055,30 +3053,30 @@ public class Player
 
                 {
                     float VX = 0;
-                    float VY = 0;
-                    float VA = 0;
-					bool bRopeEnded = m_CurRopeObject.GetRopePoint( ref m_X, ref m_Y, m_AttachedToRopePoint, ref VA, ref VY, ref VX );
+                    float RopeLength = 0;
+                    float RopeAngle = 0;
+					bool bRopeEnded = m_CurRopeObject.GetRopePoint( ref m_X, ref m_Y, m_AttachedToRopePoint, ref RopeAngle, ref RopeLength, ref VX );
 
-                    m_X += Mathf.Sin( ( VA + 90 ) * Mathf.Deg2Rad ) * -20;
-                    m_Y += Mathf.Cos( ( VA + 90 ) * Mathf.Deg2Rad ) * -20;
+                    m_X += Mathf.Sin( ( RopeAngle + 90 ) * Mathf.Deg2Rad ) * -20;
+                    m_Y += Mathf.Cos( ( RopeAngle + 90 ) * Mathf.Deg2Rad ) * -20;
 					m_Y += -5f;
 
 					float Speed = 1.0f / 8.0f;
-					float Diff = ( 0.65f * VY ) - m_AttachedToRopePoint;
+					float Diff = ( 0.65f * RopeLength ) - m_AttachedToRopePoint;
 					Diff = 1.1f;
 					
 					m_CurRopeObject.ApplyForce(m_AttachedToRopePoint, 0, 80);
 					
 					if ( m_bLeftKeyDown || m_bRightKeyDown )
 					{
-						// Movement along a horizontal rope is confined to 15%..75% of VY, matching
+						// Movement along a horizontal rope is confined to 15%..75% of RopeLength, matching
 						// the grab range used when attaching.
-						if ( m_bLeftKeyDown && m_AttachedToRopePoint > ( 0.15f * VY ) )
+						if ( m_bLeftKeyDown && m_AttachedToRopePoint > ( 0.15f * RopeLength ) )
 						{
 							m_AttachedToRopePoint -= Speed * 0.6f;
 						}
 						
-						if ( m_bRightKeyDown && m_AttachedToRopePoint < ( 0.75f * VY ) )
+						if ( m_bRightKeyDown && m_AttachedToRopePoint < ( 0.75f * RopeLength ) )
 						{
 							m_AttachedToRopePoint += Speed * 0.6f;
 						}
@@ -3357,7 +3355,7 @@ public class Player
 			float RightPoint = m_X;
 			uint ContactType = 0;
 			
-			bool bLavaKilled = false;
+			bool bInLavaPoison = false;
 			bool bInWater = false;
 			bool bHalfWaterTouch = false;
 			bool bInSlime = false;
@@ -3438,7 +3436,7 @@ public class Player
 					// 7..15 per second times 4. For example, with the timer at 10 it gains
 					// (1/60)*10*4, about 0.67, per frame. Moving faster than 0.35 drains it at
 					// 24/60 = 0.4 per frame.
-					float WeightMod = Mathf.Clamp( (float)m_SinkingGroundTimer, 7, 15 );
+					float WeightMod = Mathf.Clamp( m_SinkingGroundTimer, 7, 15 );
 					m_SinkingGroundTimer += ( ( 1.0f / 60.0f ) * WeightMod ) * 4;
 				}
 				else
@@ -3447,7 +3445,7 @@ public class Player
 				}
 				// The -3..27 range is passed to every ground probe as SinkingGroundTimer, so
 				// widening it changes how far sinking ground can give way.
-				m_SinkingGroundTimer = Mathf.Clamp( (float)m_SinkingGroundTimer, -3, 27 );
+				m_SinkingGroundTimer = Mathf.Clamp( m_SinkingGroundTimer, -3, 27 );
 			}
 			else
 			{
@@ -3460,7 +3458,7 @@ public class Player
 			if ( m_bGravityPositive == true )
 			{
 				UpdateCollisionContacts_WaterSlime( BaseMap, m_X, m_Y, m_SinkingGroundTimer, ref bInWater, ref bHalfWaterTouch, ref bInSlime, ref bHalfSlime, ref bInWeb );
-				UpdateCollisionContacts_Damage_LavaPoisonGeneral( BaseMap, ref bLavaKilled, m_X, m_Y, ref bDamageKilled, ref KillReason );
+				UpdateCollisionContacts_Damage_LavaPoisonGeneral( BaseMap, ref bInLavaPoison, m_X, m_Y, ref bDamageKilled, ref KillReason );
 
 				UpdateCollisionContacts_GroundWallCeiling( BaseMap, m_X, m_Y, m_SinkingGroundTimer, ref bTouchingBounceBlock, ref bTouchingMudBlock, ref bGrippingMudBlock, ref CurTouchingConveyor,
 														   ref bEndPoint, ref bTouchingGround, ref bTouchingLeftWall, ref bTouchingRightWall, ref bTouchingRoof, ref GroundPoint, ref bGroundRaycastSuccessful, 
@@ -3470,7 +3468,7 @@ public class Player
 			else
 			{
 				UpdateCollisionContacts_WaterSlime_NegativeGravity( BaseMap, m_X, m_Y, m_SinkingGroundTimer, ref bInWater, ref bHalfWaterTouch, ref bInSlime, ref bHalfSlime, ref bInWeb );
-				UpdateCollisionContacts_Damage_LavaPoisonGeneral_NegativeGravity( BaseMap, ref bLavaKilled, m_X, m_Y, ref bDamageKilled, ref KillReason );
+				UpdateCollisionContacts_Damage_LavaPoisonGeneral_NegativeGravity( BaseMap, ref bInLavaPoison, m_X, m_Y, ref bDamageKilled, ref KillReason );
 
 				UpdateCollisionContacts_GroundWallCeiling_NegativeGravity( BaseMap, m_X, m_Y, m_SinkingGroundTimer, ref bTouchingBounceBlock, ref bTouchingMudBlock, ref bGrippingMudBlock, ref CurTouchingConveyor,
 														   ref bEndPoint, ref bTouchingGround, ref bTouchingLeftWall, ref bTouchingRightWall, ref bTouchingRoof, ref GroundPoint, ref bGroundRaycastSuccessful, 
@@ -3490,7 +3488,7 @@ public class Player
 				m_GameObject.transform.eulerAngles = new Vector3( 0, 0, -m_SlideAngle );
 			}
 			
-			m_bInLavaPoison = bLavaKilled;
+			m_bInLavaPoison = bInLavaPoison;
 			
 			m_bCurGrippingMud = bGrippingMudBlock;
 			
@@ -4043,7 +4041,7 @@ public class Player
 					}
 				}
 				else
-				if ( bLavaKilled )
+				if ( bInLavaPoison )
 				{
 					// Lava damps vertical speed by 40% every frame before adding its weak gravity,
 					// so the body sinks slowly.
@@ -4765,14 +4763,14 @@ public class Player
 			}
 
 			float DeltaX = Mathf.Abs( m_X - OldX );
-			float Y = m_Y - OldY;
-			if ( Y > 0 )
+			float DeltaY = m_Y - OldY;
+			if ( DeltaY > 0 )
 			{
 				// Distances are divided by 20 for the statistics. Fall distance counts only
 				// downward movement in world Y.
-				SaveManager.instance.m_Stat_DistanceFallen += Y / 20;
+				SaveManager.instance.m_Stat_DistanceFallen += DeltaY / 20;
 			}
-			float Dist = new Vector2( DeltaX, Y ).magnitude / 20;
+			float Dist = new Vector2( DeltaX, DeltaY ).magnitude / 20;
 			
 			SaveManager.instance.m_Stat_DistanceTravelled += Dist;		
 			SaveManager.instance.m_Stat_PlayingTime += (1.0f/60.0f);
