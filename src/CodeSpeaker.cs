@@ -40,7 +40,7 @@ public class CodeSpeaker : FXEmitter
 		m_GameObject.transform.parent = ObjectRoot.transform;
 		m_GameObject.transform.position = new Vector3( Mathf.Floor(m_XY.x), Mathf.Floor(-m_XY.y), 400 + 30 );
 		// Sprite handle reused every frame for the four-frame speaker animation.
-		bc = ((SimpleSprite)m_GameObject.GetComponent(typeof(SimpleSprite)));
+		m_Sprite = ((SimpleSprite)m_GameObject.GetComponent(typeof(SimpleSprite)));
 		m_SpeakerAudio = ((AudioSource)m_GameObject.GetComponent(typeof(AudioSource)));
 		m_SpeakerAudioStatic = ((AudioSource)m_GameObject.transform.GetChild(0).gameObject.GetComponent(typeof(AudioSource)));
 		m_SpeakerAudioStatic.clip = SoundFXManager.instance.GetClip("radiostatic");
@@ -85,7 +85,7 @@ public class CodeSpeaker : FXEmitter
 			// 2.
 			int RenderFrame = (int)( m_SpeakerFrame * 6.0f );
 			RenderFrame = RenderFrame % 4;
-			bc.SetLowerLeftPixelAndDimensions( RenderFrame * 20, 19, 20, 20 );
+			m_Sprite.SetLowerLeftPixelAndDimensions( RenderFrame * 20, 19, 20, 20 );
 		}
 		
 		float Volume = 0.0f;

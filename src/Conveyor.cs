@@ -50,13 +50,13 @@ public class Conveyor : FXEmitter
 		}
 		m_GameObject.transform.parent = ObjectRoot.transform;
 		m_GameObject.transform.position = new Vector3( Mathf.Floor(m_XY.x), Mathf.Floor(-m_XY.y), 400 - 105 );
-		bc = ((SimpleSprite)m_GameObject.GetComponent(typeof(SimpleSprite)));
+		m_Sprite = ((SimpleSprite)m_GameObject.GetComponent(typeof(SimpleSprite)));
 		// The second child is placed at the far end of the belt, 40 in from its right edge.
 		m_GameObject.transform.GetChild(1).localPosition = new Vector3( m_WH.x - 40, 0, -1 );
 
-		bc.Setup( m_WH.x, 40 );
+		m_Sprite.Setup( m_WH.x, 40 );
 		// Texture region is half the belt width, as the sprite is set up at twice that size.
-		bc.SetLowerLeftPixelAndDimensions( 20, 19,(int)(m_WH.x / 2), 20 );
+		m_Sprite.SetLowerLeftPixelAndDimensions( 20, 19,(int)(m_WH.x / 2), 20 );
 	}
 	
 	override public void Kill()

@@ -75,7 +75,7 @@ public class FXEmitter
     protected GameObject m_ObjectRoot;
     protected GameObject m_GameObject;
     protected GameObject m_GameObjectChild;
-    protected SimpleSprite bc;
+    protected SimpleSprite m_Sprite;
 
     protected bool m_bParentSet;
 

@@ -147,7 +147,7 @@ public class MapCheckpoint : Trigger
 	
 	public bool GetCheckpointFacingRight()
 	{
-		return bd;
+		return m_bFacingRight;
 	}
 
 	public bool GetSkullHeldWhenActivated()

@@ -40,10 +40,10 @@ public class Skull : FXEmitter
 
 											m_GameObject.transform.parent = ObjectRoot.transform;
 											m_GameObject.transform.position = new Vector3(Mathf.Floor(m_XY.x), Mathf.Floor(-m_XY.y), 430);
-											// The bc sprite is set only when the skull exists;
+											// m_Sprite is set only when the skull exists;
 											// Update only uses it under the same m_GameObject
 											// check.
-											bc = m_GameObject.GetComponent(typeof(SimpleSprite)) as SimpleSprite;
+											m_Sprite = m_GameObject.GetComponent(typeof(SimpleSprite)) as SimpleSprite;
 										}
 									}
 	
@@ -82,7 +82,7 @@ public class Skull : FXEmitter
 												frame = 12 - -frame;
 											// Frames are 20x20 cells in one row at pixel height
 											// 59.
-											bc.SetLowerLeftPixelAndDimensions( frame*20, 59, 20, 20 );
+											m_Sprite.SetLowerLeftPixelAndDimensions( frame*20, 59, 20, 20 );
 										}
 									}
 	

@@ -69,7 +69,7 @@ public class Trigger
 	/// True unless direction parses as left. A bad direction attribute falls back to left, which
 	/// leaves this false.
 	/// </summary>
-	protected bool bd; // Facing right
+	protected bool m_bFacingRight; // Facing right
 
 	protected Vector2 m_XY;
 	protected Vector2 m_XYCentre;
@@ -170,11 +170,11 @@ public class Trigger
 		
 		if (m_Direction == eDirection.left)
 		{
-			bd = false;
+			m_bFacingRight = false;
 		}
 		else
 		{
-			bd = true;
+			m_bFacingRight = true;
 		}
 		
 		try
@@ -534,7 +534,7 @@ public class Trigger
 	
 	public void StoreCurrentDirection(bool bFacingRight)
 	{
-		bd = bFacingRight;
+		m_bFacingRight = bFacingRight;
 	}
 	
 	//------------------------------------------------

@@ -23,7 +23,7 @@ public class ZipWire : Trigger
 		m_GfxType = ObjectInfo.GetAttributeString("gfxType", "rope");
 		
 		float PivotX = m_XY.x;
-		if (bd == false)
+		if (m_bFacingRight == false)
 		{
 			PivotX += m_WH.x;
 		}
@@ -34,7 +34,7 @@ public class ZipWire : Trigger
 		m_GameObject.transform.position = new Vector3(Mathf.Floor(PivotX), Mathf.Floor(-m_XY.y), 430.0f);
 		
 		RopeObject Rope  = m_GameObject.GetComponent(typeof(RopeObject)) as RopeObject;
-		Rope.SetZipWireParams(m_Width, m_Height, bd, GamePrefabStore.instance.GetMaterial(m_GfxType));
+		Rope.SetZipWireParams(m_Width, m_Height, m_bFacingRight, GamePrefabStore.instance.GetMaterial(m_GfxType));
 	}
 	
 	//------------------------------------------------
