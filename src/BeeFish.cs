@@ -762,10 +762,10 @@ public class BeeFish : Enemy
             m_ChaseVelX += Diff.x * 0.062f;
             m_ChaseVelY += Diff.y * 0.062f;
 
-            bool bCollideLeft = true;
+            bool bHorizontalClear = true;
             // false means a wall was found. The probe points sit at the leading edge of a body
             // offset 40 up from m_ChaseDest, and both Solid and Path cells block.
-            bool bCollideUp = true; // Up means down on the screen :) (y is inverted from game to screen)
+            bool bVerticalClear = true;
 
             if (m_ChaseVelX < 0)
             {
@@ -775,13 +775,13 @@ public class BeeFish : Enemy
                 if ((PointLeftTop & (uint)eCollisionType.Solid) != 0 ||
                     (PointLeftTop & (uint)eCollisionType.Path) != 0)
                 {
-                    bCollideLeft = false;
+                    bHorizontalClear = false;
                 }
 
                 if ((PointLeftBottom & (uint)eCollisionType.Solid) != 0 ||
                     (PointLeftBottom & (uint)eCollisionType.Path) != 0)
                 {
-                    bCollideLeft = false;
+                    bHorizontalClear = false;
                 }
             }
             else
@@ -792,13 +792,13 @@ public class BeeFish : Enemy
                 if ((PointLeftTop & (uint)eCollisionType.Solid) != 0 || 
                     (PointLeftTop & (uint)eCollisionType.Path) != 0)
                 {
-                    bCollideLeft = false;
+                    bHorizontalClear = false;
                 }
 
                 if ((PointLeftBottom & (uint)eCollisionType.Solid) != 0 ||
                     (PointLeftBottom & (uint)eCollisionType.Path) != 0)
                 {
-                    bCollideLeft = false;
+                    bHorizontalClear = false;
                 }
             }
 
@@ -810,13 +810,13 @@ public class BeeFish : Enemy
                 if ((PointLeftTop & (uint)eCollisionType.Solid) != 0 ||
                     (PointLeftTop & (uint)eCollisionType.Path) != 0)
                 {
-                    bCollideUp = false;
+                    bVerticalClear = false;
                 }
 
                 if ((PointLeftBottom & (uint)eCollisionType.Solid) != 0 ||
                     (PointLeftBottom & (uint)eCollisionType.Path) != 0)
                 {
-                    bCollideUp = false;
+                    bVerticalClear = false;
                 }
             }
             else
@@ -827,24 +827,24 @@ public class BeeFish : Enemy
                 if ((PointLeftTop & (uint)eCollisionType.Solid) != 0 ||
                     (PointLeftTop & (uint)eCollisionType.Path) != 0)
                 {
-                    bCollideUp = false;
+                    bVerticalClear = false;
                 }
 
                 if ((PointLeftBottom & (uint)eCollisionType.Solid) != 0 ||
                     (PointLeftBottom & (uint)eCollisionType.Path) != 0)
                 {
-                    bCollideUp = false;
+                    bVerticalClear = false;
                 }
             }
 
-            if (!bCollideLeft)
+            if (!bHorizontalClear)
             {
                 // The bee bounces back faster than it arrived (1.6x). The clamp below comes after
                 // the move, so one frame can travel up to 1.6 * 2.15 before the speed is limited.
                 m_ChaseVelX = -m_ChaseVelX * 1.6f;
             }
 
-            if (!bCollideUp)
+            if (!bVerticalClear)
             {
                 m_ChaseVelY = -m_ChaseVelY * 1.6f;
             }
@@ -989,8 +989,8 @@ public class BeeFish : Enemy
             m_ChaseVelX += Diff.x * 0.062f;
             m_ChaseVelY += Diff.y * 0.062f;
 
-            bool bCollideLeft = true;
-            bool bCollideUp = true; // Up means down on the screen :) (y is inverted from game to screen)
+            bool bHorizontalClear = true;
+            bool bVerticalClear = true;
 
             if (m_ChaseVelX < 0)
             {
@@ -1000,13 +1000,13 @@ public class BeeFish : Enemy
                 if ((PointLeftTop & (uint)eCollisionType.Solid) != 0 ||
                     (PointLeftTop & (uint)eCollisionType.Path) != 0)
                 {
-                    bCollideLeft = false;
+                    bHorizontalClear = false;
                 }
 
                 if ((PointLeftBottom & (uint)eCollisionType.Solid) != 0 ||
                     (PointLeftBottom & (uint)eCollisionType.Path) != 0)
                 {
-                    bCollideLeft = false;
+                    bHorizontalClear = false;
                 }
             }
             else
@@ -1017,13 +1017,13 @@ public class BeeFish : Enemy
                 if ((PointLeftTop & (uint)eCollisionType.Solid) != 0 ||
                     (PointLeftTop & (uint)eCollisionType.Path) != 0)
                 {
-                    bCollideLeft = false;
+                    bHorizontalClear = false;
                 }
 
                 if ((PointLeftBottom & (uint)eCollisionType.Solid) != 0 ||
                     (PointLeftBottom & (uint)eCollisionType.Path) != 0)
                 {
-                    bCollideLeft = false;
+                    bHorizontalClear = false;
                 }
             }
 
@@ -1035,13 +1035,13 @@ public class BeeFish : Enemy
                 if ((PointLeftTop & (uint)eCollisionType.Solid) != 0 ||
                     (PointLeftTop & (uint)eCollisionType.Path) != 0)
                 {
-                    bCollideUp = false;
+                    bVerticalClear = false;
                 }
 
                 if ((PointLeftBottom & (uint)eCollisionType.Solid) != 0 ||
                     (PointLeftBottom & (uint)eCollisionType.Path) != 0)
                 {
-                    bCollideUp = false;
+                    bVerticalClear = false;
                 }
             }
             else
@@ -1052,23 +1052,23 @@ public class BeeFish : Enemy
                 if ((PointLeftTop & (uint)eCollisionType.Solid) != 0 ||
                     (PointLeftTop & (uint)eCollisionType.Path) != 0)
                 {
-                    bCollideUp = false;
+                    bVerticalClear = false;
                 }
 
                 if ((PointLeftBottom & (uint)eCollisionType.Solid) != 0 ||
                     (PointLeftBottom & (uint)eCollisionType.Path) != 0)
                 {
-                    bCollideUp = false;
+                    bVerticalClear = false;
                 }
             }
 
-            if (!bCollideLeft)
+            if (!bHorizontalClear)
             {
                 // The fish loses speed on walls instead of bouncing away, reversing at 0.3x.
                 m_ChaseVelX = -m_ChaseVelX * 0.3f;
             }
 
-            if (!bCollideUp)
+            if (!bVerticalClear)
             {
                 m_ChaseVelY = -m_ChaseVelY * 0.3f;
             }

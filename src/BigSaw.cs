@@ -148,8 +148,8 @@ public class BigSaw : Enemy
                 {
                     m_Timer -= m_Duration;
                 }
-                float Duration = m_Timer / m_Duration;
-                Vector2 SplinePos = m_SplineObject.GetSplinePos(Duration);
+                float TValue = m_Timer / m_Duration;
+                Vector2 SplinePos = m_SplineObject.GetSplinePos(TValue);
                 m_XY.x = SplinePos.x;
                 m_XY.y = SplinePos.y;
 

@@ -238,10 +238,10 @@ public class Boulder : Enemy
         if (RemoveObject == true)
         {
             // apply explosion FX
-            float Distance = Helpers.Vector2DistanceSqr(CurPlayer.GetPosition(), m_XY);
+            float DistanceSqr = Helpers.Vector2DistanceSqr(CurPlayer.GetPosition(), m_XY);
             // The squared distance is compared against 900 squared, so smoke only spawns within
             // 900 units of the player.
-            if (Distance < 900 * 900)
+            if (DistanceSqr < 900 * 900)
             {
                 Vector3 NewPosition = m_GameObject.transform.position;
                 NewPosition.z = 450;

@@ -173,8 +173,8 @@ public class Cannon : Enemy
         if (RemoveObject == true)
         {
             // apply explosion FX
-            float Distance = Helpers.Vector2DistanceSqr(CurPlayer.GetPosition(), m_XY);
-            if (Distance < 950 * 950)
+            float DistanceSqr = Helpers.Vector2DistanceSqr(CurPlayer.GetPosition(), m_XY);
+            if (DistanceSqr < 950 * 950)
             {
                 Vector3 NewPosition = m_GameObject.transform.position;
                 NewPosition.z = 420;

@@ -328,25 +328,25 @@ public class Enemy
             }
         }
 
-        int fStartU, fEndU;
+        int EndU, EndV;
         // Facing left gives a negative width, which mirrors the sprite horizontally.
         if (m_bFacingRight)
         {
             U += (1 * FrameNum);
             U += 1;
 
-            fStartU = (U - 1);
-            fEndU = (V + 1);
+            EndU = (U - 1);
+            EndV = (V + 1);
         }
         else
         {
             U += (1 * FrameNum);
 
-            fStartU = (U + 1);
-            fEndU = (V + 1);
+            EndU = (U + 1);
+            EndV = (V + 1);
         }
 
-        m_RenderSprite.SetLowerLeftPixelAndDimensions((U * m_FrameSizeU), (fEndU * m_FrameSizeV)-1, (fStartU - U) * m_FrameSizeU, (fEndU - V) * m_FrameSizeV);
+        m_RenderSprite.SetLowerLeftPixelAndDimensions((U * m_FrameSizeU), (EndV * m_FrameSizeV)-1, (EndU - U) * m_FrameSizeU, (EndV - V) * m_FrameSizeV);
     }
 
 

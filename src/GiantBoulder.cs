@@ -251,24 +251,24 @@ public class GiantBoulder : Enemy
             m_BoulderCurrentTimer = m_BoulderSpawnCountdown;
             
             
-            LevelComponentObject SeedRollerInstance = new LevelComponentObject();
+            LevelComponentObject NewBoulder = new LevelComponentObject();
             // Halved because the level data loader doubles coordinates, just as it does the ghost
             // offsets.
-            SeedRollerInstance.m_X = m_StartX / 2;
-            SeedRollerInstance.m_Y = m_StartY / 2;
+            NewBoulder.m_X = m_StartX / 2;
+            NewBoulder.m_Y = m_StartY / 2;
             
-            SeedRollerInstance.SetAttributeString("type", "giantBoulderInstance");
+            NewBoulder.SetAttributeString("type", "giantBoulderInstance");
 
             // An angle of 0 launches straight up, because negative y is up here, and 90 launches
             // to the right.
             float x = Mathf.Sin(m_BoulderSpawnAngle * Mathf.Deg2Rad) * m_BoulderSpawnVelocity;
             float y = -Mathf.Cos(m_BoulderSpawnAngle * Mathf.Deg2Rad) * m_BoulderSpawnVelocity;            
 
-            SeedRollerInstance.SetAttributeFloat("boulderVelocityX", x);
-            SeedRollerInstance.SetAttributeFloat("boulderVelocityY", y);
-			SeedRollerInstance.SetAttributeBool("dynamicCollision", m_DynamicCollision);  
+            NewBoulder.SetAttributeFloat("boulderVelocityX", x);
+            NewBoulder.SetAttributeFloat("boulderVelocityY", y);
+			NewBoulder.SetAttributeBool("dynamicCollision", m_DynamicCollision);  
 			
-            BaseMap.SpawnEnemy(SeedRollerInstance);
+            BaseMap.SpawnEnemy(NewBoulder);
         }
         else
         {

@@ -10,21 +10,21 @@ class HeatHazeFXUpdater : MonoBehaviour
     /// <summary>
     /// The static timer is shared, so any visible haze object keeps all the haze cameras on.
     /// </summary>
-    static float m_TimeSinceActivation = 0;
+    static float m_ActiveTimeLeft = 0;
     void OnWillRenderObject()
     {
         if(m_HeatHazeCamera != null)
         {
             m_HeatHazeCamera.enabled = true;
-            m_TimeSinceActivation = 1.0f;
+            m_ActiveTimeLeft = 1.0f;
         }
     }
     void Update()
     {
-        m_TimeSinceActivation -= Time.deltaTime;
-        if(m_TimeSinceActivation <= 0)
+        m_ActiveTimeLeft -= Time.deltaTime;
+        if(m_ActiveTimeLeft <= 0)
         {
-            m_TimeSinceActivation = 0;
+            m_ActiveTimeLeft = 0;
             if(m_HeatHazeCamera != null)
             {
                 m_HeatHazeCamera.enabled = false;

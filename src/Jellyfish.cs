@@ -221,7 +221,7 @@ public class Jellyfish : Enemy
 
         if (!m_bIsChasing)
         {
-            Vector2 BRIXY = new Vector2(m_InternalXY.x, m_InternalXY.y);
+            Vector2 IdleXY = new Vector2(m_InternalXY.x, m_InternalXY.y);
             m_AnimFrame += DeltaTime * 12.0f;        // play the animation back at normal speed
             // The squared distance is compared against the squared radius to avoid a square root.
             float Distance = CurPlayer.GetDistanceSq(m_XY.x, m_XY.y);
@@ -230,15 +230,15 @@ public class Jellyfish : Enemy
             if (Distance < m_ActivationRadius * m_ActivationRadius && CurPlayer.IsInWater() && !CurPlayer.IsKilled())
             {
                 m_bIsChasing = true;
-                m_ChaseDestX = BRIXY.x;
-                m_ChaseDestY = BRIXY.y + Mathf.Sin(m_AnimFrame * 0.2f) * 12.0f;
+                m_ChaseDestX = IdleXY.x;
+                m_ChaseDestY = IdleXY.y + Mathf.Sin(m_AnimFrame * 0.2f) * 12.0f;
                 m_ChaseVelX = 0.0f;
                 m_ChaseVelY = 0.0f;
             }
                 // Position is still set on the frame the chase starts, so the jellyfish doesn't
                 // jump.
-                m_XY.x = BRIXY.x;
-                m_XY.y = BRIXY.y + Mathf.Sin(m_AnimFrame * 0.2f) * 12.0f;
+                m_XY.x = IdleXY.x;
+                m_XY.y = IdleXY.y + Mathf.Sin(m_AnimFrame * 0.2f) * 12.0f;
         }
         else
         {

@@ -474,7 +474,7 @@ public class Lightning : Trigger
 					m_bLightningActive = true;
 					m_LightningActiveTimer = 0.0f;
 					
-					Vector2 CamPos = BaseMap.GetCurrentPlayer().GetPosition();
+					Vector2 PlayerPos = BaseMap.GetCurrentPlayer().GetPosition();
 					
 					// Spawns up to 170 units either side of the camera, 225 above it, at depth
 					// 420.
@@ -526,7 +526,7 @@ public class Lightning : Trigger
 
 				if(Camera != null)
 				{
-					Vector2 CamPos = BaseMap.GetCurrentPlayer().GetPosition();
+					Vector2 PlayerPos = BaseMap.GetCurrentPlayer().GetPosition();
 					
 					Vector3 NewPos = m_GameObject.transform.localPosition;
 					// Follows the camera only vertically; X stays at the spawn point, so the flash

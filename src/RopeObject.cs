@@ -163,15 +163,15 @@ public class RopeObject : MonoBehaviour {
 		m_CurFrame++;
 
 		int count = m_RopeObjList.Count;
-		Vector3 vecRot = new Vector3(0, 0, 0);
+		Vector3 RenderPos = new Vector3(0, 0, 0);
 		
 		for(int Idx = 0; Idx < count; Idx++) {
 			Vector3 vec = m_RopeObjList[Idx].transform.localPosition;
 			// Link positions are local to the rope and are scaled by m_RopeTileSize into the
 			// renderer's units.
-			vecRot.x = vec.x*m_RopeTileSize;
-			vecRot.y = vec.y*m_RopeTileSize;
-			m_Renderer.SetPosition(Idx, vecRot);
+			RenderPos.x = vec.x*m_RopeTileSize;
+			RenderPos.y = vec.y*m_RopeTileSize;
+			m_Renderer.SetPosition(Idx, RenderPos);
 		}
     }
 	

@@ -67,11 +67,11 @@ public class Skull : FXEmitter
 											Player player = BaseMap.GetCurrentPlayer();
 											// Only the horizontal offset is used, in 20-unit
 											// steps.
-											Vector2 js = player.GetPosition() - new Vector2( m_XY.x, m_XY.y );
+											Vector2 PlayerOffset = player.GetPosition() - new Vector2( m_XY.x, m_XY.y );
 											// The player's side picks the frame: 60 or more to the
 											// left gives +3, 60 or more to the right gives -3,
 											// which maps to 9.
-											int frame = -(int)(js.x / 20);
+											int frame = -(int)(PlayerOffset.x / 20);
 											if ( frame < -3 )
 												frame = -3;
 											if ( frame > 3 )

@@ -209,16 +209,16 @@ public class Zombie : Enemy
                     }
 
                     // Check either the wall ahead or if we reach the end of a platform
-                    float AheadSpeed = m_Direction * 14.0f;
+                    float AheadOffset = m_Direction * 14.0f;
                     // A solid point 14 units ahead in the facing direction counts as a wall or
                     // gap, and the walk is stopped unless a jump is possible.
-                    if ((BaseMap.GetPoint(m_NearbyPlatforms, PosX + 20.0f + AheadSpeed, PosY + 9.0f, eCollisionLayer.Foreground, 0f) & 1u) != 0)
+                    if ((BaseMap.GetPoint(m_NearbyPlatforms, PosX + 20.0f + AheadOffset, PosY + 9.0f, eCollisionLayer.Foreground, 0f) & 1u) != 0)
                     {
                         bFoundPlatform = false;
 
                         // A jump needs open space just above and a surface just below at about 116
                         // units ahead, which is the landing spot.
-                        if (m_CanJump && (BaseMap.GetPoint(m_NearbyPlatforms, PosX + 20.0f + (AheadSpeed * 8.3f), PosY - 3.0f, eCollisionLayer.Foreground, 0f) & 1u) != 0 && (BaseMap.GetPoint(m_NearbyPlatforms, PosX + 20.0f + (AheadSpeed * 8.3f), PosY + 3.0f, eCollisionLayer.Foreground, 0f) & 2u) != 0)
+                        if (m_CanJump && (BaseMap.GetPoint(m_NearbyPlatforms, PosX + 20.0f + (AheadOffset * 8.3f), PosY - 3.0f, eCollisionLayer.Foreground, 0f) & 1u) != 0 && (BaseMap.GetPoint(m_NearbyPlatforms, PosX + 20.0f + (AheadOffset * 8.3f), PosY + 3.0f, eCollisionLayer.Foreground, 0f) & 2u) != 0)
                         {
                             bFoundPlatform = true;
                             m_IsJumping = true;
@@ -226,7 +226,7 @@ public class Zombie : Enemy
 
                             // A nearer landing at about 77 units gets a lower launch velocity than
                             // the far one.
-                            if ((BaseMap.GetPoint(m_NearbyPlatforms, PosX + 20.0f + (AheadSpeed * 5.5f), PosY + 3.0f, eCollisionLayer.Foreground, 0f) & 2u) != 0)
+                            if ((BaseMap.GetPoint(m_NearbyPlatforms, PosX + 20.0f + (AheadOffset * 5.5f), PosY + 3.0f, eCollisionLayer.Foreground, 0f) & 2u) != 0)
                             {
                                 m_JumpingAccel = -6.9f;
                             }
