@@ -86,7 +86,7 @@ public class BigSaw : Enemy
 
         m_RenderZValue = 415;
 
-        m_RenderSprite.anchor = SpriteRoot.ANCHOR_METHOD.BOTTOM_CENTRE;
+        m_RenderSprite.anchor = SpriteRoot.ANCHOR_METHOD.BOTTOM_CENTER;
 
         m_NumAnimFrames = 1;
         m_FrameU = 0;

@@ -59,7 +59,7 @@ public class Boulder : Enemy
                 m_NumAnimFrames = 1;
                 m_FrameU = 0;
                 m_FrameV = 0;
-                m_RenderSprite.anchor = SpriteRoot.ANCHOR_METHOD.BOTTOM_CENTRE;
+                m_RenderSprite.anchor = SpriteRoot.ANCHOR_METHOD.BOTTOM_CENTER;
             break;
         }
 

@@ -52,7 +52,7 @@ public class Cannon : Enemy
                 m_NumAnimFrames = 1;
                 m_FrameU = 1;
                 m_FrameV = 0;
-                m_RenderSprite.anchor = SpriteRoot.ANCHOR_METHOD.BOTTOM_CENTRE;
+                m_RenderSprite.anchor = SpriteRoot.ANCHOR_METHOD.BOTTOM_CENTER;
                 break;
             case eType.cannon:
                 m_NumAnimFrames = 1;

@@ -30,7 +30,7 @@ public class Ceiling : Enemy
         m_bOnCeiling = true;
         m_bMadeDirectionDecision = false;
 
-        m_RenderSprite.anchor = SpriteRoot.ANCHOR_METHOD.BOTTOM_CENTRE;
+        m_RenderSprite.anchor = SpriteRoot.ANCHOR_METHOD.BOTTOM_CENTER;
 
         m_NumAnimFrames = 2;
         m_FrameU = 0;

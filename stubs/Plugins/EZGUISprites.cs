@@ -7,8 +7,7 @@ public abstract class SpriteRoot : MonoBehaviour
 	{
 		MIDDLE_CENTER,
 		BOTTOM_LEFT,
-		BOTTOM_CENTER,
-		BOTTOM_CENTRE
+		BOTTOM_CENTER
 	}
 
 	public ANCHOR_METHOD anchor = ANCHOR_METHOD.MIDDLE_CENTER;
