@@ -151,7 +151,7 @@ public class Ceiling : Enemy
                 }
 
                 // The kill box hangs below the ceiling position while attached and sits above the
-                // foot position after the drop, as seen at 1045.
+                // foot position after the drop.
                 BBox SlimeBBox = new BBox(m_XY.x - 18, m_XY.y - 20, 36, 20);
                 if (PlayerBBox.IsIntersecting(SlimeBBox))
                 {
