@@ -101,7 +101,7 @@ public class Clinger : Enemy
 				// The z value controls draw order against other scenery. The two types sit at
 				// different depths.
 				m_RenderZValue = 275.0f;
-                ((SpriteRoot)this.m_RenderSprite).anchor = SpriteRoot.ANCHOR_METHOD.BOTTOM_CENTER;
+                m_RenderSprite.anchor = SpriteRoot.ANCHOR_METHOD.BOTTOM_CENTER;
 				m_NumAnimFrames = 4;
 				m_FrameU = 0;
 				m_FrameV = 0;		
@@ -111,7 +111,7 @@ public class Clinger : Enemy
 			case Enemy.eType.clingerSaw:
 			{
 				m_RenderZValue = 415.0f;
-                ((SpriteRoot)this.m_RenderSprite).anchor = SpriteRoot.ANCHOR_METHOD.MIDDLE_CENTER;
+                m_RenderSprite.anchor = SpriteRoot.ANCHOR_METHOD.MIDDLE_CENTER;
 				m_NumAnimFrames = 1;
 				m_FrameU = 0;
 				m_FrameV = 0;

@@ -1273,7 +1273,7 @@ public class DynamicComponent
                                 // The landing y is snapped down to a multiple of 40. For example,
                                 // 93.7 becomes 80. The cast truncates toward zero, so a negative y
                                 // rounds up instead.
-                                m_InternalXY.y = (int)(((int)m_InternalXY.y) / 40) * 40;
+                                m_InternalXY.y = (((int)m_InternalXY.y) / 40) * 40;
                                 float VolReturned = BaseMap.GetCameraCmp().AddShakeIntensity(11, m_InternalXY);
                                 if (VolReturned > 0.0f)
                                 {
@@ -1972,7 +1972,7 @@ public class DynamicComponent
 	                        if ((Collide & 2) != 0)
 	                        {
 	                            m_bFalling = false;
-	                            m_InternalXY.y = (int)(((int)m_InternalXY.y) / 40) * 40;
+	                            m_InternalXY.y = (((int)m_InternalXY.y) / 40) * 40;
 	                            float VolReturned = BaseMap.GetCameraCmp().AddShakeIntensity(11, m_InternalXY);
 	                            if (VolReturned > 0.0f)
 	                            {
@@ -2041,7 +2041,7 @@ public class DynamicComponent
 	                            if ((Collide & 2) != 0)
 	                            {
 	                                m_bActive = true;
-	                                m_InternalXY.y = (int)(((int)m_InternalXY.y) / 40) * 40;
+	                                m_InternalXY.y = (((int)m_InternalXY.y) / 40) * 40;
 	                                m_FallYPos = m_InternalXY.y;
 	                                float VolReturned = BaseMap.GetCameraCmp().AddShakeIntensity(11, m_InternalXY);
 	                                if (VolReturned > 0.0f)

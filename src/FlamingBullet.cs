@@ -172,7 +172,7 @@ public class FlamingBullet : Enemy
             m_FlamingBulletTimer += FDT * 1.5f;
             // The timer runs from 0 to 1 over about 40 frames (1.5/60 per frame); times 9, that
             // covers blast frames 0..9 on row 1 before removal.
-            m_AnimFrame = m_FlamingBulletTimer * ((float)10.0f - 1.0f);
+            m_AnimFrame = m_FlamingBulletTimer * (10.0f - 1.0f);
             m_RenderZValue = 290;
             m_NumAnimFrames = 10;
             m_FrameV = 1;

@@ -38,10 +38,10 @@ public class RisingGhosts : FXEmitter
 											{
 											// A part that is not a number makes Convert.ToSingle
 											// throw, so these attributes must be numeric.
-											m_Colour.r = (float)System.Convert.ToSingle(Component[0]) / 255.0f;
-											m_Colour.g = (float)System.Convert.ToSingle(Component[1]) / 255.0f;
-											m_Colour.b = (float)System.Convert.ToSingle(Component[2]) / 255.0f;
-											m_Colour.a = (float)System.Convert.ToSingle(Component[3]) / 255.0f;
+											m_Colour.r = System.Convert.ToSingle(Component[0]) / 255.0f;
+											m_Colour.g = System.Convert.ToSingle(Component[1]) / 255.0f;
+											m_Colour.b = System.Convert.ToSingle(Component[2]) / 255.0f;
+											m_Colour.a = System.Convert.ToSingle(Component[3]) / 255.0f;
 											}
 										else
 											{
@@ -102,7 +102,7 @@ public class RisingGhosts : FXEmitter
 									ParticleSystem Emitter0 = m_GameObject.GetComponent(typeof(ParticleSystem)) as ParticleSystem;
 									// The prefab must have a child at index 0 with a
 									// ParticleSystem; it is used without a null check.
-									ParticleSystem Emitter1 = ((Component)m_GameObject.transform.GetChild(0)).gameObject.GetComponent(typeof(ParticleSystem)) as ParticleSystem;
+									ParticleSystem Emitter1 = m_GameObject.transform.GetChild(0).gameObject.GetComponent(typeof(ParticleSystem)) as ParticleSystem;
 									if(Emitter0 != null)
 										{
 										float ScaleX = m_WH.x/40.0f;

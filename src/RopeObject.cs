@@ -479,8 +479,8 @@ public class RopeObject : MonoBehaviour {
         var AP = P - A; //Vector from A to P   
         var AB = B - A; //Vector from A to B  
 
-        var magnitudeAB = (float)AB.x * (float)AB.x + (float)AB.y * (float)AB.y;   // Magnitude of AB vector (it's length squared)     
-        var ABAPproduct = (float)AB.x * (float)AP.x + (float)AB.y * (float)AP.y;   // The DOT product of a_to_p and a_to_b     
+        var magnitudeAB = AB.x * AB.x + AB.y * AB.y;   // Magnitude of AB vector (it's length squared)     
+        var ABAPproduct = AB.x * AP.x + AB.y * AP.y;   // The DOT product of a_to_p and a_to_b     
         var distance = ABAPproduct / magnitudeAB;   // The normalized "distance" from a to your closest point  
  
         if (segmentClamp)

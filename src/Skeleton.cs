@@ -55,7 +55,7 @@ public class Skeleton : Enemy
 		m_WaitTimer = 0.0f;
 		// A random start frame keeps several skeletons from walking in step.
 		m_AnimFrame =
-				(float)UnityEngine.Random.Range(0.0f, 100.0f);
+				UnityEngine.Random.Range(0.0f, 100.0f);
 
 		if (m_SpawnDirection == eDirection.right)
 		{
@@ -154,7 +154,7 @@ public class Skeleton : Enemy
 		}
 			
 		// Player can jump on top of us, so treat our 'feet' like a wall here.
-		if (((uint)BaseMap.GetPoint(m_NearbyPlatforms, m_XY.x+20.0f, m_XY.y+1.0f, eCollisionLayer.Foreground) & 1) != 0)
+		if ((BaseMap.GetPoint(m_NearbyPlatforms, m_XY.x+20.0f, m_XY.y+1.0f, eCollisionLayer.Foreground) & 1) != 0)
 		{
 			// While a solid point sits just below the feet, the skeleton is pushed down one pixel
 			// a frame and does nothing else, including the player check.
@@ -174,7 +174,7 @@ public class Skeleton : Enemy
 					// Tries offsets -3 to +2 around the target Y and snaps to the first one that
 					// has floor, so small slopes are followed.
 					float StoredY = DestY + SubPixel;
-					if ( ((uint)BaseMap.GetPoint(m_NearbyPlatforms, DestX+20.0f, StoredY, eCollisionLayer.Foreground) & 2) != 0 && !AllowMove)
+					if ( (BaseMap.GetPoint(m_NearbyPlatforms, DestX+20.0f, StoredY, eCollisionLayer.Foreground) & 2) != 0 && !AllowMove)
 					{
 						DestY = StoredY;
 						AllowMove = true;
@@ -188,7 +188,7 @@ public class Skeleton : Enemy
 				int FeetOffset = m_Direction*CHECK_OFFSET;
 
 				// Check if the position has a wall.
-				if (((uint)BaseMap.GetPoint(m_NearbyPlatforms, DestX+20.0f+FeetOffset, DestY+9.0f, eCollisionLayer.Foreground) & 1) != 0)
+				if ((BaseMap.GetPoint(m_NearbyPlatforms, DestX+20.0f+FeetOffset, DestY+9.0f, eCollisionLayer.Foreground) & 1) != 0)
 				{
 					AllowMove = false;
 				}
@@ -199,7 +199,7 @@ public class Skeleton : Enemy
 					if (m_Direction > 0)
 					{
 						// We're heading right
-						if ( ((uint)BaseMap.GetPoint(DestX+38.0f, m_XY.y-16.0f, eCollisionLayer.Foreground) & 2) != 0 )
+						if ( (BaseMap.GetPoint(DestX+38.0f, m_XY.y-16.0f, eCollisionLayer.Foreground) & 2) != 0 )
 						{
 							AllowMove = false;
 							// A floor bit found 16 pixels above, just past the leading edge,
@@ -210,7 +210,7 @@ public class Skeleton : Enemy
 					else
 					{
 						// Heading left
-						if ( ((uint)BaseMap.GetPoint(DestX+2.0f, m_XY.y-16.0f, eCollisionLayer.Foreground) & 2) != 0 )
+						if ( (BaseMap.GetPoint(DestX+2.0f, m_XY.y-16.0f, eCollisionLayer.Foreground) & 2) != 0 )
 						{
 							AllowMove = false;
 							m_WaitTimer = 0.4f;
@@ -316,7 +316,7 @@ public class Skeleton : Enemy
 		m_AnimFrame += FrameTime*17.0f;
 			
 		// Player can jump on top of us, so treat our 'feet' like a wall here.
-		if (((uint)BaseMap.GetPoint(null, m_XY.x+20.0f, m_XY.y-1.0f, eCollisionLayer.Foreground) & 1) != 0)
+		if ((BaseMap.GetPoint(null, m_XY.x+20.0f, m_XY.y-1.0f, eCollisionLayer.Foreground) & 1) != 0)
 		{
 			m_XY.y -= 1.0f;				
 		}
@@ -332,7 +332,7 @@ public class Skeleton : Enemy
 				for (int SubPixel = 3; SubPixel > -3; SubPixel--)
 				{
 					float StoredY = DestY + SubPixel;
-					if ( ((uint)BaseMap.GetPoint(null, DestX+20.0f, StoredY, eCollisionLayer.Foreground) & 2) != 0 && !AllowMove)
+					if ( (BaseMap.GetPoint(null, DestX+20.0f, StoredY, eCollisionLayer.Foreground) & 2) != 0 && !AllowMove)
 					{
 						DestY = StoredY;
 						AllowMove = true;
@@ -342,7 +342,7 @@ public class Skeleton : Enemy
 					int FeetOffset = m_Direction*CHECK_OFFSET;
 
 					// Check if the position has a wall.
-					if (((uint)BaseMap.GetPoint(null, DestX+20.0f+FeetOffset, StoredY-6.0f, eCollisionLayer.Foreground) & 1) != 0)
+					if ((BaseMap.GetPoint(null, DestX+20.0f+FeetOffset, StoredY-6.0f, eCollisionLayer.Foreground) & 1) != 0)
 					{
 						AllowMove = false;
 					}
@@ -354,7 +354,7 @@ public class Skeleton : Enemy
 					if (m_Direction > 0)
 					{
 						// We're heading right
-						if ( ((uint)BaseMap.GetPoint(DestX+38.0f, m_XY.y+16.0f, eCollisionLayer.Foreground) & 2) != 0 )
+						if ( (BaseMap.GetPoint(DestX+38.0f, m_XY.y+16.0f, eCollisionLayer.Foreground) & 2) != 0 )
 						{
 							AllowMove = false;
 							m_WaitTimer = 0.4f;
@@ -363,7 +363,7 @@ public class Skeleton : Enemy
 					else
 					{
 						// Heading left
-						if ( ((uint)BaseMap.GetPoint(DestX+2.0f, m_XY.y+16.0f, eCollisionLayer.Foreground) & 2) != 0 )
+						if ( (BaseMap.GetPoint(DestX+2.0f, m_XY.y+16.0f, eCollisionLayer.Foreground) & 2) != 0 )
 						{
 							AllowMove = false;
 							m_WaitTimer = 0.4f;

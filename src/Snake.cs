@@ -55,7 +55,7 @@ public class Snake : Enemy
 		m_FrameV = 0;
 		m_IsJumping = false;
 		m_WaitTimer = 0.0f;
-		m_AnimFrame = (float)UnityEngine.Random.Range(0.0f, 100.0f);
+		m_AnimFrame = UnityEngine.Random.Range(0.0f, 100.0f);
 		if (m_SpawnDirection == eDirection.right)
 		{
 			m_bFacingRight = true;
@@ -139,7 +139,7 @@ public class Snake : Enemy
 					
 		// The one-pixel push down is skipped while airborne, so a jump arc is not broken by the
 		// check below the feet.
-		if (m_IsJumping == false && ((uint)BaseMap.GetPoint(m_NearbyPlatforms, m_XY.x+20.0f, m_XY.y+1.0f, eCollisionLayer.Foreground) & 1) != 0)
+		if (m_IsJumping == false && (BaseMap.GetPoint(m_NearbyPlatforms, m_XY.x+20.0f, m_XY.y+1.0f, eCollisionLayer.Foreground) & 1) != 0)
 		{
 			m_XY.y += 1.0f;				
 		}
@@ -176,7 +176,7 @@ public class Snake : Enemy
 					for (int SubPixel = -3; SubPixel < 3; SubPixel++)
 					{
 						float StoredY = DestY + SubPixel;
-						if ( ((uint)BaseMap.GetPoint(m_NearbyPlatforms, DestX+20.0f, StoredY, eCollisionLayer.Foreground) & 2) != 0 && !AllowMove)
+						if ( (BaseMap.GetPoint(m_NearbyPlatforms, DestX+20.0f, StoredY, eCollisionLayer.Foreground) & 2) != 0 && !AllowMove)
 						{
 							DestY = StoredY;
 							AllowMove = true;
@@ -188,19 +188,19 @@ public class Snake : Enemy
 					int FeetOffset = m_Direction*CHECK_OFFSET;
 
 					// Check if the postion has a wall
-					if (((uint)BaseMap.GetPoint(m_NearbyPlatforms, DestX+20.0f+FeetOffset, DestY+9.0f, eCollisionLayer.Foreground) & 1) != 0)
+					if ((BaseMap.GetPoint(m_NearbyPlatforms, DestX+20.0f+FeetOffset, DestY+9.0f, eCollisionLayer.Foreground) & 1) != 0)
 					{
 						AllowMove = false;
 						// check for climbing cliffs (and not moving along the ground)
-						if (m_CanJump == true && ((uint)BaseMap.GetPoint(m_NearbyPlatforms, DestX+20.0f+FeetOffset*8.3f, DestY-3.0f, eCollisionLayer.Foreground) & 1) != 0 
-						    && ((uint)BaseMap.GetPoint(m_NearbyPlatforms, DestX+20.0f+FeetOffset*8.3f, DestY+3.0f, eCollisionLayer.Foreground) & 2) != 0)
+						if (m_CanJump == true && (BaseMap.GetPoint(m_NearbyPlatforms, DestX+20.0f+FeetOffset*8.3f, DestY-3.0f, eCollisionLayer.Foreground) & 1) != 0 
+						    && (BaseMap.GetPoint(m_NearbyPlatforms, DestX+20.0f+FeetOffset*8.3f, DestY+3.0f, eCollisionLayer.Foreground) & 2) != 0)
 						{
 							AllowMove = true;
 							m_IsJumping = true;
 							m_JumpingLandY = DestY;
 							// If floor shows at 5.5 * 14 (77 px) ahead, the ledge is close enough
 							// for the small jump; otherwise the big one is used.
-							if (((uint)BaseMap.GetPoint(m_NearbyPlatforms, DestX+20.0f+FeetOffset*5.5f, DestY+3.0f, eCollisionLayer.Foreground) & 2) != 0)
+							if ((BaseMap.GetPoint(m_NearbyPlatforms, DestX+20.0f+FeetOffset*5.5f, DestY+3.0f, eCollisionLayer.Foreground) & 2) != 0)
 							{
 								m_JumpingAccel = -6.9f; // small jump;	
 							}
@@ -217,7 +217,7 @@ public class Snake : Enemy
 						if (m_Direction > 0)
 						{
 							// We're heading right
-							if ( ((uint)BaseMap.GetPoint(DestX+38.0f, m_XY.y-16.0f, eCollisionLayer.Foreground) & 2) != 0 )
+							if ( (BaseMap.GetPoint(DestX+38.0f, m_XY.y-16.0f, eCollisionLayer.Foreground) & 2) != 0 )
 							{
 								AllowMove = false;
 								m_WaitTimer = 0.4f;
@@ -226,7 +226,7 @@ public class Snake : Enemy
 						else
 						{
 							// Heading left
-							if ( ((uint)BaseMap.GetPoint(DestX+2.0f, m_XY.y-16.0f, eCollisionLayer.Foreground) & 2) != 0 )
+							if ( (BaseMap.GetPoint(DestX+2.0f, m_XY.y-16.0f, eCollisionLayer.Foreground) & 2) != 0 )
 							{
 								AllowMove = false;
 								m_WaitTimer = 0.4f;

@@ -86,7 +86,7 @@ public class Spider : Enemy
 		m_XY = new Vector2(m_StartX, m_StartY);
 		m_GameObject.transform.eulerAngles = new Vector3(0.0f, 0.0f, m_RenderAngle);
 		
-		m_AnimFrame = (float)UnityEngine.Random.Range(0.0f, 100.0f);
+		m_AnimFrame = UnityEngine.Random.Range(0.0f, 100.0f);
 	}
 
 	public override bool Reset(Map BaseMap)

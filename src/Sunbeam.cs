@@ -40,10 +40,10 @@ public class Sunbeam : FXEmitter
 		if(Component.Length == 4)
 		{
 			// Each part must parse as a number or Convert.ToSingle throws.
-			m_Colour.r = (float)System.Convert.ToSingle(Component[0]) / 255.0f;
-			m_Colour.g = (float)System.Convert.ToSingle(Component[1]) / 255.0f;
-			m_Colour.b = (float)System.Convert.ToSingle(Component[2]) / 255.0f;
-			m_Colour.a = (float)System.Convert.ToSingle(Component[3]) / 255.0f;
+			m_Colour.r = System.Convert.ToSingle(Component[0]) / 255.0f;
+			m_Colour.g = System.Convert.ToSingle(Component[1]) / 255.0f;
+			m_Colour.b = System.Convert.ToSingle(Component[2]) / 255.0f;
+			m_Colour.a = System.Convert.ToSingle(Component[3]) / 255.0f;
 		}
 		else
 		{

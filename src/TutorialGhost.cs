@@ -80,7 +80,7 @@ public class TutorialGhost : FXEmitter
 											m_RenderSprite = m_GameObject.GetComponent(typeof(SimpleSprite)) as SimpleSprite;
 											// The prefab needs a second child with a SimpleSprite
 											// for the marker.
-											m_RenderSpriteMarker = ((Component)m_RenderSprite.transform.GetChild(1)).GetComponent(typeof(SimpleSprite)) as SimpleSprite;
+											m_RenderSpriteMarker = m_RenderSprite.transform.GetChild(1).GetComponent(typeof(SimpleSprite)) as SimpleSprite;
 											
 											m_CurrentFrame = m_StartTime;
 											}
@@ -138,7 +138,7 @@ public class TutorialGhost : FXEmitter
 
 										// Marker colour changes every 7 frames and wraps after 16
 										// colours: frame 112 is colour 0 again.
-										int PaletteOffset = (((int)(m_CurrentFrame / 7) & 15) * 3);
+										int PaletteOffset = (((m_CurrentFrame / 7) & 15) * 3);
 										m_RenderSpriteMarker.SetColor(new Color(m_PaletteRGB[PaletteOffset+0], m_PaletteRGB[PaletteOffset+1], m_PaletteRGB[PaletteOffset+2], Alpha));
 
 										if(Stand)
