@@ -112,8 +112,7 @@ public class Background
 		try {
 		A = System.Convert.ToSingle(Temp[0], System.Globalization.CultureInfo.InvariantCulture);
 		B = System.Convert.ToSingle(Temp[1], System.Globalization.CultureInfo.InvariantCulture);
-		Vector2 OutString = new Vector2(A,B);
-		return OutString;
+		return new Vector2(A,B);
 		} catch {
 			Helpers.AddError("Error reading: '" + InString + "' parameter as part of '" + ObjectInfo.m_Name + "' background.");
 			Debug.LogError("Error reading: '" + InString + "' parameter as part of '" + ObjectInfo.m_Name + "' background.");

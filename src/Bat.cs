@@ -409,9 +409,7 @@ public class Bat : Enemy
 	/// </param>
 	private Vector2 GetOffset( float TValue )
 	{
-		Vector2	NewPos = new Vector2( m_StartX + (m_OffsetX * TValue), m_StartY + (m_OffsetY * TValue) );
-		
-		return NewPos;
+		return new Vector2( m_StartX + (m_OffsetX * TValue), m_StartY + (m_OffsetY * TValue) );
 	}
 	
     /// <summary>

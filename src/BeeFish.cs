@@ -1169,8 +1169,6 @@ public class BeeFish : Enemy
     /// </summary>
     Vector2 GetOffset(float TValue)
     {
-        Vector2 Diff = new Vector2(m_StartX + m_OffsetX * TValue, m_StartY + m_OffsetY * TValue);
-
-        return Diff;
+        return new Vector2(m_StartX + m_OffsetX * TValue, m_StartY + m_OffsetY * TValue);
     }
 }

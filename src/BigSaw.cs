@@ -304,7 +304,6 @@ public class BigSaw : Enemy
 
     private Vector2 GetOffset(float TValue)
     {
-        Vector2 SawPos = new Vector2(m_StartX + (m_OffsetX * TValue), m_StartY + (m_OffsetY * TValue));
-        return SawPos;
+        return new Vector2(m_StartX + (m_OffsetX * TValue), m_StartY + (m_OffsetY * TValue));
     }
 }

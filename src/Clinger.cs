@@ -77,11 +77,10 @@ public class Clinger : Enemy
 		m_Timer = m_TimeOffset * m_Duration;
 		if (m_Spline != "null")
 		{
-            float SplineDuration = m_Duration;
 			// The time offset is a fraction of one lap, clamped to 0..1. For example, 0.25 with a
 			// duration of 13 starts the timer at 3.25 seconds.
 			m_TimeOffset = Mathf.Clamp(m_TimeOffset, 0.0f, 1.0f);
-			m_Timer = m_TimeOffset * SplineDuration;
+			m_Timer = m_TimeOffset * m_Duration;
 		}
 
         if (m_bClockWise)

@@ -2158,17 +2158,15 @@ public class DynamicComponent
         // A spline path takes over from the straight offset. t is then a 0..1 spline position.
         if (m_SplineObject != null)
         {
-            Vector2 Off = m_SplineObject.GetSplinePos(TValue);
-            return Off;
+            return m_SplineObject.GetSplinePos(TValue);
         }
         else
         {
             // The straight path goes from the start by the offset times t. For example, offsetX
             // 200 at t = 0.25 gives start + 50.
-            Vector2 Off = new Vector2(
+            return new Vector2(
                 m_StartX + (m_OffsetX * TValue),
                 m_StartY + (m_OffsetY * TValue));
-            return Off;
         }
     }
 

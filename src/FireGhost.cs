@@ -412,7 +412,6 @@ public class FireGhost : Enemy
 
 	private Vector2 GetOffset(float TValue)
 	{
-		Vector2 OutPos = new Vector2(m_StartX + m_OffsetX * TValue, m_StartY + m_OffsetY * TValue);
-		return OutPos;
+		return new Vector2(m_StartX + m_OffsetX * TValue, m_StartY + m_OffsetY * TValue);
 	}
 }

@@ -389,8 +389,7 @@ public class Ghost : Enemy
 
     Vector2 GetOffset( float TValue )
     {
-        Vector2 ReturnVal = new Vector2(m_StartX + (m_OffsetX * TValue), m_StartY + (m_OffsetY * TValue));
-        return ReturnVal;
+        return new Vector2(m_StartX + (m_OffsetX * TValue), m_StartY + (m_OffsetY * TValue));
     }
 
 }

@@ -103,9 +103,7 @@ public class HorizontalRope : Trigger
 			return null;
 		}
 		
-		RopeObject Out  = m_GameObject.GetComponent(typeof(RopeObject)) as RopeObject;
-		
-		return Out;
+		return m_GameObject.GetComponent(typeof(RopeObject)) as RopeObject;
 	}
 	
 	//------------------------------------------------

@@ -368,7 +368,6 @@ public class Jellyfish : Enemy
 
     private Vector2 GetOffset(float TValue)
     {
-        Vector2 Offset = new Vector2(m_StartX + (m_OffsetX * TValue), m_StartY + (m_OffsetY * TValue));
-        return Offset;
+        return new Vector2(m_StartX + (m_OffsetX * TValue), m_StartY + (m_OffsetY * TValue));
     }
 }

@@ -1425,8 +1425,7 @@ public class Map
             Trigger TempTrigger = m_Triggers[CurIdx];
             if (TempTrigger.GetMode() == Trigger.eMode.mapCheckpoint && TempTrigger.GetActivated() == true)
             {
-                MapCheckpoint CheckPoint = (MapCheckpoint)TempTrigger;
-                return CheckPoint;
+                return (MapCheckpoint)TempTrigger;
             }
         }
 

@@ -75,9 +75,7 @@ public class Rope : Trigger
 			return null;
 		}
 		
-		RopeObject Out  = m_GameObject.GetComponent(typeof(RopeObject)) as RopeObject;
-		
-		return Out;
+		return m_GameObject.GetComponent(typeof(RopeObject)) as RopeObject;
 	}
 	
 	//------------------------------------------------

@@ -43,8 +43,7 @@ public class RopeObject : MonoBehaviour {
 		Vector3 CreateVec = this.transform.position;
 		CreateVec.y -= Length*m_RopeScale;
 
-		GameObject curObj = this.gameObject;
-		this.CreateRope(this.gameObject, curObj, m_pfbRopeLink, this.transform.position, CreateVec);
+		this.CreateRope(this.gameObject, this.gameObject, m_pfbRopeLink, this.transform.position, CreateVec);
 		
 		int count = m_RopeObjList.Count;
 		// The start positions are captured right after building the rope. Reset restores them by
@@ -72,8 +71,7 @@ public class RopeObject : MonoBehaviour {
 		Vector3 CreateVec = this.transform.position;
 		CreateVec.x += Width*1*m_HorizontalRopeScale;
 
-		GameObject curObj = this.gameObject;
-		this.CreateRope(this.gameObject, curObj, m_pfbRopeLink, this.transform.position, CreateVec, 0.5f);
+		this.CreateRope(this.gameObject, this.gameObject, m_pfbRopeLink, this.transform.position, CreateVec, 0.5f);
 			
 		// This second joint ties the far end of the rope to the pivot's body, offset by the same
 		// scaled width.
@@ -112,8 +110,7 @@ public class RopeObject : MonoBehaviour {
 		
 		CreateVec.y -= Height*1*m_ZipWireRopeScale;
 
-		GameObject curObj = this.gameObject;
-		this.CreateRope(this.gameObject, curObj, m_pfbRopeLink, this.transform.position, CreateVec, 0.5f);
+		this.CreateRope(this.gameObject, this.gameObject, m_pfbRopeLink, this.transform.position, CreateVec, 0.5f);
 			
 		// This ties the low end of the slanted rope back to the pivot, so the rope hangs between
 		// both points.

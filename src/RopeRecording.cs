@@ -41,8 +41,7 @@ public class RopeRecording{
 	
 	public int GetNumFrames()
 	{
-		int NumFrames = m_ShortPoints.Length / 2 / m_PointModulo;
-		return NumFrames;
+		return m_ShortPoints.Length / 2 / m_PointModulo;
 	}
 	
 	public void unusedWrite(System.IO.BinaryWriter w)

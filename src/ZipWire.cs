@@ -63,9 +63,7 @@ public class ZipWire : Trigger
 			return null;
 		}
 		
-		RopeObject Out  = m_GameObject.GetComponent(typeof(RopeObject)) as RopeObject;
-		
-		return Out;
+		return m_GameObject.GetComponent(typeof(RopeObject)) as RopeObject;
 	}
 	
 	//------------------------------------------------
