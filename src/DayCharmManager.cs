@@ -159,10 +159,10 @@ public class DayCharmManager
 
     if (JsonObj.ContainsJSON("DayCharmDataList"))
     {
-      JSON[] DigonsJson = JsonObj.ToArray<JSON>("DayCharmDataList");
-      for (int i = 0; i < DigonsJson.Length; i++)
+      JSON[] DayCharmJsonArray = JsonObj.ToArray<JSON>("DayCharmDataList");
+      for (int i = 0; i < DayCharmJsonArray.Length; i++)
       {
-        DayCharmItemData DayCharmObj = (DayCharmItemData)DigonsJson[i];
+        DayCharmItemData DayCharmObj = (DayCharmItemData)DayCharmJsonArray[i];
         m_DayCharmItemDataList.Add(DayCharmObj);
       }
     }

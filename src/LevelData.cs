@@ -107,24 +107,24 @@ public class LevelComponentObject
 	/// <summary>
 	/// Overwrites any existing value, including one whose name differs only by case.
 	/// </summary>
-	public void SetAttributeString(string Name, string Default)
+	public void SetAttributeString(string Name, string Value)
 	{
-		m_Attributes[Name] = Default;
+		m_Attributes[Name] = Value;
 	}
 	
-	public void SetAttributeFloat(string Name, float Default)
+	public void SetAttributeFloat(string Name, float Value)
 	{
-		m_Attributes[Name] = Default.ToString(CultureInfo.InvariantCulture);
+		m_Attributes[Name] = Value.ToString(CultureInfo.InvariantCulture);
 	}
 	
-	public void SetAttributeBool(string Name, bool Default)
+	public void SetAttributeBool(string Name, bool Value)
 	{
-		m_Attributes[Name] = Default.ToString();
+		m_Attributes[Name] = Value.ToString();
 	}
 	
-	public void SetAttributeInt(string Name, int Default)
+	public void SetAttributeInt(string Name, int Value)
 	{
-		m_Attributes[Name] = Default.ToString();
+		m_Attributes[Name] = Value.ToString();
 	}
 }
 

@@ -511,8 +511,8 @@ public class SaveManager
 				// New way with 3 digits, supports up to 999 planned stages
 				string FileName = string.Format("GhostReplay{0:000}", PackedStageIndex);
 
-				string Platform = Helpers.GetFileFolderPath();
-				string Filename = Platform + FileName + ".bytes";
+				string FolderPath = Helpers.GetFileFolderPath();
+				string Filename = FolderPath + FileName + ".bytes";
 				Byte[] CompressedData = null;
 				if (File.Exists(Filename))
 				{
@@ -560,7 +560,7 @@ public class SaveManager
 	public void ResetLocalGhosts()
 	{
 		// Delete the files from the local ghost folder
-		string Platform = Helpers.GetFileFolderPath();
+		string FolderPath = Helpers.GetFileFolderPath();
 		// Only packed indexes 0 to 29 are deleted. Replays written for higher indexes stay on
 		// disk.
 		for (int PackedStageIndex = 0; PackedStageIndex < 30; PackedStageIndex++) 
@@ -568,7 +568,7 @@ public class SaveManager
 			// In new code, files have a minimum of 3 digits, allowing for
 			// up to 999 planned stages
 			string FileName = string.Format("GhostReplay{0:000}", PackedStageIndex);
-			string Filename = Platform + FileName + ".bytes";
+			string Filename = FolderPath + FileName + ".bytes";
 			if (System.IO.File.Exists(Filename))
 				{
 				System.IO.File.Delete(Filename);
@@ -1017,7 +1017,7 @@ public class SaveManager
 
 	public Boolean HasUnopenedWearableItems()
 	{
-		int NumStages = GetTotalBadges();
+		int NumBadges = GetTotalBadges();
 		int NumCharms = GetTotalDayCharms();
 
 		List<WearableItemData> Items = WearableItemManager.GetAllItems();
@@ -1028,7 +1028,7 @@ public class SaveManager
 			Boolean bLocked = true;
 			// An item unlocks only when both the total badge count and the day charm count reach
 			// its requirements.
-			if ((NumStages>=Items[i].m_BadgesRequired)&&(NumCharms>=Items[i].m_DayCharmsRequired))
+			if ((NumBadges>=Items[i].m_BadgesRequired)&&(NumCharms>=Items[i].m_DayCharmsRequired))
 			{
 				bLocked = false;
 			}
@@ -1064,7 +1064,7 @@ public class SaveManager
 		{
 		int Result = 0;
 
-		int NumStages = GetTotalBadges();
+		int NumBadges = GetTotalBadges();
 		int NumCharms = GetTotalDayCharms();
 
 		List<WearableItemData> Items = WearableItemManager.GetAllItems();
@@ -1077,7 +1077,7 @@ public class SaveManager
 			}
 
 			Boolean bLocked = true;
-			if ((NumStages>=Items[i].m_BadgesRequired)&&(NumCharms>=Items[i].m_DayCharmsRequired))
+			if ((NumBadges>=Items[i].m_BadgesRequired)&&(NumCharms>=Items[i].m_DayCharmsRequired))
 				{
 				bLocked = false;
 				}
@@ -1248,8 +1248,8 @@ public class SaveManager
 		// New way with 3 digits, supports up to 999 planned stages
 		string FileName = string.Format("GhostReplay{0:000}", PackedStageIndex);
 
-		string Platform = Helpers.GetFileFolderPath();
-		string Filename = Platform + FileName + ".bytes";
+		string FolderPath = Helpers.GetFileFolderPath();
+		string Filename = FolderPath + FileName + ".bytes";
 
 		// Badges are only ever set, never cleared. They are updated even when the run is slower,
 		// but in that case the method returns without saving, so those badge changes reach disk
@@ -1447,17 +1447,17 @@ public class SaveManager
 			{
 			// When we are saving local data, we need to do a data-Merge first
 			// Load the cloud data into a temporary save manager
-			SaveManager LocalSaveManager = new SaveManager();
-			LocalSaveManager.Reset();
+			SaveManager CloudSaveManager = new SaveManager();
+			CloudSaveManager.Reset();
 			// LoadDataInternal returns false whenever bFromCloud is true, so with the loaders in
 			// this class CloudDataExisted is false and the else branch runs. The merge path only
 			// matters if cloud loading starts returning data.
-			Boolean CloudDataExisted = LocalSaveManager.LoadData(true);
+			Boolean CloudDataExisted = CloudSaveManager.LoadData(true);
 
 			if (CloudDataExisted)
 				{
 				// Merge the cloud data with ours
-				int MergeCount = Merge(LocalSaveManager, MergeFlags);
+				int MergeCount = Merge(CloudSaveManager, MergeFlags);
 				Helpers.Log("Merged cloud with: " + MergeCount + " changes");
 
 				// SaveDataInternal returns false for the cloud target without writing, so this and
@@ -1492,8 +1492,8 @@ public class SaveManager
 		else
 		{
 			// Work out which device we are so we can check for file
-			string Platform = Helpers.GetFileFolderPath();
-			string Filename = Platform+FileName+".txt";
+			string FolderPath = Helpers.GetFileFolderPath();
+			string Filename = FolderPath+FileName+".txt";
 
 			Helpers.Log("Loading save data locally: " + FileName);
 
@@ -1522,8 +1522,8 @@ public class SaveManager
 			{
 
 			// Work out which device we are so we can check for file
-			string Platform = Helpers.GetFileFolderPath();
-			string Filename = Platform + FileName + ".txt";
+			string FolderPath = Helpers.GetFileFolderPath();
+			string Filename = FolderPath + FileName + ".txt";
 
 			Helpers.Log("Saving local save data: " + FileName);
 

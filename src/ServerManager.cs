@@ -501,8 +501,8 @@ public class ServerManager: MonoBehaviour
 						// reported as a bad pack.
 						if (pBytes.Length > 4)
 						{
-							Stream pSteam = new MemoryStream(pBytes);
-							BinaryReader pBinaryReader = new BinaryReader(pSteam);
+							Stream pStream = new MemoryStream(pBytes);
+							BinaryReader pBinaryReader = new BinaryReader(pStream);
 							int NumEntries = pBinaryReader.ReadInt32();
 							int TempInt = 0;
 							List<FastestTimePackEntry> DownloadedList = new List<FastestTimePackEntry>();
@@ -544,7 +544,7 @@ public class ServerManager: MonoBehaviour
 									// Each length is checked against the bytes still left in the
 									// stream before ReadBytes, so a bad length fails the pack
 									// instead of reading past its end.
-									if (!IsValidPackBlockLength(pSteam, TempInt))
+									if (!IsValidPackBlockLength(pStream, TempInt))
 									{
 										bValidPack = false;
 										break;
@@ -553,7 +553,7 @@ public class ServerManager: MonoBehaviour
 									pEntry.m_PlayerId = Encoding.UTF8.GetString(pConvertedBytes);
 						
 									TempInt = pBinaryReader.ReadInt32();
-									if (!IsValidPackBlockLength(pSteam, TempInt))
+									if (!IsValidPackBlockLength(pStream, TempInt))
 									{
 										bValidPack = false;
 										break;
@@ -583,7 +583,7 @@ public class ServerManager: MonoBehaviour
 									// m_GhostData stays null.
 									if (TempInt > 0)
 									{
-										if (!IsValidPackBlockLength(pSteam, TempInt))
+										if (!IsValidPackBlockLength(pStream, TempInt))
 										{
 											bValidPack = false;
 											break;
@@ -609,7 +609,7 @@ public class ServerManager: MonoBehaviour
 							}
 
 							pBinaryReader.Close();
-							pSteam.Close();
+							pStream.Close();
 
 							if (bValidPack)
 							{
@@ -956,10 +956,10 @@ public class ServerManager: MonoBehaviour
 
             Helpers.Log("Uploading GP achievement for ID: " + ID);
 
-            string String64 = m_AndroidAchievementIDList[ID];
+            string AchievementID = m_AndroidAchievementIDList[ID];
 
             //Use special PlayGameServices.incrementAchievement if more than 1 at a time for saving effort
-            PlayGameServices.unlockAchievement(String64, true);
+            PlayGameServices.unlockAchievement(AchievementID, true);
             m_bGCAchievementUploadInProgress = true;
 
             return true;
