@@ -93,10 +93,10 @@ public class Game
 			Helpers.Log("Can't extract area/stage from filename: " + MapName);
 		}
 
-		bool bCollectable = true;	
+		bool bDayCharmAlreadyCollected = true;	
 		DayCharmItemData DayCharmData = DayCharmManager.GetDayCharmInfo (Helpers.GetCurrentDay ());
 		if ((DayCharmData != null) && (DayCharmData.m_Area == m_CurrentArea) && (DayCharmData.m_Stage == m_CurrentStage) && (!SaveManager.instance.HasCollectedDayCharm (DayCharmData.m_Day))) {
-			bCollectable = false;
+			bDayCharmAlreadyCollected = false;
 		}
 
 		bool bBadgeFastestTime = false;
@@ -109,7 +109,7 @@ public class Game
 
 		bool bRockAlreadyCollected = SaveManager.instance.HasCollectedRock(m_CurrentArea);
 
-		m_Map.Load( m_MapRootGameObject, m_MapName, bCollectedSkullOnStage, bRockAlreadyCollected, bCollectable );
+		m_Map.Load( m_MapRootGameObject, m_MapName, bCollectedSkullOnStage, bRockAlreadyCollected, bDayCharmAlreadyCollected );
 		m_FastestTime = SaveManager.instance.GetStageFastestTime( m_CurrentArea, m_CurrentStage );
 		m_TargetTime = m_Map.GetTargetTime();
 
@@ -126,7 +126,7 @@ public class Game
 		
 		string StageName = TextManager.GetText("FE_PRESTIGE_STAGE");
 		StageName = StageName.Replace ((char)40+"Number"+(char)41, ((m_CurrentArea+1)+"-"+(m_CurrentStage+1)));                
-		CameraGUI.instance.SetStageNameActive( StageName, true, bStagePrestigeCompleted, bBadgeCompleted, bBadgeAllCoins, bBadgeFastestTime, bCollectedSkullOnStage, bCollectable );
+		CameraGUI.instance.SetStageNameActive( StageName, true, bStagePrestigeCompleted, bBadgeCompleted, bBadgeAllCoins, bBadgeFastestTime, bCollectedSkullOnStage, bDayCharmAlreadyCollected );
 	}
 
 
@@ -190,10 +190,10 @@ public class Game
 				bool Badge_Completed = false;
 				bool Badge_FastestTime = false;
 				// GetStageBadges fills fastest time, all coins, skull, then completed.
-				bool Badge_AllSkulls = false;
+				bool Badge_Skull = false;
 				bool Badge_DayCharm = false;	
 
-				SaveManager.instance.GetStageBadges( m_CurrentArea, m_CurrentStage, ref Badge_FastestTime, ref Badge_AllCoins, ref Badge_AllSkulls, ref Badge_Completed );
+				SaveManager.instance.GetStageBadges( m_CurrentArea, m_CurrentStage, ref Badge_FastestTime, ref Badge_AllCoins, ref Badge_Skull, ref Badge_Completed );
 				int DayCharmDay = DayCharmManager.GetDayCharmDay( m_CurrentArea, m_CurrentStage );
 				if ( DayCharmDay != -1 ){
 					if ( SaveManager.instance.HasCollectedDayCharm(DayCharmDay) == true ){
@@ -206,7 +206,7 @@ public class Game
 				/// badge awarding
 				bool BestTime = false;
 				bool AllCoins = false;
-				bool AllSkulls = false;
+				bool SkullCollected = false;
 				// Always true, so the completed badge is recorded on every finish regardless of
 				// deaths.
 				bool Completed = true;
@@ -221,7 +221,7 @@ public class Game
 					AllCoins = true;
 				}
 				if ( m_Map.GetNumSkullsCollected() > 0 ){
-					AllSkulls = true;
+					SkullCollected = true;
 				}
 				if ( m_Map.GetRockCollected() == true ){
 					NewRock = true;
@@ -241,7 +241,7 @@ public class Game
 
 				// A true result means the save took the new time as a best, so the locally held
 				// best ghost is swapped for the one just saved.
-				if ( SaveManager.instance.SetStageInfo( m_CurrentArea, m_CurrentStage, m_CurrentTime, Player.GetGhostData(), BestTime, AllCoins, AllSkulls, Completed ) == true ){
+				if ( SaveManager.instance.SetStageInfo( m_CurrentArea, m_CurrentStage, m_CurrentTime, Player.GetGhostData(), BestTime, AllCoins, SkullCollected, Completed ) == true ){
 					// stage complete
 					// remove previous fastest best time ghost
 					// replace with new best time ghost from the save data
@@ -271,7 +271,7 @@ public class Game
 
 				StageCompleteMenuManager.instance.SetPanelActive( true );
 				StageCompleteMenuManager.instance.SetPanelInfo( (m_CurrentArea+1), (m_CurrentStage+1), m_CurrentTime, m_TargetTime, m_Map.GetNumCoinsCollected(), m_Map.GetNumCoins() );
-				StageCompleteMenuManager.instance.SetBadgeInfo( Badge_Completed, Completed, Badge_AllCoins, AllCoins, Badge_FastestTime, BestTime, Badge_AllSkulls, AllSkulls, Badge_DayCharm, DayCharmCollected );
+				StageCompleteMenuManager.instance.SetBadgeInfo( Badge_Completed, Completed, Badge_AllCoins, AllCoins, Badge_FastestTime, BestTime, Badge_Skull, SkullCollected, Badge_DayCharm, DayCharmCollected );
 				{
 					UnityAnalytics.CustomEvent(
 						"stageComplete " + (m_CurrentArea + 1) + "-" + (m_CurrentStage + 1),
@@ -282,7 +282,7 @@ public class Game
 							{ "badgeCompleted", Completed },
 							{ "badgeAllCoins", AllCoins },
 							{ "badgeFastestTime", BestTime },
-							{ "badgeSkull", AllSkulls },
+							{ "badgeSkull", SkullCollected },
 							{ "dayCharmCollected", DayCharmCollected}
 						}
 					);

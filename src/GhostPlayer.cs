@@ -95,12 +95,12 @@ public class GhostPlayer {
 	public void Update(Map BaseMap, Player CurPlayer, bool bMapActive, int CurrentFrame) {
 		if ( m_GhostData != null ) {
 			// Move
-			int iAnimFrame;
-			int iFrame;
-			bool bFlipped;
-			bool bFalling;
+			int iU0;
+			int iV0;
+			bool bFacingRight;
+			bool bGravityPositive;
 			float fAlpha;
-			m_GhostData.GetFrameInfo(CurrentFrame, out m_X, out m_Y, out iAnimFrame, out iFrame, out bFlipped, out bFalling, out fAlpha);
+			m_GhostData.GetFrameInfo(CurrentFrame, out m_X, out m_Y, out iU0, out iV0, out bFacingRight, out bGravityPositive, out fAlpha);
 
 			// Render info
 			if ( m_RenderSpriteText != null ) {
@@ -157,25 +157,25 @@ public class GhostPlayer {
 
 			m_RenderSpriteSolidColour.a = fAlpha;			
 			m_RenderSprite.SetColor(m_RenderSpriteSolidColour);
-			if ( bFalling ) {
+			if ( bGravityPositive ) {
 				m_GameObject.transform.position = new Vector3(m_X, Mathf.Floor(-(m_Y + 0.01f))+1, 430);
 			}
 			else {
-				// The standing pose is drawn 50 units lower than the falling one.
+				// With gravity reversed the ghost is drawn 50 units lower.
 				m_GameObject.transform.position = new Vector3(m_X, Mathf.Floor(-(m_Y + 0.01f))+1-50, 430);
 			}
 
-			int iMosBot = iFrame + 1;
-			int iMosTop = iAnimFrame + 1;
-			if ( bFlipped ) {
-				iMosTop = iAnimFrame - 1;
+			int iV1 = iV0 + 1;
+			int iU1 = iU0 + 1;
+			if ( bFacingRight ) {
+				iU1 = iU0 - 1;
 			}
-			// When not falling, the source rectangle moves up one 25-pixel row.
-			if ( !bFalling ) {
-				iMosBot--;
-				iFrame++;
+			// With gravity reversed, the source rectangle moves up one 25-pixel row.
+			if ( !bGravityPositive ) {
+				iV1--;
+				iV0++;
 			}
-			m_RenderSprite.SetLowerLeftPixelAndDimensions((iAnimFrame) * 20, (iMosBot) * 25 - 1, (iMosTop - iAnimFrame) * 20, (iMosBot - iFrame) * 25);
+			m_RenderSprite.SetLowerLeftPixelAndDimensions((iU0) * 20, (iV1) * 25 - 1, (iU1 - iU0) * 20, (iV1 - iV0) * 25);
 		}
 	}
 }
