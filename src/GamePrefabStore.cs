@@ -303,7 +303,7 @@ public class GamePrefabStore : MonoBehaviour
 		int width = 128;
 		int height = 128;
 		
-		Texture2D lightmapBlend = new Texture2D(width, height, TextureFormat.ARGB32, false);
+		Texture2D GhostImage = new Texture2D(width, height, TextureFormat.ARGB32, false);
 		
 		GameObject[] goQuads = new GameObject[5];
 		// The quads sit at z 5010 plus these offsets, listed in eWearableItemType order. Their
@@ -350,8 +350,8 @@ public class GamePrefabStore : MonoBehaviour
 				WearableItemData pWearableData = pItems[iUsedItemIndex];
 				
 				string sFilename = "Shared/Mos/" + pWearableData.m_Type.ToString() + "/" + pWearableData.m_Texture;
-				Texture2D goMaterial = GamePrefabStore.instance.GetTexture(sFilename);
-				goQuads[i].renderer.material.mainTexture = goMaterial;
+				Texture2D ItemTexture = GamePrefabStore.instance.GetTexture(sFilename);
+				goQuads[i].renderer.material.mainTexture = ItemTexture;
 				
 				goQuads[i].SetActive(true);
 			}
@@ -367,8 +367,8 @@ public class GamePrefabStore : MonoBehaviour
 		goCostumeCam.camera.targetTexture = rt;
 		goCostumeCam.camera.Render();
 		
-		lightmapBlend.ReadPixels(new Rect(0.0f, 0.0f, width, height), 0, 0, false);
-	    lightmapBlend.Apply();
+		GhostImage.ReadPixels(new Rect(0.0f, 0.0f, width, height), 0, 0, false);
+	    GhostImage.Apply();
 		
 		for (int y=0; y<height; y++)
 		{
@@ -376,7 +376,7 @@ public class GamePrefabStore : MonoBehaviour
 			{
 				Color col;
 				
-				col = lightmapBlend.GetPixel(x, y);
+				col = GhostImage.GetPixel(x, y);
 				
 				float oldR = col.r; 
 				float oldG = col.g; 
@@ -390,7 +390,7 @@ public class GamePrefabStore : MonoBehaviour
 				// The alpha is scaled to 39% so the ghost draws translucent.
 				col.a *= 0.39f;
 				
-				lightmapBlend.SetPixel(x, y, col);
+				GhostImage.SetPixel(x, y, col);
 			}
 		}
 		
@@ -399,7 +399,7 @@ public class GamePrefabStore : MonoBehaviour
 		rt.Release();
 		GameObject.DestroyImmediate(rt);
 		
-		byte[] bytes = lightmapBlend.EncodeToPNG();
+		byte[] bytes = GhostImage.EncodeToPNG();
 		if (bUseKeyFilename == false)
 		{
 			File.WriteAllBytes(Helpers.GetFileFolderPath() + "CustomMosGhost.png", bytes);
@@ -409,8 +409,8 @@ public class GamePrefabStore : MonoBehaviour
 			File.WriteAllBytes(Helpers.GetFileFolderPath() + iCurrentKey.ToString() + ".png", bytes);
 		}
 		
-		GameObject.DestroyImmediate(lightmapBlend);
-		lightmapBlend = null;
+		GameObject.DestroyImmediate(GhostImage);
+		GhostImage = null;
 		
 		// The quads and the camera are destroyed at the end of the frame. Each call builds new
 		// ones.

@@ -776,22 +776,22 @@ public class Helpers
 		return true;
 	}
 
-	static private bool bHighPoweredCalculated = false;
-	static private bool bHighPowered = false;
+	static private bool bIs60FPSCalculated = false;
+	static private bool bIs60FPS = false;
 	/// <summary>
 	/// Cached after the first call, so later hardware changes are not seen.
 	/// </summary>
 	public static bool Is60FPS()
 	{
-		if (bHighPoweredCalculated)
+		if (bIs60FPSCalculated)
 		{
-			return bHighPowered;
+			return bIs60FPS;
 		}
 
-		bHighPowered = false;
+		bIs60FPS = false;
 		if (SystemInfo.graphicsShaderLevel >= 40)
 		{
-			bHighPowered = true;
+			bIs60FPS = true;
 		}
 		
 		//0 is a special case, opengl es 2.0
@@ -799,22 +799,22 @@ public class Helpers
 		{
 			if (SystemInfo.graphicsMemorySize > 100 && SystemInfo.supportsImageEffects)
 			{
-				bHighPowered = true;
+				bIs60FPS = true;
 			}
 
 			if (SystemInfo.graphicsMemorySize > 200)
 			{
-				bHighPowered = true;
+				bIs60FPS = true;
 			}
 			
 			if (SystemInfo.supportsShadows)
 			{
-				bHighPowered = true;
+				bIs60FPS = true;
 			}
 		}
 		
-		bHighPoweredCalculated = true;
-		return bHighPowered;
+		bIs60FPSCalculated = true;
+		return bIs60FPS;
 	}
 
 	public static float GetStringChecksum(string InString)

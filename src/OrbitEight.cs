@@ -11,7 +11,7 @@ public class OrbitEight : Enemy
 	
 	protected float m_StartAngle;
 	/// <summary>
-	/// Path shape comes from the shared static orber, not from these fields. m_Radius, m_EightX and
+	/// Path shape comes from the shared static m_PathIndex, not from these fields. m_Radius, m_EightX and
 	/// m_EightY do not shape the path drawn by the update.
 	/// </summary>
 	protected float m_Angle;
@@ -23,7 +23,7 @@ public class OrbitEight : Enemy
 	/// <summary>
 	/// Static, so every OrbitEight in the scene shares it and it persists across resets.
 	/// </summary>
-	private static int orber = 0;
+	private static int m_PathIndex = 0;
 	
 	///////////////////////////////////////////////
 	// Functions
@@ -89,11 +89,11 @@ public class OrbitEight : Enemy
 	private void UpdateOrbitEight( Map BaseMap, Player CurPlayer, BBox PlayerBBox )
 	{		
 		// Keys A, S and D switch every instance between path 0, 1 and 2 at once.
-		if(Input.GetKeyUp(KeyCode.A)) orber = 0;
-		if(Input.GetKeyUp(KeyCode.S)) orber = 1;
-		if(Input.GetKeyUp(KeyCode.D)) orber = 2;
+		if(Input.GetKeyUp(KeyCode.A)) m_PathIndex = 0;
+		if(Input.GetKeyUp(KeyCode.S)) m_PathIndex = 1;
+		if(Input.GetKeyUp(KeyCode.D)) m_PathIndex = 2;
 		
-		orber %= 3;
+		m_PathIndex %= 3;
 		
 		float dt = 1.0f / 60.0f;
 
@@ -116,7 +116,7 @@ public class OrbitEight : Enemy
 				- penD * Mathf.Sin((outerR - rollR) / rollR * m_Angle);
 		
 		// Circle of Life
-		if(orber == 1) {
+		if(m_PathIndex == 1) {
 			// Same curve with an equal x and y radius of 33.
 			OffsetX = (outerR - rollR) * Mathf.Cos(m_Angle) 
 					+ penD * Mathf.Cos((outerR - rollR) / rollR * m_Angle);
@@ -130,7 +130,7 @@ public class OrbitEight : Enemy
 		float plusWidth = 60f;
 		float plusHeight = 30f;
 		float plusA = m_Angle;
-		if(orber == 2) {
+		if(m_PathIndex == 2) {
 			// Path 2: x runs 30 + 30cos(a) + 30cos(2a), y runs 30sin(a) + 30sin(2a). At a = 0 it
 			// gives (90, 0).
 			OffsetX = plusWidth / 2 + plusHeight * Mathf.Cos(plusA) 

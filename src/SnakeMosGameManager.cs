@@ -140,7 +140,7 @@ public class SnakeMosGameManager : MonoBehaviour
 			ChangeSkin1 = false, ChangeSkin2 = false;
 		Vector2 mouseXY = playarea.instance.GetMouseXY(true);
 		Vector2 RelativeMouseXY = mouseXY - new Vector2(m_sprGUIDPad.transform.position.x, m_sprGUIDPad.transform.position.y);
-		float massive = RelativeMouseXY.magnitude;
+		float TouchDistance = RelativeMouseXY.magnitude;
 		// X is mirrored and 270 degrees added so that 0 points up and angles grow clockwise. A
 		// touch straight right gives atan2(0,-1) = 180, plus 270 = 450, mod 360 = 90 (right). The
 		// sum stays within 90..450, so % never sees a negative.
@@ -168,7 +168,7 @@ public class SnakeMosGameManager : MonoBehaviour
 			}
 			// An angle of exactly 45, 135, 225 or 315 matches no sector, so that touch presses
 			// nothing.
-			if (massive < 90.0f)
+			if (TouchDistance < 90.0f)
 			{
 				if (angle > 315 || angle < 45) UpPress = true;
 				if (angle > 45 && angle < 135) RightPress = true;

@@ -13,7 +13,7 @@ public class SoundFXManager : MonoBehaviour
     public AudioSource FXAudioSource;
     public AudioSource MusicAudioSource;
 
-    float RevertLevel = 0.0f;
+    float ReverbLevel = 0.0f;
     bool bReverbActive;
 
     Dictionary<string, AudioClip> SoundListDictionary;
@@ -89,16 +89,16 @@ public class SoundFXManager : MonoBehaviour
         {
             // Reverb level ramps between 0 and 1 in a quarter second; the filter stays on until it
             // reaches zero.
-            RevertLevel += Time.deltaTime * 4.0f;
+            ReverbLevel += Time.deltaTime * 4.0f;
         }
         else
         {
-            RevertLevel -= Time.deltaTime * 4.0f;
+            ReverbLevel -= Time.deltaTime * 4.0f;
         }
 
-        RevertLevel = Mathf.Clamp(RevertLevel, 0.0f, 1.0f);
+        ReverbLevel = Mathf.Clamp(ReverbLevel, 0.0f, 1.0f);
 
-        if (RevertLevel > 0.0f)
+        if (ReverbLevel > 0.0f)
         {
             ReverbFilter.enabled = true;
         }
