@@ -581,7 +581,7 @@ public class OptionsManager : MonoBehaviour
 				// y=-80 up to 0, as the spring output goes from 0 to the full distance.
 				m_grpButtonsTop.transform.localPosition = new Vector3( 0.0f, 265f - offset, 0.0f );
 				
-				time = Mathf.Clamp( (float)m_TransitionTimer * 1.0f, 0.0f, 1.0f );
+				time = Mathf.Clamp( m_TransitionTimer * 1.0f, 0.0f, 1.0f );
 				offset = Helpers.SpringFloat( time, 0.0f, 80.0f, 1.0f );
 				m_grpButtonsBottom.transform.localPosition = new Vector3( 0.0f, -80f + offset, 0.0f );
 			}
@@ -603,7 +603,7 @@ public class OptionsManager : MonoBehaviour
 					}
 				}
 				
-				float time = Mathf.Clamp( (float)m_TransitionTimer * 1.0f, 0.0f, 1.0f );
+				float time = Mathf.Clamp( m_TransitionTimer * 1.0f, 0.0f, 1.0f );
 				float offset = Helpers.SpringFloat( time, 0.0f, 265.0f, 1.0f );
 				// Slide-out mirrors the slide-in: the top group moves up to y=265 and the bottom
 				// group down to y=-80.

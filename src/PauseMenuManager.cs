@@ -35,7 +35,7 @@ public class PauseMenuManager : MonoBehaviour
 	public void Reset( ) 
 	{
 		m_bButtonPressed	= false;
-		m_ButtonIndex		= (int)0;
+		m_ButtonIndex		= 0;
 	}
 
 	public int GetButtonPressed( )

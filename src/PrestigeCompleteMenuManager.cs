@@ -33,7 +33,7 @@ public class PrestigeCompleteMenuManager : MonoBehaviour
 	public void Reset( ) 
 	{
 		m_bButtonPressed	= false;
-		m_ButtonIndex		= (int)0;
+		m_ButtonIndex		= 0;
 		m_TransitionTimer	= 0.0f;
 	}
 
