@@ -327,8 +327,7 @@ public class ControllerConfigManager : MonoBehaviour {
         if (this.m_bIsChangingConfig) {
             return;
         }
-        int numDevices = InControl.InputManager.GetNumDevices();
-        if (numDevices <= 0) {
+        if (InControl.InputManager.GetNumDevices() <= 0) {
             return;
         }
         this.m_bIsChangingConfig = true;

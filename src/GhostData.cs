@@ -228,8 +228,7 @@ public class GhostData
         thestreamth.Close();
 
         // Get Compressed Output.
-        byte[] CompressedData = outputstreamth.ToArray();
-        return CompressedData;
+        return outputstreamth.ToArray();
     }
 
 }

@@ -144,9 +144,7 @@ public class Helpers
 
 	public static int GetCurrentDay()
 	{
-		int Today = System.DateTime.Today.Day;
-		
-		return Today;
+		return System.DateTime.Today.Day;
 	}
 
 	public static float GetDPADScale()
@@ -161,8 +159,7 @@ public class Helpers
 
 	public static Texture2D GetTexture(string FileName, bool bClamp=false)
 	{
-		Texture2D Tex = Resources.Load(FileName, typeof(Texture2D)) as Texture2D;
-		return Tex;
+		return Resources.Load(FileName, typeof(Texture2D)) as Texture2D;
 	}
 
 	public static int GetGlobalStageIndex(int Area, int Stage)
@@ -920,9 +917,7 @@ public class Helpers
 	// to chop string into pieces and merge it on the fly on startup.
 	public static string ConvertStringArrayToString(string[] array)
 	{
-		string result = string.Join("", array);
-		
-		return result;
+		return string.Join("", array);
 	}
 
 	public static void AskForReview(bool bAlwaysShow)

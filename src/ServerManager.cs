@@ -778,8 +778,7 @@ public class ServerManager: MonoBehaviour
 		SendURL += "area=" + Area;
 		
 		//Send the actual request
-		WWW pRequest = new WWW(SendURL);
-		return pRequest;
+		return new WWW(SendURL);
 	}
 
 	public WWW DownloadCairnCounts()
@@ -788,8 +787,7 @@ public class ServerManager: MonoBehaviour
 		string SendURL = m_ServerURL + "cmd_gcd.php";
 		
 		//Send the actual request
-		WWW pRequest = new WWW(SendURL);
-		return pRequest;
+		return new WWW(SendURL);
 	}
 
 	public void DownloadFastestTimeData(int Area,

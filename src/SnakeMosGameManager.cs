@@ -442,14 +442,10 @@ public class SnakeMosGameManager : MonoBehaviour
 	{
 		// Adding 100000 keeps the operand positive, so % gives 0..9 for any Pos above -100000. For
 		// example, -1 gives 99999 % 10 = 9.
-		int newPos = (Pos + 100000) % 10;
-		
-		return newPos;
+		return (Pos + 100000) % 10;
 	}
 	int NormalizeYPos(int Pos)
 	{
-		int newPos = (Pos + 100000) % 10;
-		
-		return newPos;
+		return (Pos + 100000) % 10;
 	}
 }

@@ -34,7 +34,6 @@ public class StageButton : MonoBehaviour
         // one-based.
         if (FastestTime < 999.0f)
         {
-            string FastestTimeString = string.Format("{0}'{1:00}.{2:00}", (int)(FastestTime / 60), (int)FastestTime % 60, (int)(FastestTime * 100) % 100);
             m_StageText.Text = string.Empty + (Area + 1) + "-" + (Stage + 1);
         }
         else

@@ -109,9 +109,7 @@ public class StatsManager : MonoBehaviour
 		// Elapsed seconds times 10000, so 0.0123 s becomes 123. A higher score means a slower
 		// device.
 		float BenchmarkTime = ( Time.realtimeSinceStartup - BenchmarkStartTime ) * 10000.0f;
-		int BenchmarkTimeInt = (int)BenchmarkTime;
-		
-		return BenchmarkTimeInt;
+		return (int)BenchmarkTime;
 	}
 	
 		
