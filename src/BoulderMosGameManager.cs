@@ -140,7 +140,7 @@ public class BoulderMosGameManager : MonoBehaviour
           // clockwise. Touches farther than 90 units from the pad centre are ignored below.
           float angle = Mathf.Atan2( Touch.normalized.y, -Touch.normalized.x );
           angle += ( Mathf.PI / 2 ) * 3;
-          angle *= 57.29578f;
+          angle *= Mathf.Rad2Deg;
           angle %= 360;
 
           if( playarea.instance.GetMouseDownStatus() )

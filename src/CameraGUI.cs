@@ -136,7 +136,7 @@ public class CameraGUI : MonoBehaviour
 		Color UnhighlightColour = new Color(0.791f, 0.203f, 0.164f, 1.0f);  
 		// Assumes m_sprBadges holds at least 5 entries in the order listed above. A true flag
 		// tints the badge red and a false flag leaves it light grey.
-		for (int i = 0; i < 5; i++)
+		for (int i = 0; i < PersistentGameData.NUM_PER_LEVEL_BADGES; i++)
 		{
 			PackedSprite sprBadge = m_sprBadges[i];
 			if (!bShowBadges)

@@ -165,7 +165,7 @@ public class Helpers
 	public static int GetGlobalStageIndex(int Area, int Stage)
 	{
 		// Assumes six stages per area, with Stage running 0-5. Area 2, Stage 3 gives 15.
-		return Area*6 + Stage;
+		return Area*PersistentGameData.NUM_STAGES_PER_AREA + Stage;
 	}
 
 	public static bool IsLastStage(int Area, int Stage)

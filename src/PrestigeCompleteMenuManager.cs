@@ -162,7 +162,7 @@ public class PrestigeCompleteMenuManager : MonoBehaviour
 		{
 			// For example, best area 2 stage 3 gives 2*6+3+1 = 16 stages, a ratio of 16/30, and a
 			// bar 186.7 wide.
-			int iCompletedStages = iBestPrestigeArea * 6 + iBestPrestigeStage;
+			int iCompletedStages = iBestPrestigeArea * PersistentGameData.NUM_STAGES_PER_AREA + iBestPrestigeStage;
 			iCompletedStages ++;
 			
 			fCompletedRatio = iCompletedStages / 30.0f;
@@ -179,7 +179,7 @@ public class PrestigeCompleteMenuManager : MonoBehaviour
 		}
 		else
 		{
-			int iCompletedStages = iLastCompletedArea * 6 + iLastCompletedStage;
+			int iCompletedStages = iLastCompletedArea * PersistentGameData.NUM_STAGES_PER_AREA + iLastCompletedStage;
 			iCompletedStages ++;
 			
 			iCompletedStages = (30) - iCompletedStages;

@@ -144,7 +144,7 @@ public class PrestigeStartMenuManager : MonoBehaviour
         else
         {
             // Best area 1, stage 2 gives 1*6+2+1 = 9 cleared stages, so the bar fills 9/30 = 0.3.
-            int Stagenum = BestArea * 6 + BestStage;
+            int Stagenum = BestArea * PersistentGameData.NUM_STAGES_PER_AREA + BestStage;
             Stagenum++;
             StagesFillRatio = Stagenum / 30.0f;
         }
@@ -162,7 +162,7 @@ public class PrestigeStartMenuManager : MonoBehaviour
         }
         else
         {
-            int Stagenum = LastSavedArea * 6 + LastSavedStage;
+            int Stagenum = LastSavedArea * PersistentGameData.NUM_STAGES_PER_AREA + LastSavedStage;
             Stagenum++;
             // Locked share is the stages beyond the last saved one: area 0, stage 5 gives 6,
             // leaving 24/30 = 0.8 locked.

@@ -345,8 +345,8 @@ public class SaveManager
 			Stage = 5;
 		}
 		// Compare the prestige best with the current
-		int CurrentBest = m_PrestigeModeBestArea*6+m_PrestigeModeBestStage;
-		int TestValue = Area*6+Stage;
+		int CurrentBest = m_PrestigeModeBestArea*PersistentGameData.NUM_STAGES_PER_AREA+m_PrestigeModeBestStage;
+		int TestValue = Area*PersistentGameData.NUM_STAGES_PER_AREA+Stage;
 		if (TestValue>CurrentBest) {
 			m_PrestigeModeBestArea = Area;
 			m_PrestigeModeBestStage = Stage;
@@ -698,7 +698,7 @@ public class SaveManager
 				}
 			}
 		// Only valid when every stage of the area has a time
-		if (NumStages==6)
+		if (NumStages==PersistentGameData.NUM_STAGES_PER_AREA)
 			{
 			return(TotalTime);
 			}
@@ -1621,8 +1621,8 @@ public class SaveManager
 				m_bNotificationPrestigeUnlockedShown = RemoteSaveManager.m_bNotificationPrestigeUnlockedShown;
 
 				// Special: Prestige mode
-				int CurrentBest = m_PrestigeModeBestArea*6+m_PrestigeModeBestStage;
-				int TestValue = RemoteSaveManager.m_PrestigeModeBestArea*6+RemoteSaveManager.m_PrestigeModeBestStage;
+				int CurrentBest = m_PrestigeModeBestArea*PersistentGameData.NUM_STAGES_PER_AREA+m_PrestigeModeBestStage;
+				int TestValue = RemoteSaveManager.m_PrestigeModeBestArea*PersistentGameData.NUM_STAGES_PER_AREA+RemoteSaveManager.m_PrestigeModeBestStage;
 				if (TestValue>CurrentBest) 
 					{
 					m_PrestigeModeBestArea = RemoteSaveManager.m_PrestigeModeBestArea;
