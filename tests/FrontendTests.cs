@@ -414,8 +414,8 @@ public class FrontendTests
 		Assert.Equal(-1, Row(0).m_ItemIndex);
 		// With no hat worn, the pad's focus is on the none row.
 		Assert.Equal(0, CostumesManager.instance.m_ScrollListItems.m_CurPadItem);
-		Assert.Equal(-1f, CostumesManager.instance.m_TypeTabs[3].transform.localPosition.z);
-		Assert.Equal(1f, CostumesManager.instance.m_TypeTabs[2].transform.localPosition.z);
+		Assert.Equal(-1f, CostumesManager.instance.m_TypeTabs[(int)eWearableItemType.Hats].transform.localPosition.z);
+		Assert.Equal(1f, CostumesManager.instance.m_TypeTabs[(int)eWearableItemType.Costumes].transform.localPosition.z);
 		Game.AssertNoException();
 	}
 
@@ -429,7 +429,7 @@ public class FrontendTests
 		Assert.True(Game.Printed("sound: GuiOpenPresent"));
 		Assert.False(Row(1).m_sprPresentCover.gameObject.activeSelf);
 		Assert.True(SaveManager.instance.HasOpenedWearableItem(eWearableItemType.Hats, 0));
-		Assert.False(CostumesManager.instance.m_TypeTabsNotificationBadges[3].activeSelf);
+		Assert.False(CostumesManager.instance.m_TypeTabsNotificationBadges[(int)eWearableItemType.Hats].activeSelf);
 		// Opening does not put it on.
 		Assert.Equal(-1, SaveManager.instance.CurrentAddonHats);
 		Game.AssertNoException();
