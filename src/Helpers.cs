@@ -144,9 +144,7 @@ public class Helpers
 
 	public static int GetCurrentDay()
 	{
-		int Today = System.DateTime.Today.Day;
-		
-		return Today;
+		return System.DateTime.Today.Day;
 	}
 
 	public static float GetDPADScale()
@@ -161,14 +159,13 @@ public class Helpers
 
 	public static Texture2D GetTexture(string FileName, bool bClamp=false)
 	{
-		Texture2D Tex = Resources.Load(FileName, typeof(Texture2D)) as Texture2D;
-		return Tex;
+		return Resources.Load(FileName, typeof(Texture2D)) as Texture2D;
 	}
 
 	public static int GetGlobalStageIndex(int Area, int Stage)
 	{
 		// Assumes six stages per area, with Stage running 0-5. Area 2, Stage 3 gives 15.
-		return Area*6 + Stage;
+		return Area*PersistentGameData.NUM_STAGES_PER_AREA + Stage;
 	}
 
 	public static bool IsLastStage(int Area, int Stage)
@@ -776,22 +773,22 @@ public class Helpers
 		return true;
 	}
 
-	static private bool bHighPoweredCalculated = false;
-	static private bool bHighPowered = false;
+	static private bool bIs60FPSCalculated = false;
+	static private bool bIs60FPS = false;
 	/// <summary>
 	/// Cached after the first call, so later hardware changes are not seen.
 	/// </summary>
 	public static bool Is60FPS()
 	{
-		if (bHighPoweredCalculated)
+		if (bIs60FPSCalculated)
 		{
-			return bHighPowered;
+			return bIs60FPS;
 		}
 
-		bHighPowered = false;
+		bIs60FPS = false;
 		if (SystemInfo.graphicsShaderLevel >= 40)
 		{
-			bHighPowered = true;
+			bIs60FPS = true;
 		}
 		
 		//0 is a special case, opengl es 2.0
@@ -799,22 +796,22 @@ public class Helpers
 		{
 			if (SystemInfo.graphicsMemorySize > 100 && SystemInfo.supportsImageEffects)
 			{
-				bHighPowered = true;
+				bIs60FPS = true;
 			}
 
 			if (SystemInfo.graphicsMemorySize > 200)
 			{
-				bHighPowered = true;
+				bIs60FPS = true;
 			}
 			
 			if (SystemInfo.supportsShadows)
 			{
-				bHighPowered = true;
+				bIs60FPS = true;
 			}
 		}
 		
-		bHighPoweredCalculated = true;
-		return bHighPowered;
+		bIs60FPSCalculated = true;
+		return bIs60FPS;
 	}
 
 	public static float GetStringChecksum(string InString)
@@ -920,9 +917,7 @@ public class Helpers
 	// to chop string into pieces and merge it on the fly on startup.
 	public static string ConvertStringArrayToString(string[] array)
 	{
-		string result = string.Join("", array);
-		
-		return result;
+		return string.Join("", array);
 	}
 
 	public static void AskForReview(bool bAlwaysShow)
