@@ -329,7 +329,7 @@ public class Enemy
         }
 
         int EndU, EndV;
-        // Facing left gives a negative width, which mirrors the sprite horizontally.
+        // Facing right gives a negative width, which mirrors the sprite horizontally.
         if (m_bFacingRight)
         {
             U += (1 * FrameNum);
