@@ -226,8 +226,7 @@ public class Map
         // Check for player presence
         if(m_Players.Count == 0)
         {
-            // A missing player is only logged as an error; GetCurrentPlayer returns null, and
-            // FixedUpdate still calls into the player.
+            // A missing player is only logged as an error; GetCurrentPlayer then returns null.
             Helpers.AddError("No player object found in map.");
         }
         if(m_Players.Count > 1)
@@ -894,7 +893,7 @@ public class Map
         }
 
         // Update FX Emitters
-        Vector2 Temp = Player.GetPosition();
+        Vector2 Temp = (Player != null) ? Player.GetPosition() : new Vector2(0, 0);
 
         foreach (FXEmitter CurFXEmitter in m_FXEmitters)
         {

@@ -100,6 +100,19 @@ public class LevelTests
 		Assert.Equal(5, Stage.GetNumCoinsCollected());
 	}
 
+	// A map with no player object (a platform piece) is only logged as an error, and the stage still runs.
+	[Fact]
+	public void AMapWithoutAPlayerLogsItAndStillRuns()
+	{
+		GameHarness Game = new GameHarness().StartToMainMenu();
+		Helpers.ClearErrorLog();
+		Game Stage = StartLevel(Game, "Area0_Platform2x1");
+		Game.Run("frames 30");
+		Assert.Null(Stage.GetMap().GetCurrentPlayer());
+		Assert.Contains("No player object found in map.", Helpers.GetErrorLog());
+		Game.AssertNoException();
+	}
+
 	// Area0_Stage3's tile kinds on the way from the start (feet at 680 on the floor, map units, y down).
 	[Fact]
 	public void APlayerSinksInMudIsBouncedJumpsUpThroughAPlatformAndIsCarriedByTheConveyor()
