@@ -62,9 +62,8 @@ public class Helpers
 	}
 
 	/// <summary>
-	/// Each part is offset and then weighted by a fixed constant, but all parts are simply added
-	/// together. Different combinations can produce the same key, for example accessories +1 with
-	/// clothing -1.
+	/// Each part is offset and then weighted by a fixed constant, so outfits whose types hold fewer
+	/// than 10 items each (100 accessories) get distinct keys.
 	/// </summary>
 	public static int GetCostumeKey(int CurrentAddonAccessories, int CurrentAddonClothing, int CurrentCostume, int CurrentAddonHats, int CurrentAddonMasks)
 	{
@@ -77,12 +76,12 @@ public class Helpers
 		CurrentAddonMasks += 15;
 
 		Key += CurrentAddonAccessories;
-		Key += (CurrentAddonClothing + 100);
+		Key += (CurrentAddonClothing * 100);
 
-		Key += (CurrentCostume + 1000);
-		Key += (CurrentAddonHats + 10000);
+		Key += (CurrentCostume * 1000);
+		Key += (CurrentAddonHats * 10000);
 		
-		Key += (CurrentAddonMasks + 100000);
+		Key += (CurrentAddonMasks * 100000);
 
 		return Key;
 	}

@@ -458,6 +458,29 @@ public class FrontendTests
 		Assert.True(SaveManager.instance.HasOpenedWearableItem(eWearableItemType.Hats, 0));
 	}
 
+	// A visit that swaps the shirt for the scarf changes two parts by one each way, and still counts.
+	[Fact]
+	public void SwappingOneWornItemForAnotherCountsAsACostumeChange()
+	{
+		GameHarness Game = Costumes(SaveWithStages(6, true, false, false));
+		Game.Run("call CostumesManager.OnTypeChanged 1", "frames 2");
+		Row(1).OnItemButtonPressed();
+		Game.Run("frames 120");
+		Row(1).OnItemButtonPressed();
+		Game.Run("call CostumesManager.OnBackButtonPressed", "frames 100", "call AreaSelectMenuManager.OnCostumesButtonPressed", "frames 100");
+		Game.Run("call CostumesManager.OnTypeChanged 1", "frames 2");
+		Row(0).OnItemButtonPressed();
+		Game.Run("call CostumesManager.OnTypeChanged 0", "frames 2");
+		Row(1).OnItemButtonPressed();
+		Game.Run("frames 120");
+		Row(1).OnItemButtonPressed();
+		Game.Run("call CostumesManager.OnBackButtonPressed", "frames 100");
+		Assert.Equal(0, SaveManager.instance.CurrentAddonAccessories);
+		Assert.Equal(-1, SaveManager.instance.CurrentAddonClothing);
+		Assert.Equal(2, SaveManager.instance.m_Stat_NumCostumeChanges);
+		Game.AssertNoException();
+	}
+
 	[Fact]
 	public void ResetTakesEverythingOffAndRandomPicksOnlyUnwrappedItems()
 	{
